@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Web;
+
+using Quaretix.InShop.MicroCore;
+using Quaretix.InShop.BasicInterfaces;
+using Quaretix.InShop.BusinessLayer;
+using Quaretix.InShop.BusinessLayer.ExternalResource;
+using Quaretix.InShop.Customer.InShop;
+using Quaretix.InShop.Modules;
+
+using Quaretix.InShop.HtmlParser;
+using Quaretix.InShop.CSSParser;
+using Quaretix.InShop.UrlPath;
+using Quaretix.InShop.Misc.Logging;
+using Quaretix.InShop.Misc.Integrity;
+
+namespace Quaretix.InShop.LayoutModule
+{
+    public partial class LayoutModule : IInShopModule, IInShopModuleTagProcessor, IInShopModuleActionProcessor, IAsyncActionProcessor
+    {
+        private enum EnumPageType { TITLE, CATALOGUE, DETAIL, OTHER }
+
+        public enum EnumImageInheritance { NONE, LANGUAGE, SCHEMA, LANGUAGESCHEMA }
+
+
+        internal enum CSPSourceListOption { ALLOW_ALL, ALLOW_AUTO, DISALLOW_AUTO, DISALLOW_ALL }
+
+
+        public async Task<InShopModuleActionProcessorResult> ProcessActionAsync(
+                InShopModuleParametersTable parameters,
+                Misc.Logging.ILogger logger = null,
+                IAbortableAction abortableAction = null)
+        {
+            var res = new InShopModuleAsyncActionProcessorResult();
+            try
+            {
+                logger?.Write("CreateAutoCSPHeaderAsync start");
+                if (!this.infrastructure.BusinessCore.IsExternalResourcesInstalled)
+                {
+                    res.Result = false;
+                    res.RepeatDisabled = true;
+                    string sysmsg = "ExternalResources support is not installed in DB";
+                    logger?.Write(sysmsg);
+                    res.SystemMessage = sysmsg;
+                    return res;
+                }
+
+                EnumCSPLevel activeLevel = Misc.General.StaticFunctions.ConvertTo<EnumCSPLevel>(
+                        this.infrastructure.BaseShopManager.GetWebConfigValue("Headers.CSP.Auto.ActiveLevel", String.Empty), EnumCSPLevel.DISABLED);
+                EnumCSPLevel testLevel = (EnumCSPLevel)activeLevel + 1;
+                if (testLevel > EnumCSPLevel.MAXIMUM)
+                    testLevel = EnumCSPLevel.MAXIMUM;
+                EnumCSPLevel activeLevelDestination = Misc.General.StaticFunctions.ConvertTo<EnumCSPLevel>(
+                        this.infrastructure.BaseShopManager.GetWebConfigValue("Headers.CSP.Auto.TestLevel", String.Empty), testLevel);
+                if (activeLevelDestination <= activeLevel)
+                    activeLevelDestination = testLevel;
+                bool wantActive = activeLevel != EnumCSPLevel.DISABLED;
+                bool wantTest = activeLevelDestination != EnumCSPLevel.DISABLED;
+
+                var activeOptions = CreateAutoCSPHeaderOptions(activeLevel);
+                var testOptions = CreateAutoCSPHeaderOptions(activeLevelDestination);
+
+                activeOptions.ReportToEnabled = parameters.GetBool("ReportToEnabled", activeOptions.ReportToEnabled);
+
+                string activeCspHeader = string.Empty;
+                List<string> activeScriptHashes = new List<string>();
+                if (wantActive)
+                {
+                    activeScriptHashes = await CreateCSPListAsync(EnumResourceType.RESTYPE_STYLE_ATTR, activeOptions, activeOptions.StyleAttrOptions, false);
+                    activeCspHeader = await CreateAutoCSPHeaderAsync(activeOptions, activeScriptHashes, logger, abortableAction, false);
+                }
+
+                string testCspHeader = string.Empty;
+                List<string> testScriptHashes = new List<string>();
+                if (wantTest)
+                {
+                    testScriptHashes = await CreateCSPListAsync(EnumResourceType.RESTYPE_STYLE_ATTR, testOptions, testOptions.StyleAttrOptions, true);
+                    testCspHeader = await CreateAutoCSPHeaderAsync(testOptions, testScriptHashes, logger, abortableAction, true);
+                }
+
+                logger?.Write($"CreateAutoCSPHeaderAsync: new CSPHeader={activeCspHeader}");
+
+                this.infrastructure.BaseShopManager.CSPHeader = activeCspHeader;
+                this.infrastructure.BaseShopManager.RegisteredActiveStyleAttrs = activeScriptHashes;
+
+                this.infrastructure.BaseShopManager.TestCSPHeader = testCspHeader;
+                this.infrastructure.BaseShopManager.RegisteredTestStyleAttrs = testScriptHashes;
+
+                string mapname = this.infrastructure.BaseShopManager.GetMapPathString("~/App_Data/CSPHeader.txt");
+
+                StringBuilder sb = new StringBuilder();
+
+                if (wantActive)
+                {
+                    sb.AppendLine($"ActiveCSPHeader={activeCspHeader}");
+                    sb.AppendLine($"ActiveStyleAttrHashes={string.Join(";", activeScriptHashes)}");
+                }
+
+                if (wantTest)
+                {
+                    sb.AppendLine($"TestCSPHeader={testCspHeader}");
+                    sb.AppendLine($"TestStyleAttrHashes={string.Join(";", testScriptHashes)}");
+                }
+
+                string txtinfo = sb.ToString();
+                await SaveTextFileAsync(mapname, txtinfo, addBom:true);
+
+                res.Result = true;
+                res.SystemMessage = "CSPHeader was created.";
+                res.ResultData.Add("CSPHeader", activeCspHeader);
+                logger?.Write($"..CreateAutoCSPHeaderAsync CSPHeader created: active={activeCspHeader}, test={testCspHeader}");
+
+                var removed = await RemoveOldExternalResourcesAsync(activeOptions, logger);
+                if (removed > 0)
+                    logger?.Write($"..CreateAutoCSPHeaderAsync: removed {removed} old unused external resources");
+
+                logger?.Write($"CreateAutoCSPHeaderAsync finished, CSPHeader={activeCspHeader}");
+            }
+            catch (Exception e)
+            {
+                res.Result = false;
+                logger?.LogException(e);
+                res.Error = e.Message;
+                this.infrastructure.BaseShopManager.LogError(e, 10, "LayoutModule", "CreateAutoCSPHeaderAsync");
+            }
+
+            return res;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Quaretix.InShop.BusinessLayer;
+using Quaretix.InShop.BusinessLayer.DynSql;
+using Quaretix.InShop.Misc.Exceptions;
+using Quaretix.InShop.Misc.General;
+using Quaretix.InShop.Modules;
+using Quaretix.InShop.MicroCore;
+using Quaretix.InShop.Misc;
+
+
+namespace Quaretix.InShop.LayoutModule
+{
+    public class UserFileCollection:BasicCollection
+    {
+        public UserFileCollection() { }
+
+    }
+}

@@ -1,0 +1,4 @@
+using Quaretix.InShop.BusinessLayer;
+
+namespace Quaretix.InShop.LayoutModule
+{}

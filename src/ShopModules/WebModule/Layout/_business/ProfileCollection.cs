@@ -1,0 +1,18 @@
+using Quaretix.InShop.BusinessLayer;
+using Quaretix.InShop.CustomConfiguration;
+using Quaretix.InShop.Modules;
+
+namespace Quaretix.InShop.LayoutModule
+{
+	/// <summary>
+  /// Seznam profilù.
+	/// </summary>
+	public class ProfileCollection:BasicCollection
+	{
+    public ProfileCollection(BusinessCore inpBussinessCore, string inpName) :
+        base(inpBussinessCore,inpName)
+		{
+		}
+    
+	}
+}

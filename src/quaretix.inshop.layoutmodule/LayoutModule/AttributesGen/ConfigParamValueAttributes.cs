@@ -1,0 +1,28 @@
+using System;
+using Quaretix.InShop.BusinessLayer;
+using Quaretix.Utils.Enum;
+using Quaretix.InShop.MicroCore;
+using Quaretix.InShop.SharedUtils;
+
+namespace Quaretix.InShop.LayoutModule
+{
+	public class ConfigParamValueAttributes : BaseAttributes
+	{
+			public int ValueType;
+			public string StringValue;
+			public double NumberValue;
+			public DateTime DateValue;
+			public short LogicalValue;
+			public int IDProfile;
+			public int IDConfigParam;
+			public override int GetPrimaryKey() 
+			{
+			   return IDProfile;
+			}
+			
+			public override void SetPrimaryKey(int Value) 
+			{
+			   IDProfile = Value;
+			}
+	}
+}

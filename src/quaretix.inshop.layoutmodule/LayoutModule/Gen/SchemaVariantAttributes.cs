@@ -1,0 +1,32 @@
+using Quaretix.InShop.MicroCore;
+using Quaretix.InShop.SharedUtils;
+
+namespace Quaretix.InShop.LayoutModule
+{
+    public class SchemaVariantAttributes : BaseAttributes
+    {
+
+
+
+        public override int GetPrimaryKey()
+        {
+            return IDSchemaVariant;
+        }
+
+        public override void SetPrimaryKey(int Value)
+        {
+            IDSchemaVariant = Value;
+        }
+
+        #region Attribute Def
+
+        public int IDSchemaVariant = int.MinValue;
+        public int IDSchema = int.MinValue;
+        // This is a Integer containing values of [SchemaVariantUsage] enum which defines usage of schema variant.
+        public short Usage = (short)0;
+        public string Name = string.Empty;
+
+        #endregion
+
+    }
+}
