@@ -34,6 +34,11 @@ namespace Quaretix.InShop.LayoutModule
         {
         }
 
+        public new UserText this[int index]
+        {
+            get { return (UserText)GetObject(index); }
+        }
+
 
         public UserText GetUserText(string TextIdentifier)
         {

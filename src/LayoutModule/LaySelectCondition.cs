@@ -3,7 +3,6 @@ using System.Web;
 
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.BusinessLayer.DynSql;
-using Quaretix.InShop.Modules;
 using System.Data;
 
 using Quaretix.InShop.MicroCore;

@@ -1,7 +1,6 @@
 namespace Quaretix.InShop.LayoutModule
 {
     using Quaretix.InShop.BusinessLayer;
-    using Quaretix.InShop.Modules;
 
     public class LaySelectConditionCollection : BasicCollection
     {

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Quaretix.InShop.Modules;
 using Quaretix.InShop.BusinessLayer;
+using Quaretix.InShop.MicroCore;
 using Quaretix.InShop.Misc.General;
 using System.Data;
-using Quaretix.InShop.BusinessLayer.URLReference;
+using static Quaretix.InShop.BusinessLayer.URLReference;
 using System.IO;
 using System.Xml.XPath;
 using Quaretix.InShop.BusinessLayer.DynSql;
-using Quaretix.InShop.BusinessLayer.SQLFS;
 using System.Threading.Tasks;
 
 namespace Quaretix.InShop.LayoutModule
@@ -22,6 +21,26 @@ namespace Quaretix.InShop.LayoutModule
         private ProfileAttributes _Attributes = new ProfileAttributes();
         private PaymentMethod _DefaultPayment = null;
         private DeliveryMethod _DefaultDelivery = null;
+
+        /// <summary>
+        /// nazvy jednoduchych vlastnosti profilu
+        /// </summary>
+        internal static class SimpleAttributesProperties
+        {
+            public const string DefaultLevelID = "DefaultLevelID";
+            public const string DefaultPriceListID = "DefaultPriceListID";
+            public const string DefBuyingPriceListID = "DefBuyingPriceListID";
+            public const string DefRecPriceListID = "DefRecPriceListID";
+            public const string IDDefaultPayment = "IDDefaultPayment";
+            public const string IDDefaultDelivery = "IDDefaultDelivery";
+            public const string IsDefault = "IsDefault";
+            public const string DefaultLevel = "DefaultLevel";
+            public const string DefaultPriceList = "DefaultPriceList";
+            public const string DefBuyingPriceList = "DefBuyingPriceList";
+            public const string DefRecPriceList = "DefRecPriceList";
+            public const string DefaultPayment = "DefaultPayment";
+            public const string DefaultDelivery = "DefaultDelivery";
+        }
         #endregion
 
         /// <summary>

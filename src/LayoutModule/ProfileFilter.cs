@@ -1,5 +1,4 @@
 using System;
-using Quaretix.InShop.Modules;
 using Quaretix.InShop.BusinessLayer;
 
 namespace Quaretix.InShop.LayoutModule

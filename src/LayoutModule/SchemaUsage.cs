@@ -2,9 +2,6 @@ using System;
 using Quaretix.InShop.BusinessLayer;
 using System.Reflection;
 using Quaretix.InShop.BusinessLayer.DynSql;
-using Quaretix.InShop.Modules;
-using Quaretix.InShop.BusinessLayer.SimpleTableEdit;
-using Quaretix.InShop.HtmlParser;
 using Quaretix.InShop.MicroCore;
 
 

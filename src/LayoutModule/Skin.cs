@@ -2,7 +2,6 @@ using System;
 
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.BusinessLayer.DynSql;
-using Quaretix.InShop.Modules;
 using Quaretix.InShop.Misc;
 
 using Quaretix.InShop.MicroCore;

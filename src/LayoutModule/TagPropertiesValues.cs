@@ -7,7 +7,6 @@ namespace Quaretix.InShop.LayoutModule
 	using Quaretix.InShop.BusinessLayer.DataExchangeConfig;
 	
 	using Quaretix.InShop.MicroCore;
-	using Quaretix.InShop.GlobalConstants;
 	using Quaretix.InShop.Misc.Exceptions;
 
 	

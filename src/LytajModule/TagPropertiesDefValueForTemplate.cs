@@ -1,5 +1,6 @@
 using System;
 using Quaretix.InShop.BusinessLayer;
+using Quaretix.InShop.MicroCore;
 namespace Quaretix.InShop.LayoutModule
 {
 

@@ -146,6 +146,11 @@ namespace Quaretix.InShop.LayoutModule
 
         protected UserTextInTextGroupCollection(BusinessCore inpBussinessCore, string inpName, UserText Owner) : base(inpBussinessCore, inpName, Owner)
         { }
+
+        public new UserTextInTextGroup this[int index]
+        {
+            get { return (UserTextInTextGroup)GetObject(index); }
+        }
     }
 
     /// <summary>

@@ -1,8 +1,6 @@
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.BusinessLayer.DynSql;
 using Quaretix.InShop.Misc.Exceptions;
-using Quaretix.InShop.Misc.General;
-using Quaretix.InShop.Modules;
 using Quaretix.InShop.MicroCore;
 using Quaretix.InShop.Misc;
 

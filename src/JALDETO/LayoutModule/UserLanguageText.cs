@@ -1,9 +1,7 @@
 using System;
 using Quaretix.InShop.Misc;
-using Quaretix.InShop.Misc.General;
 using Quaretix.InShop.Misc.Exceptions;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.MicroCore.Tools;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.BusinessLayer.DynSql;
 

@@ -233,7 +233,7 @@ order by intIDRow desc";
 
             try
             {
-                using (SqlDataReader reader = await this._BusinessCore.DBEngineMod.ExecuteReaderAsync("ReadTagGroupsChangesLogAsync", CommandType.Text, cmd, new SqlParameter("@intIDTagGroups", this.IDTagGroups)))
+                using (System.Data.Common.DbDataReader reader = await this._BusinessCore.DBEngineMod.ExecuteReaderAsync("ReadTagGroupsChangesLogAsync", CommandType.Text, cmd, new SqlParameter("@intIDTagGroups", this.IDTagGroups)))
                 {
                     while (await reader.ReadAsync())
                     {

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using Quaretix.InShop.BusinessLayer;
 
 using Quaretix.InShop.BusinessLayer.DynSql;
-using Quaretix.InShop.BusinessLayer.Miscelaneous;
 
 using Quaretix.InShop.MicroCore;
 

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.InShop.BusinessLayer.BusinessLogInfo;
-using Quaretix.InShop.Modules;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.ProfileInfo;
 using System.Text;
 using System.Collections;
 
@@ -72,7 +69,7 @@ namespace Quaretix.InShop.LayoutModule
       {
          _TagValue = new TagPropertiesValues(_BusinessCore);
          _TagValue.TagProperties = this;
-         _TagValue.Profile = _BusinessCore.ActiveProfile;
+         _TagValue.Profile = (Profile)_BusinessCore.ActiveProfile;
          TagPropertiesValues.Add(_TagValue);
       }
 
@@ -743,7 +740,7 @@ namespace Quaretix.InShop.LayoutModule
 
       public TagPropertiesValues TagValue
       {
-         get { return TagPropertiesValues.GetByProfile(_BusinessCore.ActiveProfile); }
+         get { return TagPropertiesValues.GetByProfile((Profile)_BusinessCore.ActiveProfile); }
       }
 
         /// <summary>

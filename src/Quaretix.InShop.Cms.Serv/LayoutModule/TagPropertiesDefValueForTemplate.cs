@@ -10,7 +10,6 @@ namespace Quaretix.InShop.LayoutModule
 	using DynSql = Quaretix.InShop.BusinessLayer.DynSql;
 	
 	using Quaretix.InShop.MicroCore;
-	using Quaretix.InShop.GlobalConstants;
 	using Quaretix.InShop.Misc.Exceptions;
 	
 	/// <summary>Represents object stored in edb table "TagPropertiesDefValueForTemplate".</summary>

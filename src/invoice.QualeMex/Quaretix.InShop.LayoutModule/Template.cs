@@ -2,7 +2,6 @@ using System;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.BusinessLayer.DynSql;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.Modules;
 
 
 namespace Quaretix.InShop.LayoutModule

@@ -3,7 +3,6 @@ using System.Reflection;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.BusinessLayer.DynSql;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.Modules;
 
 namespace Quaretix.InShop.LayoutModule
 {

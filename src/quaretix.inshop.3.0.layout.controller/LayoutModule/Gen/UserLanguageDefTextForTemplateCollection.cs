@@ -1,4 +1,3 @@
-using Quaretix.Core.Component;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.MicroCore;
 

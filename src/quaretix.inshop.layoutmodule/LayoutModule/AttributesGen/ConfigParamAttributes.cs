@@ -1,8 +1,6 @@
 using System;
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.Utils.Enum;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.SharedUtils;
 
 namespace Quaretix.InShop.LayoutModule
 {

@@ -1,5 +1,4 @@
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.SharedUtils;
 
 namespace Quaretix.InShop.LayoutModule
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.SharedUtils;
 namespace Quaretix.InShop.LayoutModule
 {
 	public class ConfigParam : ISObjectBase 

@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.SharedUtils;
 namespace Quaretix.InShop.LayoutModule
 {
 	public class Filter : ISObjectBase {	
@@ -39,11 +38,11 @@ namespace Quaretix.InShop.LayoutModule
 			set { _Description = (UserText) SetProperty(_Description, value, ref _Attributes.IDDescription, value != null ? value.IDUserText : int.MinValue);}
 		}
 		
-		private SelectConditionNode _SelectConditionNode;
-		public SelectConditionNode SelectConditionNode
+		private LaySelectConditionNode _SelectConditionNode;
+		public LaySelectConditionNode SelectConditionNode
 		{ 
-			get { return _SelectConditionNode = (SelectConditionNode) GetPropertyValue("SelectConditionNode", _SelectConditionNode, IDSelectConditionNode);}
-			set { _SelectConditionNode = (SelectConditionNode) SetProperty(_SelectConditionNode, value, ref _Attributes.IDSelectConditionNode, value != null ? value.IDSelectConditionNode : int.MinValue);}
+			get { return _SelectConditionNode = (LaySelectConditionNode) GetPropertyValue("SelectConditionNode", _SelectConditionNode, IDSelectConditionNode);}
+			set { _SelectConditionNode = (LaySelectConditionNode) SetProperty(_SelectConditionNode, value, ref _Attributes.IDSelectConditionNode, value != null ? value.IDSelectConditionNode : int.MinValue);}
 		}
 		
 		private FilterGroup _FilterGroup;

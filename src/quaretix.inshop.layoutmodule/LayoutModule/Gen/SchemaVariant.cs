@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Data.SqlClient;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.SharedUtils;
 namespace Quaretix.InShop.LayoutModule
 {
 	public class SchemaVariant : BaseBusinessObject 

@@ -1,5 +1,4 @@
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.Utils.Enum;
 
 namespace Quaretix.InShop.LayoutModule
 {

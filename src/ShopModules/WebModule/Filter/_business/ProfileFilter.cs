@@ -2,7 +2,6 @@ using System.Data.SqlClient;
 
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.MicroCore;
-using Quaretix.InShop.CustomConfiguration;
 
 namespace Quaretix.InShop.LayoutModule
 {

@@ -1,5 +1,4 @@
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.InShop.CustomConfiguration;
 
 namespace Quaretix.InShop.LayoutModule
 {

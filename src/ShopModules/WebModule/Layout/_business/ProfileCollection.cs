@@ -1,6 +1,4 @@
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.InShop.CustomConfiguration;
-using Quaretix.InShop.Modules;
 
 namespace Quaretix.InShop.LayoutModule
 {

@@ -3,8 +3,6 @@ namespace Quaretix.InShop.LayoutModule
     using Quaretix.InShop.MicroCore;
     using Quaretix.InShop.BusinessLayer;
     using Quaretix.InShop.BusinessLayer.DynSql;
-    using Quaretix.InShop.BusinessLayer.Message;
-    using Quaretix.InShop.Modules;
 
     
     

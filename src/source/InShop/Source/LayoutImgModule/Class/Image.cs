@@ -3,7 +3,6 @@ namespace Quaretix.InShop.LayoutModule
     using Quaretix.InShop.BusinessLayer;
     using Quaretix.InShop.BusinessLayer.DynSql;
     using Quaretix.InShop.MicroCore;
-    using Quaretix.InShop.Modules;
     using System;
     using System.Threading.Tasks;
 

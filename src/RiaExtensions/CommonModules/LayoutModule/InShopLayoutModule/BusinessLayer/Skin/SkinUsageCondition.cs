@@ -7,7 +7,6 @@ namespace Quaretix.InShop.LayoutModule
 
     using Quaretix.InShop.BusinessLayer;
     using Quaretix.InShop.BusinessLayer.BusinessConfig;
-    using Quaretix.InShop.Misc.General;
     using Quaretix.InShop.MicroCore;
 	#endregion
 

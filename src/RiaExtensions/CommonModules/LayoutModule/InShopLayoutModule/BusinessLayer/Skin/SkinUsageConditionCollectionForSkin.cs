@@ -4,7 +4,6 @@ namespace Quaretix.InShop.LayoutModule
 
     using Quaretix.InShop.BusinessLayer;
     using Quaretix.InShop.BusinessLayer.BusinessConfig;
-    using Quaretix.InShop.Misc.General;
     using Quaretix.InShop.MicroCore;
 
     using Quaretix.InShop.BusinessLayer.DynSql;
