@@ -1,1 +1,0 @@
-namespace Quaretix.InShop.BusinessLayer { }
