@@ -192,15 +192,15 @@ namespace Quaretix.InShop.LayoutModule
 
 
 
-		public  LayoutModule.ImageIdentifier ImageIdentifier
+		public  ImageIdentifier ImageIdentifier
 		{
 			get
 			{
-				return this._ImageIdentifier = (LayoutModule.ImageIdentifier) base.GetPropertyValue("ImageIdentifier", this._ImageIdentifier, this.IDImageIdentifier);
+				return this._ImageIdentifier = (ImageIdentifier) base.GetPropertyValue("ImageIdentifier", this._ImageIdentifier, this.IDImageIdentifier);
 			}
 			set
 			{
-				this._ImageIdentifier = (LayoutModule.ImageIdentifier) base.SetProperty(this._ImageIdentifier, value, ref this._Attributes.IDImageIdentifier, value != null ? value.IDImageIdentifier : System.Int32.MinValue);
+				this._ImageIdentifier = (ImageIdentifier) base.SetProperty(this._ImageIdentifier, value, ref this._Attributes.IDImageIdentifier, value != null ? value.IDImageIdentifier : System.Int32.MinValue);
 			}
 		}
 		#endregion //Methods
