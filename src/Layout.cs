@@ -22,7 +22,7 @@ namespace Quaretix.InShop.LayoutModule
         /// </summary>
         /// <param name="profile">The profile.</param>
         /// <returns>System.Int32.</returns>
-        private int GetDefaultSkinID(Quaretix.InShop.BusinessLayer.Profile profile)
+        private int GetDefaultSkinID(Profile profile)
         {
             int returnValue = 0;
             Skin defaultSkin = GetDefaultSkin(profile);
@@ -35,7 +35,7 @@ namespace Quaretix.InShop.LayoutModule
         /// </summary>
         /// <param name="profile">The profile.</param>
         /// <returns>Skin.</returns>
-        public Skin GetDefaultSkin(Quaretix.InShop.BusinessLayer.Profile profile)
+        public Skin GetDefaultSkin(Profile profile)
         {
             Skin returnValue = null;
 
@@ -138,7 +138,7 @@ namespace Quaretix.InShop.LayoutModule
                 SetSchemaPath(skin, layoutInfoResult);
 
                 TemplateSet templSet = skin.TemplateSet; // get templates from this template usage
-                Quaretix.InShop.BusinessLayer.Profile p = (Quaretix.InShop.BusinessLayer.Profile)infrastructure.BusinessCore.ActiveProfile;
+                Profile p = (Profile)infrastructure.BusinessCore.ActiveProfile;
 
                 // Get LayoutInfo from page identifier matching with name in this skin
                 GetLayoutInfoResult(ref layoutInfoResult, templSet, p.DefaultPage, p.DefaultPagePosition, actionResult);

@@ -22,6 +22,7 @@ namespace Quaretix.InShop.LayoutModule
 	public enum Layout: int
 	{
 		H_3COL,			// = uvodni layout stranek, 3 sloupce
+		H_LEVY_HLAVNI_PRAVY = H_3COL,
 		H_3COL_F,		// = uvodni layout stranek, 3 sloupce, s patickou
 		H_LEVY_HLAVNI,	// levy display, sirsi, hlavni uprostred bez pravych frameu 
 		H_LEVY_HLAVNI_F,// levy display, sirsi, hlavni uprostred bez pravych frameu, s patickou

@@ -333,6 +333,8 @@ namespace Quaretix.InShop.BusinessLayer
 
         internal void DeleteFromStore() { Delete(true); }
 
+        public void SignedAsDeleted(bool deleted) { if (deleted) DeleteFromStore(); }
+
         internal void FillFrom(DataRow row) { Fill(row); }
 
         /// <summary>Gives an item of an owner's collection the owner's key, where its field is still empty.</summary>

@@ -14,7 +14,7 @@ using Quaretix.InShop.MicroCore;
 
 namespace Quaretix.InShop.BusinessLayer
 {
-    public class BasicCollection : IEnumerable
+    public class BasicCollection : Modules.IInShopCollection
     {
         public delegate void AddCollectionCondition(DynSql.DynSql dynamicSql);
 
@@ -23,6 +23,7 @@ namespace Quaretix.InShop.BusinessLayer
         readonly DynamicSql _ViewFilter = new DynamicSql();
         readonly BasicCollection _ParentCollection;
         readonly List<BaseBusinessObject> _Removed = new List<BaseBusinessObject>();
+        readonly List<Func<BaseBusinessObject, bool>> _ItemFilters = new List<Func<BaseBusinessObject, bool>>();
         BaseBusinessObjectList _Items;
         bool _BasicConditionsAdded;
 
@@ -134,7 +135,11 @@ namespace Quaretix.InShop.BusinessLayer
                 }
             }
             rows = _ViewFilter.Apply(_DynamicSql.Apply(rows));
-            foreach (DataRow row in rows) _Items.Add(CreateItem(row));
+            foreach (DataRow row in rows)
+            {
+                BaseBusinessObject item = CreateItem(row);
+                if (_ItemFilters.All(f => f(item))) { item.CollectionIndex = _Items.Count; _Items.Add(item); }
+            }
         }
 
         BaseBusinessObject CreateItem(DataRow row)
@@ -165,7 +170,7 @@ namespace Quaretix.InShop.BusinessLayer
 
         public BaseBusinessObjectList GetItems() { return Items; }
 
-        public object GetView() { return Items; }
+        public object GetView() { Fill(); return this; }
 
         public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
 
@@ -239,6 +244,13 @@ namespace Quaretix.InShop.BusinessLayer
         #endregion
 
         #region filter conditions
+
+        /// <summary>A condition on the items that no column holds.</summary>
+        protected void AddItemFilter(Func<BaseBusinessObject, bool> filter)
+        {
+            _ItemFilters.Add(filter);
+            Refresh();
+        }
 
         public void setFilterCondition(string constraint, object value) { setFilterCondition(constraint, value, EnumCompareOperator.Equal); }
 

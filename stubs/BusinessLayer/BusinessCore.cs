@@ -20,10 +20,39 @@ namespace Quaretix.InShop.BusinessLayer
             Config = new BusinessConfiguration();
             Cache = new CacheManager();
             LogModule = new LogObject();
+            Configuration = new ConfigurationValues();
+            UserSession = new Session();
+            PriceModule = new Prices();
         }
 
+        /// <summary>The shop's configuration values by name.</summary>
+        public class ConfigurationValues
+        {
+            public readonly Dictionary<string, object> Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            public object Get(string name, object defaultValue) { object v; return Values.TryGetValue(name, out v) ? v : defaultValue; }
+            public bool GetBoolValue(string name, bool defaultValue) { return (bool)DBEngine.ToType(Get(name, defaultValue), typeof(bool)); }
+            public int GetIntValue(string name, int defaultValue) { return (int)DBEngine.ToType(Get(name, defaultValue), typeof(int)); }
+        }
+
+        public class Session
+        {
+            public class Nest { public int IDNest { get; set; } }
+            public Session() { IDSession = 1; UserNest = new Nest(); }
+            public int IDSession { get; set; }
+            public Nest UserNest { get; set; }
+        }
+
+        public class Prices
+        {
+            public Currency ActiveCurrency { get; set; }
+        }
+
+        public ConfigurationValues Configuration { get; private set; }
+        public Session UserSession { get; private set; }
+        public Prices PriceModule { get; private set; }
+
         public DBEngine DBEngineMod { get; set; }
-        public object MicroCore { get { return DBEngineMod; } }
+        public DBEngine MicroCore { get { return DBEngineMod; } }
         public BusinessConfiguration Config { get; set; }
         public CacheManager Cache { get; set; }
         public LogObject LogModule { get; set; }
@@ -76,6 +105,37 @@ namespace Quaretix.InShop.BusinessLayer
             Type profile = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Quaretix.InShop.LayoutModule.Profile")).FirstOrDefault(t => t != null);
             return BaseBusinessObject.Create(profile, this, Convert.ToInt32(row["IDProfile"]));
         }
+
+        public Level GetLevel(int IDLevel, bool checkHidden) { return new Level(this, IDLevel); }
+
+        /// <summary>The level without a parent.</summary>
+        public Level GetLevelRoot()
+        {
+            var row = DBEngineMod.Rows("Level").FirstOrDefault(r => !r.Table.Columns.Contains("IDParentLevel") || r["IDParentLevel"] == DBNull.Value);
+            if (row == null) throw new EdbItmNotExists("Level root");
+            return new Level(this, new ObjectData { Row = row }, null);
+        }
+
+        #region server values
+
+        /// <summary>Values the server keeps between runs (a ServerValue row a name).</summary>
+        public Task writeSVRGarbageAsync(string name, DateTime value)
+        {
+            System.Data.DataTable t = DBEngineMod.Table("ServerValue") ?? DBEngineMod.Database.Tables.Add("ServerValue");
+            if (!t.Columns.Contains("Name")) { t.Columns.Add("Name", typeof(string)); t.Columns.Add("Value", typeof(DateTime)); }
+            var row = DBEngineMod.Rows("ServerValue").FirstOrDefault(r => DBEngine.ValueEquals(r["Name"], name));
+            if (row == null) t.Rows.Add(name, value);
+            else row["Value"] = value;
+            return Task.FromResult(0);
+        }
+
+        public Task<DateTime> readSVRGarbageDateAsync(string name, DateTime defaultValue)
+        {
+            var row = DBEngineMod.Rows("ServerValue").FirstOrDefault(r => DBEngine.ValueEquals(r["Name"], name));
+            return Task.FromResult(row == null ? defaultValue : (DateTime)DBEngine.ToType(row["Value"], typeof(DateTime)));
+        }
+
+        #endregion
 
         public Role GetRole(EnumRole role) { return new Role(this, role); }
 

@@ -288,6 +288,8 @@ namespace Quaretix.InShop.BusinessLayer
 
 namespace Quaretix.InShop.BusinessLayer
 {
+    using System.Collections.Generic;
+
     #region levels
 
     public class LevelAttributes : ISObjectBaseAttributes
@@ -316,6 +318,37 @@ namespace Quaretix.InShop.BusinessLayer
         public string Name { get { return _Attributes.Name; } }
         public Level ParentLevel { get { return _ParentLevel = (Level)GetPropertyValue("ParentLevel", _ParentLevel, IDParentLevel); } }
         public LevelCollection ChildLevels { get { return new LevelCollection(_BusinessCore, "LevelCollection", this); } }
+
+        /// <summary>The levels above this one, from the root down.</summary>
+        public LevelCollection ParentLevels
+        {
+            get
+            {
+                LevelCollection result = new LevelCollection(_BusinessCore, "ParentLevels") { ManuallyFilled = true };
+                List<Level> chain = new List<Level>();
+                for (Level p = ParentLevel; p != null; p = p.ParentLevel) chain.Insert(0, p);
+                foreach (Level l in chain) result.Add(l);
+                return result;
+            }
+        }
+
+        /// <summary>True when this level is a department or lies under one.</summary>
+        public bool CheckLevelParent()
+        {
+            for (Level l = this; l != null; l = l.ParentLevel)
+                if (l.Type == (byte)EnumLevelType.Department) return true;
+            return false;
+        }
+
+        /// <summary>The level's texts in the active language (a LevelLangAttrs row), if it has them.</summary>
+        public object SelectedLevelLangAttrs
+        {
+            get
+            {
+                return _BusinessCore.DBEngineMod.Rows("LevelLangAttrs").FirstOrDefault(r => DBEngine.ValueEquals(r["IDLevel"], IDLevel)
+                    && _BusinessCore.ActiveLanguage != null && DBEngine.ValueEquals(r["IDLanguage"], _BusinessCore.ActiveLanguage.IDLanguage));
+            }
+        }
     }
 
     public class LevelCollection : BasicCollection

@@ -66,7 +66,7 @@ namespace Quaretix.InShop.BusinessLayer
 
     public class ISObjectBase : BaseBusinessObject
     {
-        static readonly string[] ISObjectColumns = { "ExternalID", "TextID", "IDISObjectType", "BuiltIn", "ExchangeDisabled" };
+        static readonly string[] ISObjectColumns = { "ExternalID", "TextID", "IDISObjectType", "BuiltIn", "ExchangeDisabled", "ObjectChanged" };
         ISObject _ISObject;
 
         protected ISObjectBase() { }
@@ -121,7 +121,7 @@ namespace Quaretix.InShop.BusinessLayer
         protected override void WriteRow(DataRow row)
         {
             base.WriteRow(row);
-            object[] values = { ISObject.ExternalID, ISObject.TextID, ISObject.IDISObjectType, ISObject.BuiltIn, ISObject.ExchangeDisabled };
+            object[] values = { ISObject.ExternalID, ISObject.TextID, ISObject.IDISObjectType, ISObject.BuiltIn, ISObject.ExchangeDisabled, DateTime.Now };
             for (int i = 0; i < values.Length; i++) SetCell(row, ISObjectColumns[i], values[i], values[i] == null ? typeof(string) : values[i].GetType());
         }
 
@@ -147,7 +147,6 @@ namespace Quaretix.InShop.BusinessLayer
 
         public void MarkAsUpdated() { _SaveState = EnumSaveState.Updated; }
 
-        public void SignedAsDeleted(bool deleted) { if (deleted) DeleteFromStore(); }
 
         /// <summary>Copies the attributes of this object into a new object of the same kind.</summary>
         public void CloneItem(ISObjectBase target)

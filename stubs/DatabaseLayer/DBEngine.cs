@@ -42,6 +42,14 @@ namespace Quaretix.InShop.DatabaseLayer
             return t == null ? Enumerable.Empty<DataRow>() : t.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted);
         }
 
+        /// <summary>Errors the engine writes to its database log.</summary>
+        public readonly List<string> ErrorLog = new List<string>();
+
+        public void WriteError(Exception e, int code, string source, string message)
+        {
+            lock (ErrorLog) ErrorLog.Add(string.Format("{0} {1} {2}: {3}", code, source, message, e == null ? null : e.Message));
+        }
+
         #region values
 
         public static object ToType(object value, Type type)

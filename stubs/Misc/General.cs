@@ -1,6 +1,15 @@
 // Stand-in for the InShop engine: helpers of its Misc.General and SharedUtils namespaces.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using System.Web.UI;
 using System.Xml;
 using Quaretix.InShop.DatabaseLayer;
 
@@ -14,6 +23,39 @@ namespace Quaretix.InShop.Misc.General
             return (XmlNode)node.SelectSingleNode(name) ?? (node.Attributes == null ? null : node.Attributes[name]);
         }
 
+        /// <summary>The HTML a control renders.</summary>
+        public static string RenderControl(Control control)
+        {
+            StringWriter sw = new StringWriter();
+            control.RenderControl(new HtmlTextWriter(sw));
+            return sw.ToString();
+        }
+
+        public static T ConvertTo<T>(object value, T defaultValue)
+        {
+            if (value == null || (value is string && ((string)value).Length == 0)) return defaultValue;
+            try { return (T)DBEngine.ToType(value, typeof(T)); }
+            catch (Exception) { return defaultValue; }
+        }
+
+        public static bool ConvertToBool(object value, bool defaultValue) { return ConvertTo(value, defaultValue); }
+
+        public static string ArrayToString(IEnumerable values, string separator)
+        {
+            return values == null ? string.Empty : string.Join(separator, values.Cast<object>());
+        }
+
+        public static Hashtable CloneTable(Hashtable table) { return (Hashtable)table.Clone(); }
+
+        /// <summary>The content of an HTML file.</summary>
+        public static string GetHtml(string path) { return File.ReadAllText(path); }
+
+        public static string[] SplitNameValue(string value, char separator)
+        {
+            int i = value.IndexOf(separator);
+            return i < 0 ? new[] { value } : new[] { value.Substring(0, i), value.Substring(i + 1) };
+        }
+
         public static object ConvertToSystemType(object value, Type type)
         {
             if (type == null) return value;
@@ -24,6 +66,34 @@ namespace Quaretix.InShop.Misc.General
 
     public static class StringUtils
     {
+        /// <summary>Replaces {name} by its value; an unknown "shop:..." name is given to the tag callback.</summary>
+        public static string Format(string text, Dictionary<string, string> values, Func<string, string> tagValue)
+        {
+            if (text == null) return null;
+            return Regex.Replace(text, @"\{([^{}]+)\}", m =>
+            {
+                string key = m.Groups[1].Value, value;
+                if (values != null && values.TryGetValue(key, out value)) return value;
+                return tagValue != null && key.StartsWith("shop:", StringComparison.OrdinalIgnoreCase) ? tagValue(key) : m.Value;
+            });
+        }
+
+        /// <summary>Replaces open+name+close by the value of name; unknown names stay unless removeUnknown.</summary>
+        public static string Format(string text, string open, string close, Dictionary<string, string> values, bool removeUnknown)
+        {
+            return Regex.Replace(text, Regex.Escape(open) + "(.*?)" + Regex.Escape(close), m =>
+            {
+                string value;
+                return values.TryGetValue(m.Groups[1].Value, out value) ? value : (removeUnknown ? string.Empty : m.Value);
+            });
+        }
+
+        public static string getMD5Hash(string value)
+        {
+            using (MD5 md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(value ?? string.Empty)).Select(b => b.ToString("x2")));
+        }
+
         /// <summary>A hash code of the string that is the same in every process (FNV-1a).</summary>
         public static int GetHashCodeInvariant(string value)
         {
@@ -34,6 +104,30 @@ namespace Quaretix.InShop.Misc.General
                 return hash;
             }
         }
+    }
+}
+
+namespace Quaretix.InShop.Misc.General
+{
+    public static class SafeHtml
+    {
+        static readonly Regex Tag = new Regex(@"<\s*/?\s*([a-zA-Z][a-zA-Z0-9]*)[^>]*>");
+
+        public static bool IsHtml(string text) { return text != null && Tag.IsMatch(text); }
+
+        static bool HasTags(string text, params string[] names)
+        {
+            return text != null && Tag.Matches(text).Cast<Match>().Any(m => names.Contains(m.Groups[1].Value.ToLowerInvariant()));
+        }
+
+        public static bool HasScriptStyleTags(string text) { return HasTags(text, "script", "style") || (text != null && Regex.IsMatch(text, @"\sstyle\s*=", RegexOptions.IgnoreCase)); }
+
+        public static bool HasLinkScriptStyleIFrameTags(string text) { return HasTags(text, "link", "script", "style", "iframe", "img", "video", "audio", "source") || HasScriptStyleTags(text); }
+
+        public static string HTMLToPlainText(string html) { return HttpUtility.HtmlDecode(Tag.Replace(html ?? string.Empty, string.Empty)); }
+
+        /// <summary>Plain text made safe for HTML: encoded, line breaks kept.</summary>
+        public static string SimpleFilter(string text) { return HttpUtility.HtmlEncode(text ?? string.Empty).Replace("\r\n", "<br/>").Replace("\n", "<br/>"); }
     }
 }
 

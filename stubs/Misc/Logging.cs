@@ -11,6 +11,7 @@ namespace Quaretix.InShop.Misc.Logging
     public interface ILogger
     {
         void Write(string message);
+        void LogException(Exception e);
     }
 
     public class SQLActionLogRequest
@@ -31,6 +32,8 @@ namespace Quaretix.InShop.Misc.Logging
             lock (Messages) Messages.Add(message);
             System.Diagnostics.Trace.WriteLine(message);
         }
+
+        public void LogException(Exception e) { Write(e.ToString()); }
 
         public Guid StartAction(SQLActionLogRequest request)
         {

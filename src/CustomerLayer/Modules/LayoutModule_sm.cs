@@ -8,15 +8,10 @@ using System.Web;
 using Quaretix.InShop.MicroCore;
 using Quaretix.InShop.BasicInterfaces;
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.InShop.BusinessLayer.ExternalResource;
-using Quaretix.InShop.Customer.InShop;
+using static Quaretix.InShop.BusinessLayer.ExternalResource;
 using Quaretix.InShop.Modules;
 
-using Quaretix.InShop.HtmlParser;
-using Quaretix.InShop.CSSParser;
-using Quaretix.InShop.UrlPath;
 using Quaretix.InShop.Misc.Logging;
-using Quaretix.InShop.Misc.Integrity;
 
 namespace Quaretix.InShop.LayoutModule
 {
@@ -27,7 +22,6 @@ namespace Quaretix.InShop.LayoutModule
         public enum EnumImageInheritance { NONE, LANGUAGE, SCHEMA, LANGUAGESCHEMA }
 
 
-        internal enum CSPSourceListOption { ALLOW_ALL, ALLOW_AUTO, DISALLOW_AUTO, DISALLOW_ALL }
 
 
         public async Task<InShopModuleActionProcessorResult> ProcessActionAsync(
@@ -64,7 +58,7 @@ namespace Quaretix.InShop.LayoutModule
                 var activeOptions = CreateAutoCSPHeaderOptions(activeLevel);
                 var testOptions = CreateAutoCSPHeaderOptions(activeLevelDestination);
 
-                activeOptions.ReportToEnabled = parameters.GetBool("ReportToEnabled", activeOptions.ReportToEnabled);
+                activeOptions.ReportTo = parameters.GetBool("ReportToEnabled", activeOptions.ReportTo);
 
                 string activeCspHeader = string.Empty;
                 List<string> activeScriptHashes = new List<string>();

@@ -9,21 +9,13 @@ using System.Web;
 
 using Quaretix.InShop.Misc.Logging;
 using Quaretix.InShop.Misc.General;
-using Quaretix.InShop.Misc.CentralLogging;
 using Quaretix.InShop.Utils;
 
 using Quaretix.InShop.BasicInterfaces;
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.InShop.BusinessLayer.ValueObjectTypeEnums;
 
-using Quaretix.DBEngine.MetaData;
-using Quaretix.DBEngine.DynSql;
-using Quaretix.DBEngine.DBUtils;
-using Quaretix.DBEngine.SQLGeneration;
-using Quaretix.DBEngine.PersistentObjects.PersistentClassInterfaces;
 using static Quaretix.InShop.BusinessLayer.ExternalResource;
 
-using CSSParser;
 
 namespace Quaretix.InShop.LayoutModule
 {
@@ -32,9 +24,6 @@ namespace Quaretix.InShop.LayoutModule
 		, Quaretix.InShop.Modules.IInShopModuleActionProcessor
         , Quaretix.InShop.Modules.IAsyncActionProcessor
     {
-        internal const string CSPMarker = "<!-- CSPNONCE -->";
-		
-		private Quaretix.InShop.Modules.InShopModuleInfrastructure infrastructure;
 
             #region LayoutModule Exteral Resources Analysis
 
@@ -447,7 +436,7 @@ namespace Quaretix.InShop.LayoutModule
 
             sb.Append("default-src 'self'");            
             sb.Append("; ");
-            if (options.ReportToEnabled)
+            if (options.ReportTo)
             {
                 if (testingVersion)
                     sb.Append("report-to shopcspreportonly; ");

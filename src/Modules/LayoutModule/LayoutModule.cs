@@ -13,7 +13,6 @@ using Quaretix.InShop.Misc.General;
 using Quaretix.InShop.Misc.Logging;
 using Quaretix.InShop.Modules;
 using Quaretix.InShop.Utils;
-using Quaretix.InShop.Utils.HttpContext;
 using static Quaretix.InShop.Modules.HtmlParser.HtmlController;
 
 namespace Quaretix.InShop.LayoutModule

@@ -12,8 +12,6 @@ using Quaretix.InShop.BasicInterfaces;
 using Quaretix.InShop.Misc.Logging;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.BusinessLayer.DynSql;
-using Quaretix.InShop.CoreProcessor;
-using Quaretix.Web;
 
 namespace Quaretix.InShop.LayoutModule
 {
@@ -62,6 +60,10 @@ namespace Quaretix.InShop.LayoutModule
             public AutoCSPListOptions ScriptSrcOptions = new AutoCSPListOptions();
             public AutoCSPListOptions FontSrcOptions = new AutoCSPListOptions();
             public AutoCSPListOptions FrameSrcOptions = new AutoCSPListOptions();
+            public AutoCSPListOptions StyleAttrOptions = new AutoCSPListOptions();
+            public AutoCSPListOptions WorkerSrcOptions = new AutoCSPListOptions();
+            public AutoCSPListOptions ConnectSrcOptions = new AutoCSPListOptions();
+            public AutoCSPListOptions FormActionOptions = new AutoCSPListOptions();
             public AutoCSPFrameAncestorsOptions FrameAncestorsOptions = new AutoCSPFrameAncestorsOptions();
         }
         #endregion
@@ -284,7 +286,7 @@ namespace Quaretix.InShop.LayoutModule
             return source;
         }
         
-        private async Task SaveTextFileAsync(string path, string content, bool backupExisting)
+        private async Task SaveTextFileAsync(string path, string content, bool backupExisting = false, bool addBom = true)
         {
             string targetFile = path;
             string tmpFileName = targetFile + ".tmp";

@@ -5,18 +5,12 @@ using System.Web;
 using System.Web.Configuration;
 using System.Web.UI;
 using System.IO;
-using Quaretix.InShop.Misc.StaticObjects;
-using Quaretix.InShop.Misc.Content;
 using Quaretix.InShop.Misc.Cache;
 using Quaretix.InShop.Misc.Exceptions;
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.InShop.BusinessLayer.BusinessObjs;
-using Quaretix.InShop.BusinessLayer.Collections;
 using Quaretix.InShop.BusinessLayer.DynSql;
 using Quaretix.InShop.Modules;
 using Quaretix.InShop.Misc.General;
-using Quaretix.InShop.Misc.ComponentModel;
-using Core = Quaretix.InShop.BusinessLayer.Core;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 
@@ -915,7 +909,7 @@ namespace Quaretix.InShop.LayoutModule
 
 			try
 			{
-				System.Data.SqlClient.SqlDataReader dr = infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "spLoadTexts", sqlPars);
+				System.Data.Common.DbDataReader dr = infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "spLoadTexts", sqlPars);
 				try
 				{
 					table = new InShopTextsTable();

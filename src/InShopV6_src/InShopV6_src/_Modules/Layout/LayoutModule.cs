@@ -9,12 +9,8 @@ using System.Web.UI.HtmlControls;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.DatabaseLayer;
 using Quaretix.InShop.Modules;
-using Quaretix.InShop.ShopModule;
-using Quaretix.InInterconnect.Errors;
-using Quaretix.InShop.ErrorHandling;
 using Quaretix.InShop.Misc.Logging;
 using Quaretix.InShop.Misc.Cache;
-using Quaretix.Framework.Utils;
 
 namespace Quaretix.InShop.LayoutModule
 {

@@ -95,7 +95,7 @@ namespace Quaretix.InShop.LayoutModule {
 			if (copyID == Int32.MinValue) {
 				BaseData bd = AssignDataToMicroCore();
 
-				LayoutModule layout = new LayoutModule(this._BusinessCore.MicroCore);
+				MicroCore.LayoutModule layout = new MicroCore.LayoutModule(this._BusinessCore.MicroCore);
 				SimpleProcedure simpleProcedure = GetProcedure("TagName");
 				RESULT_STATE result = layout.ReadTagByName(TagName, ref bd, simpleProcedure.SqlName);
 				if (result == RESULT_STATE.SUCCESS) {

@@ -15,35 +15,10 @@ using System.Xml.Serialization;
 
 using Quaretix.InShop.Misc.General;
 using Quaretix.InShop.Misc.Cache;
-using Quaretix.InShop.Misc.Debuging;
 using Quaretix.InShop.BusinessLayer;
-using Quaretix.InShop.BusinessLayer.Contacts;
-using Quaretix.InShop.BusinessLayer.BusinessDocuments;
-using Quaretix.InShop.BusinessLayer.CatalogObjects;
-using Quaretix.InShop.BusinessLayer.Shops;
-using Quaretix.InShop.BusinessLayer.Financies;
-using Quaretix.InShop.BusinessLayer.Stockroom;
-using Quaretix.InShop.BusinessLayer.IS;
-using Quaretix.InShop.BusinessLayer.OnlinePayments;
-using Quaretix.InShop.BusinessLayer.Orders;
-using Quaretix.InShop.BusinessLayer.Merging.MergingHelpers;
-using Quaretix.InShop.BusinessLayerExtension.Shops;
 using Quaretix.InShop.Modules;
-using Quaretix.InShop.ControlsLayer.WebControls.DataGridControl;
-using Quaretix.InShop.ControlsLayer.WebControls.TreeControls;
-using Quaretix.InShop.ControlsLayer.InShopControls;
-using BusinessDocuments = Quaretix.InShop.BusinessLayer.BusinessDocuments;
-using SChems = Quaretix.InShop.BusinessLayer.Selections.Helpers;
-using static Quaretix.Foundation.Constants.ConstValues;
-using static Quaretix.Foundation.Base.StringManipulator;
-using Quaretix.InShop.BusinessLayer.Selections.Helpers;
-using static Quaretix.InShop.BusinessLayer.Selections.Helpers.SchemeConfigurationHelper;
-using Quaretix.InShop.ControlsLayer.WebControls.RazorDataGridControl;
-using Quaretix.Foundation.Response;
-using Quaretix.InShop.BusinessLayer.BusinessDocuments.Ordering;
 using static Quaretix.InShop.Misc.General.StaticFunctions;
 using static Quaretix.InShop.Misc.General.StringUtils;
-using Quaretix.InShop.BusinessLayer.Currency;
 
 namespace Quaretix.InShop.LayoutModule
 {
@@ -784,58 +759,6 @@ namespace Quaretix.InShop.LayoutModule
                 return s.ToString();
             }
             return defValue;
-        }
-
-        internal class AutoCSPListOptions
-        {
-            public CSPSourceListOption ExternalSourcesAllowance = CSPSourceListOption.ALLOW_ALL;
-
-            public bool AllowDisabled = false;
-
-            public List<ExternalResource.EnumUsageType> ExternalDisallowedUsages = new List<ExternalResource.EnumUsageType>();
-        }
-
-        internal class AutoCSPScriptListOptions : AutoCSPListOptions
-        {
-            public bool StrictDynamicEnabled = true;
-        }
-
-        internal class AutoCSPHeaderOptions
-        {
-            public int IncludeUnusedDays { get; set; } = 7;
-
-            public int MaxCountForDomain = 3;
-
-            /// <summary>
-            /// maps to the base-uri source
-            /// </summary>
-            public bool IncludeBaseUri { get; internal set; } = true;
-
-            public AutoCSPListOptions ImgSrcOptions = new AutoCSPListOptions();
-
-            public AutoCSPScriptListOptions ScriptSrcOptions = new AutoCSPScriptListOptions();
-            
-            public AutoCSPListOptions StyleSrcOptions = new AutoCSPListOptions();
-            
-            public AutoCSPListOptions StyleAttrOptions = new AutoCSPListOptions();
-            
-            public AutoCSPListOptions FontSrcOptions = new AutoCSPListOptions();
-            
-            public AutoCSPListOptions MediaSrcOptions = new AutoCSPListOptions();
-
-            public AutoCSPListOptions FrameSrcOptions = new AutoCSPListOptions();
-
-            public AutoCSPListOptions WorkerSrcOptions = new AutoCSPListOptions();
-
-            public AutoCSPListOptions ConnectSrcOptions = new AutoCSPListOptions();
-
-            public AutoCSPListOptions FormActionOptions = new AutoCSPListOptions();
-            
-            public bool ReportToEnabled = false;
-
-            public ExternalResource.EnumUrlType UrlLevel = ExternalResource.EnumUrlType.Hostname;
-
-            public int RemoveOlderDays = 30;
         }
 
     }

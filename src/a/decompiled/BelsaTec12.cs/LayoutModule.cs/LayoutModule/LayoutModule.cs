@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.Modules;
 using Quaretix.InShop.Misc.Exceptions;
-using Quaretix.InShop.Misc.Trace;
 using Quaretix.InShop.Misc.General;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -77,7 +76,7 @@ namespace Quaretix.InShop.LayoutModule
 
         private String MapPath(string MapPath)
         {
-            return this.GetMapPathString(MapPath);
+            return GetMapPathString(MapPath);
         }
 
         private string AppendTimestampToStaticFiles(string path) {
@@ -542,7 +541,7 @@ namespace Quaretix.InShop.LayoutModule
         public Hashtable LoadConfigLangValues(Int32 IDProfile, Int32 IDLanguage)
         {
             Hashtable HT = new Hashtable();
-            SqlDataReader reader = null;
+            System.Data.Common.DbDataReader reader = null;
             try
             {
                 SqlParameter[] param = new SqlParameter[2];
@@ -551,7 +550,7 @@ namespace Quaretix.InShop.LayoutModule
                 param[1] = new SqlParameter("@intIDLanguage", System.Data.DbType.Int32);
                 param[1].Value = IDLanguage;
                 
-                using (reader = (SqlDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigLangValues", param))
+                using (reader = (System.Data.Common.DbDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigLangValues", param))
                 {
                     string sName = null;
                         object objVal = null;
@@ -626,7 +625,7 @@ namespace Quaretix.InShop.LayoutModule
         private Hashtable LoadConfigValues(Int32 IDProfile, Int32 IDTemplateSet)
         {
             Hashtable HT = new Hashtable();
-            SqlDataReader reader = null;
+            System.Data.Common.DbDataReader reader = null;
             try
             {
                 SqlParameter[] param = new SqlParameter[2];
@@ -634,7 +633,7 @@ namespace Quaretix.InShop.LayoutModule
                 param[0].Value = IDProfile;
                 param[1] = new SqlParameter("@intIDTemplateSet", System.Data.DbType.Int32);
                 param[1].Value = IDTemplateSet;
-                using (reader = (SqlDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigValues", param))
+                using (reader = (System.Data.Common.DbDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigValues", param))
                 {
                         string sName = null;
                         object objVal = null;
@@ -740,7 +739,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             List<string> names = new List<string>();
 
-            SqlDataReader reader = null;
+            System.Data.Common.DbDataReader reader = null;
             try
             {
                 SqlParameter[] param = new SqlParameter[2];
@@ -748,7 +747,7 @@ namespace Quaretix.InShop.LayoutModule
                 param[0].Value = IDProfile;
                 param[1] = new SqlParameter("@intIDTemplateSet", System.Data.DbType.Int32);
                 param[1].Value = IDTemplateSet;
-                using (reader = (SqlDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigValues", param))
+                using (reader = (System.Data.Common.DbDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigValues", param))
                 {
 
                         while (reader.Read())
@@ -937,7 +936,7 @@ namespace Quaretix.InShop.LayoutModule
         private object GetConfigValue(string config, string property, object defValue, bool useDefValue)
         {
 
-            Quaretix.InShop.Modules.Tag cfgTag = null;
+            Tag cfgTag = null;
 
             if (LayoutModule.IsConfigByDomainEnabled)
             {

@@ -296,6 +296,11 @@ namespace Quaretix.InShop.LayoutModule
         {
         }
 
+        public new ImageIdentifier this[int index]
+        {
+            get { return (ImageIdentifier)GetObject(index); }
+        }
+
         public ImageIdentifierCollection(BusinessCore inpBussinessCore, string inpName, Schema Owner)
             : base(inpBussinessCore, inpName, Owner)
         {
