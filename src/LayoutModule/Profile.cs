@@ -863,6 +863,7 @@ namespace Quaretix.InShop.LayoutModule
                 TagGroups tg = new TagGroups(_BusinessCore, "E3B725FC-3476-4C6D-B6AB-17559C01321C", 1, true);
                 Tag tag = tg.Tags.FindTag("MailBasic");
                 tag.SetTagValue("RecipientAddress", value);
+                tag.Save();
             }
         }
 
@@ -882,6 +883,7 @@ namespace Quaretix.InShop.LayoutModule
                 TagGroups tg = new TagGroups(_BusinessCore, "E3B725FC-3476-4C6D-B6AB-17559C01321C", 1, true);
                 Tag tag = tg.Tags.FindTag("MailBasic");
                 tag.SetTagValue("SenderAddress", value);
+                tag.Save();
             }
         }
 

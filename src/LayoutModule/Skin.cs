@@ -265,7 +265,7 @@ namespace Quaretix.InShop.LayoutModule
 
         public bool IsInProfile(Profile profile) 
         {
-            return AllSkinUsageConditions.Count > 0 ? true : false;
+            return SkinUsageConditions.GetItems().Exists(c => ((SkinUsageCondition)c).IDProfile == profile.IDProfile);
         }
 
         public void LockSchema()

@@ -1,0 +1,180 @@
+using System;
+using System.Linq;
+using System.Xml;
+using Quaretix.InShop.BusinessLayer;
+using Quaretix.InShop.BusinessLayer.DynSql;
+using Quaretix.InShop.Misc.Exceptions;
+using Xunit;
+
+namespace Quaretix.InShop.LayoutModule.Tests
+{
+    public class BusinessObjectTests
+    {
+        /// <summary>A shop: languages cs/en/de with their currencies, profile 1 (cs default, en) and 2, skins 1 and 2.</summary>
+        static Store Shop()
+        {
+            return new Store()
+                .Row("Language", "IDLanguage", 1, "Code", "cs", "ExternalID", "lang-cs")
+                .Row("Language", "IDLanguage", 2, "Code", "en", "ExternalID", "lang-en")
+                .Row("Language", "IDLanguage", 3, "Code", "de", "ExternalID", "lang-de")
+                .Row("Currency", "IDCurrency", 1, "Code", "CZK").Row("Currency", "IDCurrency", 2, "Code", "EUR")
+                .Row("CurrenciesForLanguage", "IDCurrenciesForLanguage", 1, "IDLanguage", 1, "IDCurrency", 1)
+                .Row("CurrenciesForLanguage", "IDCurrenciesForLanguage", 2, "IDLanguage", 2, "IDCurrency", 2)
+                .Row("Profile", "IDProfile", 1, "TextID", "shop", "ExternalID", "prof-1", "IsDefault", true)
+                .Row("Profile", "IDProfile", 2, "TextID", "b2b", "ExternalID", "prof-2", "IsDefault", false)
+                .Row("ProfileLanguage", "RowID", 1, "IDProfile", 1, "IDLanguage", 1, "IsDefault", true, "FlagImage", "cz.png")
+                .Row("ProfileLanguage", "RowID", 2, "IDProfile", 1, "IDLanguage", 2, "IsDefault", false, "FlagImage", "")
+                .Row("RightsHolder", "ID", 1, "Name", "Web")
+                .Row("Skin", "IDSkin", 1, "TextID", "summer").Row("Skin", "IDSkin", 2, "TextID", "winter");
+        }
+
+        static int[] Ids(BasicCollection c, Func<BaseBusinessObject, int> id) { return c.Cast<BaseBusinessObject>().Select(id).ToArray(); }
+
+        #region B1 Profile
+
+        [Fact]
+        public void ProfileLanguagesAndCurrenciesAreKeptInTheStore()
+        {
+            Store s = Shop();
+            Profile p = new Profile(s.Core, 1);
+            Language de = new Language(s.Core, 3);
+            p.AddLanguage(de);
+            p.AddLanguage(de); // already there: not added twice
+            p.RemoveLanguage(new Language(s.Core, 2));
+            p.Save();
+
+            Profile loaded = new Profile(s.Core, 1);
+            Assert.Equal(new[] { 1, 3 }, Ids(loaded.ProfileLanguages, x => ((ProfileLanguage)x).IDLanguage));
+            Assert.True(loaded.IsLanguageEnabled(de));
+            Assert.False(loaded.IsLanguageEnabled(2));
+            Assert.True(loaded.IsCurrencyEnabled(new Currency(s.Core, 1)));
+            Assert.False(loaded.IsCurrencyEnabled(new Currency(s.Core, 2)));
+            Assert.Equal("cs", loaded.DefaultLanguage.Code);
+            Assert.Null(new Profile(s.Core, 2).DefaultLanguage);
+        }
+
+        [Fact]
+        public void RemovingALanguageTheProfileHasNotFails()
+        {
+            Store s = Shop();
+            Assert.Throws<EdbItmNotExists>(() => new Profile(s.Core, 1).RemoveLanguage(new Language(s.Core, 3)));
+        }
+
+        [Fact]
+        public void SkinUsageConditionsAreAddedEditedDeletedAndSelectedByTheActiveSkin()
+        {
+            Store s = Shop();
+            Skin summer = new Skin(s.Core, 1), winter = new Skin(s.Core, 2);
+            Profile p = new Profile(s.Core, 1);
+            s.Core.ActiveProfile = p;
+            s.Core.ActiveSkin = summer;
+            foreach (Skin skin in new[] { summer, summer, winter })
+                p.AddNewSkinUsageCondition(new SkinUsageCondition(s.Core) { Skin = skin, Language = new Language(s.Core, 1) });
+            p.Save();
+
+            Profile loaded = new Profile(s.Core, 1);
+            Assert.Equal(2, loaded.SelectedSkinUsageConditions.Count);
+            SkinUsageCondition edited = new SkinUsageCondition(s.Core, ((SkinUsageCondition)loaded.AllSkinUsageConditions[0]).RowID);
+            edited.IsDefault = true;
+            edited.Language = new Language(s.Core, 2);
+            loaded.EditSkinUsageCondition(edited);
+            loaded.DeleteSkinUsageCondition((SkinUsageCondition)loaded.SelectedSkinUsageConditions[1]);
+            loaded.Save();
+
+            s.Core.ActiveSkin = winter;
+            Profile again = new Profile(s.Core, 1);
+            Assert.Equal(2, again.AllSkinUsageConditions.Count);
+            SkinUsageCondition first = (SkinUsageCondition)again.AllSkinUsageConditions[0];
+            Assert.True(first.IsDefault);
+            Assert.Equal("en", first.Language.Code);
+            Assert.Equal(new[] { 2 }, Ids(again.SelectedSkinUsageConditions, x => ((SkinUsageCondition)x).IDSkin));
+            Assert.True(winter.IsInProfile(again));
+            Assert.False(winter.IsInProfile(new Profile(s.Core, 2)));
+        }
+
+        [Fact]
+        public void DefaultPageOfAProfileAndItsPosition()
+        {
+            Store s = Shop()
+                .Row("URLReference", "IDURLReference", 1, "ReferID", "profile_1", "URLAddress", "contact.htm", "LangInDependent", true, "IsDefault", true, "WindowType", 2)
+                .Row("URLReference", "IDURLReference", 2, "ReferID", "profile_2", "URLAddress", "", "LangInDependent", false, "IsDefault", true, "WindowType", 1)
+                .Row("URLReferenceLangAttrs", "IDURLReferenceLangAttrs", 1, "IDURLReference", 2, "IDLanguage", 1, "URLAddress", "o-nas.htm");
+            s.Core.ActiveLanguage = new Language(s.Core, 1);
+            Profile shop = new Profile(s.Core, 1), b2b = new Profile(s.Core, 2);
+            Assert.Equal("profile_1/contact.htm", shop.DefaultPage.Replace('\\', '/'));
+            Assert.Equal(URLReference.EnumUrlWindowPosition.WINDOW_POPUP, shop.DefaultPagePosition);
+            Assert.Equal("profile_2_lang-cs/o-nas.htm", b2b.DefaultPage.Replace('\\', '/'));
+            Assert.Equal(URLReference.EnumUrlWindowPosition.WINDOW_NEW, b2b.DefaultPagePosition);
+            s.Core.ActiveLanguage = new Language(s.Core, 2); // no address in English: the welcome page
+            Assert.Equal("WELCOME", b2b.DefaultPage);
+            Assert.Equal(URLReference.EnumUrlWindowPosition.Primary, b2b.DefaultPagePosition);
+        }
+
+        [Fact]
+        public void MerchantEmailsAreTheMailBasicTagValuesOfTheProfile()
+        {
+            Store s = Shop()
+                .Row("TagGroups", "IDTagGroups", 1, "ExternalID", "E3B725FC-3476-4C6D-B6AB-17559C01321C")
+                .Row("Tag", "IDTag", 1, "Name", "MailBasic", "IDTagGroups", 1)
+                .Row("TagProperties", "IDTagProperties", 1, "IDTag", 1, "Name", "RecipientAddress", "Type", "System.String", "DefaultValue", "orders@shop.cz")
+                .Row("TagProperties", "IDTagProperties", 2, "IDTag", 1, "Name", "SenderAddress", "Type", "System.String", "DefaultValue", "info@shop.cz");
+            Profile p = new Profile(s.Core, 1);
+            s.Core.ActiveProfile = p;
+            Assert.Equal("orders@shop.cz", p.MerchantRecipientEmail);
+            p.MerchantSenderEmail = "sales@shop.cz";
+            p.MerchantRecipientEmail = "eshop@shop.cz";
+            Assert.Equal("sales@shop.cz", p.MerchantSenderEmail);
+            Assert.Equal("eshop@shop.cz", p.MerchantRecipientEmail);
+            s.Core.ActiveProfile = new Profile(s.Core, 2);
+            Assert.Equal("info@shop.cz", new Profile(s.Core, 2).MerchantSenderEmail);
+        }
+
+        [Fact]
+        public void FlagPicturesAreFoundInTheFileStore()
+        {
+            Store s = Shop();
+            Profile p = new Profile(s.Core, 1);
+            s.Row("DSG_SQLFS_File", "guidID", "9f0c", "intSubLevelID", p.GetFlagCode("lang-cs"), "intLevelID", 9);
+            PictureInfo flag = p.GetPictureInfos(null).Single(); // English has no flag image
+            Assert.Equal(new[] { "cz.png", "9f0c", "Flag_lang-cs" }, new[] { flag.Path, flag.PictureID, flag.Property });
+            Assert.Equal("9f0c", p.GetPictureGuid("Flag_lang-cs"));
+            Assert.Equal("", p.GetPictureGuid("Flag_lang-en"));
+            Assert.Equal("", p.GetPictureGuid("Logo"));
+        }
+
+        [Fact]
+        public void DefaultProfileIsTheOneWithTheDefaultBit()
+        {
+            Store s = Shop();
+            Assert.Equal("shop", new Profile(s.Core, true).Name);
+            Assert.Equal("b2b", new Profile(s.Core, false).Name);
+            s.DB.Database.Tables["Profile"].Rows[0]["IsDefault"] = false;
+            Assert.Equal(1, new Profile(s.Core, true).IDProfile); // the key is cached
+            Assert.Throws<EdbItmNotExists>(() => new Profile(new Store().Core, true));
+        }
+
+        #endregion
+
+        #region B2 Skin
+
+        [Fact]
+        public void LockedSkinKeepsItsSchema()
+        {
+            Store s = Shop().Row("Schema", "IDSchema", 1, "Directory", "blue").Row("Schema", "IDSchema", 2, "Directory", "red");
+            Skin skin = new Skin(s.Core, 1) { Schema = new Schema(s.Core, 1) };
+            skin.Save();
+            skin.LockSchema();
+            Skin loaded = new Skin(s.Core, 1);
+            Assert.True(loaded.SchemaLocked);
+            loaded.Schema = new Schema(s.Core, 1); // the same schema: no change
+            Assert.Throws<EPropertyProtectionViolation>(() => loaded.Schema = new Schema(s.Core, 2));
+            Assert.Throws<EPropertyProtectionViolation>(() => loaded.Schema = null);
+            loaded.UnlockSchema();
+            loaded.Schema = new Schema(s.Core, 2);
+            loaded.Save();
+            Assert.Equal("red", new Skin(s.Core, 1).Schema.Directory);
+        }
+
+        #endregion
+    }
+}
