@@ -176,5 +176,106 @@ namespace Quaretix.InShop.LayoutModule.Tests
         }
 
         #endregion
+
+        #region B3 Schema and SchemaVariant
+
+        /// <summary>Schema "blue" (1) with layouts H_3COL, H_LEVY_HLAVNI and their css files, main variant: color and a definition of h1.</summary>
+        static Schema Blue(Store s)
+        {
+            s.Row("Schema", "IDSchema", 1, "Directory", "blue", "ExternalID", "sch-blue", "LayoutIdentifiers", "H_3COL;H_LEVY_HLAVNI", "PossibleSchemata", "a.css;b.css", "InsertedCss", "0;1");
+            Schema blue = new Schema(s.Core, 1);
+            blue.MainVariant.SetSchemaAttributeValue(SchemaAttributeUsage.CSSVARIABLE, "color", "red", true);
+            blue.MainVariant.SetSchemaAttributeValue(SchemaAttributeUsage.CSSDEFINITION, "font", "h1", "bold", true, false, true);
+            blue.Save();
+            return new Schema(s.Core, 1);
+        }
+
+        static string[] Values(SchemaVariant v) { return v.SchemaAttributes.Cast<SchemaAttribute>().Select(a => a.Name + "=" + a.Value).ToArray(); }
+
+        [Fact]
+        public void SchemaCloneCopiesItsVariantsIntoTheNewSchema()
+        {
+            Store s = new Store();
+            Schema blue = Blue(s);
+            blue.WorkingVariant.SetSchemaAttributeValue(SchemaAttributeUsage.CSSVARIABLE, "color", "navy", false);
+            blue.Save();
+
+            Schema copy = blue.Clone("blue2");
+            Schema loaded = new Schema(s.Core, copy.IDSchema);
+            Assert.Equal("blue2", loaded.Directory);
+            Assert.Equal(1, loaded.OriginalSchema.IDSchema);
+            Assert.Equal(new[] { "color=red", "font=bold" }, Values(loaded.MainVariant));
+            Assert.Equal(new[] { "color=navy", "font=bold" }, Values(loaded.WorkingVariant));
+            Assert.Equal(2, new Schema(s.Core, 1).SchemaVariants.Count);
+            Assert.Equal("blue/b.css", loaded.GetOriginalCssFile(Layout.H_LEVY_HLAVNI));
+            Assert.Equal("", loaded.GetOriginalCssFile(Layout.H_HLAVNI_PRAVY));
+            Assert.Throws<EdbItmNotExists>(() => blue.GetOriginalCssFile(Layout.H_3COL)); // no original and no built-in one
+            Assert.True(loaded.IsInsertedLayoutCss(Layout.H_LEVY_HLAVNI));
+            Assert.False(loaded.IsInsertedLayoutCss(Layout.H_3COL));
+            Assert.False(loaded.IsInsertedLayoutCss(Layout.H_HLAVNI_PRAVY));
+        }
+
+        [Fact]
+        public void WorkingVariantsBecomeTheMainOnes()
+        {
+            Store s = new Store();
+            Schema blue = Blue(s);
+            Assert.False(blue.IsChangedWorkingSchemaVariant());
+            blue.WorkingVariant.SetSchemaAttributeValue(SchemaAttributeUsage.CSSVARIABLE, "color", "navy", false);
+            blue.WorkingSliderVariant.SetSchemaAttributeValue(SchemaAttributeUsage.SLIDER, "speed", "5", true);
+            blue.Save();
+            blue = new Schema(s.Core, 1);
+            Assert.True(blue.IsChangedWorkingSchemaVariant());
+            Assert.True(blue.IsChangedWorkingSlider());
+            blue.UseWorkingVariantAsMain();
+            blue.UseWorkingSliderAsMain();
+
+            Schema loaded = new Schema(s.Core, 1);
+            Assert.Equal(new[] { "color=navy", "font=bold" }, Values(loaded.MainVariant));
+            Assert.Equal(new[] { "speed=5" }, Values(loaded.MainSliderVariant));
+            Assert.False(loaded.IsChangedWorkingSchemaVariant());
+            Assert.False(loaded.IsChangedWorkingSlider());
+        }
+
+        [Fact]
+        public void SchemaVariantCssVariablesDefinitionsCopyAndClear()
+        {
+            Store s = new Store();
+            SchemaVariant main = Blue(s).MainVariant;
+            Assert.Equal(new[] { "color" }, main.CssVariables.Cast<SchemaAttribute>().Select(a => a.Name));
+            Assert.Equal(new[] { "font" }, main.CssDefinitions.Cast<SchemaAttribute>().Select(a => a.Name));
+            Assert.Equal(1, main.GetCssDefinitions("h1").Count);
+            Assert.Equal(0, main.GetCssDefinitions("h2").Count);
+            Assert.Equal(1, main.GetCssVariables().Count);
+            Assert.Equal(5, main.GetIntSchemaAttribute(SchemaAttributeUsage.CSSVARIABLE, "color", 5));
+            Assert.Throws<ArgumentException>(() => main.SetSchemaAttributeValue(SchemaAttributeUsage.CSSVARIABLE, "margin", "1px", false));
+
+            SchemaVariant other = new SchemaVariant(s.Core, main.Schema);
+            other.SetSchemaAttributeValue(SchemaAttributeUsage.CSSVARIABLE, "margin", "1px", true);
+            other.SetSchemaAttributeValue(SchemaAttributeUsage.CSSVARIABLE, "color", "blue", true);
+            main.Schema.SchemaVariants.Add(other);
+            main.Schema.Save();
+            Assert.False(main.EqualsTo(other));
+            main.CopyTo(other);
+            Assert.Equal(new[] { "color=red", "font=bold" }, Values(other));
+            Assert.True(main.EqualsTo(other));
+            other.Clear();
+            Assert.False(main.EqualsTo(other));
+            Assert.False(main.EqualsTo(null));
+        }
+
+        [Fact]
+        public void SchemaPicturesAreTheCssFilesOfItsLayouts()
+        {
+            Store s = new Store();
+            Schema blue = Blue(s);
+            s.Row("DSG_SQLFS_File", "guidID", "77ab", "intSubLevelID", blue.GetPictureSubLevel("H_LEVY_HLAVNI"), "intLevelID", blue.GetPictureLevel("H_LEVY_HLAVNI"));
+            Assert.Equal(new[] { "a.css:", "b.css:77ab" }, blue.GetPictureInfos(null).Select(i => i.Path + ":" + i.PictureID));
+            Assert.Equal("77ab", blue.GetPictureGuid("h_levy_hlavni"));
+            Assert.Equal("", blue.GetPictureGuid("H_HLAVNI_PRAVY"));
+            Assert.Equal(int.MinValue, blue.GetPictureSubLevel("H_HLAVNI_PRAVY"));
+        }
+
+        #endregion
     }
 }

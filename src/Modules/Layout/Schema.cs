@@ -88,7 +88,7 @@ namespace Quaretix.InShop.LayoutModule
                         SchemaVariant newVariant = newSchema.GetSchemaVariant(origVariant.Usage, origVariant.Name);
                         if (newVariant == null)
                         {
-                            newVariant = new SchemaVariant(_BusinessCore, this);
+                            newVariant = new SchemaVariant(_BusinessCore, newSchema);
                             newVariant.Usage = origVariant.Usage;
                             newVariant.Name = origVariant.Name;
                             origVariant.CopyTo(newVariant);
@@ -805,14 +805,14 @@ namespace Quaretix.InShop.LayoutModule
         {
             MainVariant.SchemaAttributes.ClearItems();
             WorkingVariant.CopyTo(MainVariant);
-            WorkingVariant.Schema.Save();
+            Save();
         }
 
         public void UseWorkingSliderAsMain()
         {
             MainSliderVariant.SchemaAttributes.ClearItems();
             WorkingSliderVariant.CopyTo(MainSliderVariant);
-            WorkingSliderVariant.Schema.Save();
+            Save();
         }
 
         public bool IsChangedWorkingSchemaVariant()
