@@ -277,5 +277,46 @@ namespace Quaretix.InShop.LayoutModule.Tests
         }
 
         #endregion
+
+        #region B4 TemplateSet and Template
+
+        [Fact]
+        public void TemplateSetCopyHasCopiesOfTheTemplatesAndTheirUsages()
+        {
+            Store s = new Store()
+                .Row("TemplateSet", "IDTemplateSet", 1, "Name", "Basic", "Directory", "basic", "SelectedVariant", "[1.2];red")
+                .Row("PageIdentifier", "IDPageIdentifier", 1, "Name", "welcome").Row("PageIdentifier", "IDPageIdentifier", 2, "Name", "list")
+                .Row("Template", "IDTemplate", 1, "IDTemplateSet", 1, "Path", "home.htm").Row("Template", "IDTemplate", 2, "IDTemplateSet", 1, "Path", "list.htm")
+                .Row("TemplateUsage", "IDTemplateUsage", 1, "IDTemplate", 1, "IDTemplateSet", 1, "IDTemplateUsageType", 1, "IDPageIdentifier", 1)
+                .Row("TemplateUsage", "IDTemplateUsage", 2, "IDTemplate", 2, "IDTemplateSet", 1, "IDTemplateUsageType", 1, "IDPageIdentifier", 2);
+            TemplateSet copy = new TemplateSet(s.Core, 1).CreateCopy("basic2", "Basic 2");
+
+            TemplateSet loaded = new TemplateSet(s.Core, copy.IDTemplateSet);
+            Assert.Equal(new[] { "Basic 2", "basic2", "red", "1.2" }, new[] { loaded.Name, loaded.Directory, loaded.SelectedVariant, loaded.SelectedVersion });
+            Template[] templates = loaded.Templates.Cast<Template>().ToArray();
+            Assert.Equal(new[] { "home.htm", "list.htm" }, templates.Select(t => t.Path));
+            TemplateUsage[] usages = templates.Select(t => (TemplateUsage)t.TemplateUsages.Cast<TemplateUsage>().Single()).ToArray();
+            Assert.Equal(new[] { "welcome", "list" }, usages.Select(u => u.PageIdentifier.Name));
+            Assert.All(usages, u => Assert.Equal(copy.IDTemplateSet, u.TemplateSet.IDTemplateSet));
+            Assert.Equal(2, new TemplateSet(s.Core, 1).Templates.Count);
+        }
+
+        [Fact]
+        public void SelectedVersionAndVariantAreKeptInOneValue()
+        {
+            Store s = new Store().Row("TemplateSet", "IDTemplateSet", 1, "SelectedVariant", "[1");
+            TemplateSet set = new TemplateSet(s.Core, 1); // no version without "];"
+            Assert.Equal(new[] { "[1", "" }, new[] { set.SelectedVariant, set.SelectedVersion });
+            set.SelectedVariant = "dark";
+            set.SelectedVersion = "3";
+            set.Save();
+            set = new TemplateSet(s.Core, 1);
+            Assert.Equal(new[] { "dark", "3" }, new[] { set.SelectedVariant, set.SelectedVersion });
+            set.SelectedVariant = "";
+            set.Save();
+            Assert.Equal(new[] { "", "3" }, new[] { new TemplateSet(s.Core, 1).SelectedVariant, new TemplateSet(s.Core, 1).SelectedVersion });
+        }
+
+        #endregion
     }
 }

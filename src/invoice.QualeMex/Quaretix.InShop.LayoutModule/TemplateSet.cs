@@ -176,6 +176,7 @@ namespace Quaretix.InShop.LayoutModule
             result.Directory = Directory;
             result.Name = Name;
             result.SelectedVariant = this.SelectedVariant; 
+            result.Save();
 
             // copy templates
             for (int i = 0; i < Templates.Count; i++)
@@ -184,8 +185,6 @@ namespace Quaretix.InShop.LayoutModule
                 Template newT = t.CreateCopy(result);
                 result.Templates.Add(newT); 
             }
-
-            result.Save();
 
             for (int i = 0; i < result.Templates.Count; i++)
             {
