@@ -318,5 +318,61 @@ namespace Quaretix.InShop.LayoutModule.Tests
         }
 
         #endregion
+
+        #region B8 Other
+
+        [Fact]
+        public void PageIdentifiersAndTemplateUsageTypesAreReadByNameOrDefault()
+        {
+            Store s = new Store()
+                .Row("PageIdentifier", "IDPageIdentifier", 1, "Name", "welcome", "Default", true).Row("PageIdentifier", "IDPageIdentifier", 2, "Name", "list", "Default", false)
+                .Row("TemplateUsageType", "IDTemplateUsageType", 1, "Name", "mainbar").Row("TemplateUsageType", "IDTemplateUsageType", 2, "Name", "leftbar");
+            Assert.Equal(2, new PageIdentifier(s.Core, "list").IDPageIdentifier);
+            Assert.Equal("welcome", new PageIdentifier(s.Core, true).Name);
+            Assert.Equal(2, new TemplateUsageType(s.Core, "leftbar").IDTemplateUsageType);
+            Assert.Throws<EdbItmNotExists>(() => new PageIdentifier(s.Core, "basket"));
+            Assert.Throws<EdbItmNotExists>(() => new TemplateUsageType(s.Core, "footer"));
+        }
+
+        [Fact]
+        public void SvgGradientOfADirectionOrAnAngle()
+        {
+            string svg = new SvgGradient { Orientation = "to right", StartingColor = "transparent", EndingColor = "#fff", ColorStops = new[] { "red 30%", "", "blue" } }.GetSVGValue();
+            Assert.Contains("x1=\"0%\" y1=\"0%\" x2=\"100%\" y2=\"0%\"", svg);
+            Assert.Equal(new[] { "rgba(0,0,0,0) 0%", "red 30%", "blue ", "#fff 100%" },
+                System.Text.RegularExpressions.Regex.Matches(svg, "stop-color=\"(.*?)\" offset=\"(.*?)\"").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1] + " " + m.Groups[2]));
+            svg = new SvgGradient { Orientation = "45deg", StartingColor = "red", EndingColor = "blue" }.GetSVGValue();
+            Assert.Contains("x1=\"0%\" y1=\"100%\" x2=\"0%\" y2=\"0%\" gradientTransform=\"rotate(45 0.5 0.5)\"", svg);
+        }
+
+        [Fact]
+        public void FilterSavesItsConditionTreeAndBelongsToItsGroup()
+        {
+            Store s = new Store();
+            FilterGroup group = new FilterGroup(s.Core);
+            group.Save();
+            LaySelectConditionNode root = new LaySelectConditionNode(s.Core) { Operator = (short)EnumBindOperator.OR };
+            Filter filter = new Filter(s.Core) { IsEnabled = true, SelectConditionNode = root, FilterGroup = group };
+            filter.Save(); // the root node is saved first
+            foreach (string constraint in new[] { "Price", "Name" })
+            {
+                LaySelectConditionNode node = new LaySelectConditionNode(s.Core) { SelectConditionNodeParent = root };
+                node.Save();
+                new LaySelectCondition(s.Core) { Constraint = constraint, PossibleValues = "1", SelectConditionNode = node }.Save();
+            }
+            new Filter(s.Core) { FilterGroup = group }.Save(); // no conditions: no tree
+
+            FilterGroup loaded = new FilterGroup(s.Core, group.IDFilterGroup);
+            Filter[] filters = loaded.Filters.Cast<Filter>().ToArray();
+            Assert.Null(filters[1].SelectConditionNode);
+            LaySelectConditionNode tree = filters[0].SelectConditionNode;
+            Assert.Equal((short)EnumBindOperator.OR, tree.Operator);
+            LaySelectConditionNode[] children = tree.SelectConditionNodes.Cast<LaySelectConditionNode>().ToArray();
+            Assert.Equal(new[] { "Price", "Name" }, children.Select(n => ((LaySelectCondition)n.SelectConditions.Cast<object>().Single()).Constraint));
+            Assert.Equal(tree.IDSelectConditionNode, children[1].SelectConditionNodeParent.IDSelectConditionNode);
+            Assert.Equal(0, children[0].SelectConditionNodes.Count);
+        }
+
+        #endregion
     }
 }

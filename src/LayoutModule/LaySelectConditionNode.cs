@@ -108,7 +108,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             get
             {
-                return _SelectConditionNodeParent = (LaySelectConditionNode)GetPropertyValue("SelectConditionNode", _SelectConditionNodeParent, IDSelectConditionNodeParent);
+                return _SelectConditionNodeParent = (LaySelectConditionNode)GetPropertyValue("SelectConditionNodeParent", _SelectConditionNodeParent, IDSelectConditionNodeParent);
             }
             set
             {
@@ -120,6 +120,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             get
             {
+                if (_SelectConditionNodes == null) _SelectConditionNodes = new LaySelectConditionNodeForParentCollection(_BusinessCore, "LaySelectConditionNodeForParentCollection", this);
                 return _SelectConditionNodes;
             }
         }
@@ -128,6 +129,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             get
             {
+                if (_SelectConditions == null) _SelectConditions = new LaySelectConditionForParentCollection(_BusinessCore, "LaySelectConditionForParentCollection", this);
                 return _SelectConditions;
             }
         }

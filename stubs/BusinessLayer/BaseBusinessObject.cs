@@ -232,8 +232,8 @@ namespace Quaretix.InShop.BusinessLayer
         /// <summary>Loads the related object of a property by its key.</summary>
         protected object GetPropertyValue(string propertyName, BaseBusinessObject current, int foreignKey)
         {
+            if (current != null && (current.PrimaryKey == foreignKey || foreignKey == Int32.MinValue)) return current; // assigned before it had a key
             if (foreignKey == Int32.MinValue) return null;
-            if (current != null && current.PrimaryKey == foreignKey) return current;
             try { return Create(Property(propertyName).PropertyType, _BusinessCore, foreignKey); }
             catch (TargetInvocationException e) { throw e.InnerException; }
         }

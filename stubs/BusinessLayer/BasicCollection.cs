@@ -95,10 +95,10 @@ namespace Quaretix.InShop.BusinessLayer
         protected virtual void AddBasicConditions() { }
 
         /// <summary>The column of the item's table that holds the owner's key.</summary>
-        static string OwnerColumn(DataTable table, BaseBusinessObject owner)
+        static string OwnerColumn(DataTable table, BaseBusinessObject owner, bool self)
         {
             string pk = owner.PkColumn;
-            string[] candidates = { pk, "IDParent" + owner.GetType().Name, "IDParent", "Parent" + pk, "IDOwner" };
+            string[] candidates = { self ? null : pk, pk + "Parent", "IDParent" + owner.GetType().Name, "IDParent", "Parent" + pk, "IDOwner" };
             return candidates.FirstOrDefault(c => c != null && table.Columns.Contains(c));
         }
 
@@ -126,7 +126,7 @@ namespace Quaretix.InShop.BusinessLayer
                 if (t == null) return;
                 rows = t.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted);
                 BaseBusinessObject owner = ParentObject as BaseBusinessObject;
-                string column = owner == null ? null : OwnerColumn(t, owner);
+                string column = owner == null ? null : OwnerColumn(t, owner, owner.GetType() == ItemType);
                 if (column != null && !(owner.GetType() == ItemType && column == owner.PkColumn))
                 {
                     int key = owner.PrimaryKey;

@@ -97,7 +97,7 @@ namespace Quaretix.InShop.LayoutModule
 
 		public FilterCollection Filters
 		{
-			get {	return _Filters; }
+			get { if (_Filters == null) _Filters = new FilterInGroupCollection(_BusinessCore, "FilterInGroupCollection", this); return _Filters; }
 		}
 
 		#endregion

@@ -2,7 +2,7 @@ namespace Quaretix.InShop.LayoutModule
 {
     using Quaretix.InShop.BusinessLayer;
 
-    public class FilterInGroupCollection : BasicCollection
+    public class FilterInGroupCollection : FilterCollection
     {
 		/// <summary>
 		/// Konstruktor kompozicni kolekce 
