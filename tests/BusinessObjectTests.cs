@@ -373,6 +373,29 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Assert.Equal(0, children[0].SelectConditionNodes.Count);
         }
 
+        [Fact]
+        public void ImportedTemplateUsagesAndCssVariablesGoThroughTheExchangeHooks()
+        {
+            Store s = new Store().Row("PageIdentifier", "IDPageIdentifier", 1, "Name", "welcome").Row("PageIdentifier", "IDPageIdentifier", 2, "Name", "list");
+            Template template = new Template(s.Core) { Path = "home.htm" };
+            template.Save();
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml("<x><u IDTemplateUsageType='1' strPageIdentifier='list'/><u IDTemplateUsageType='2' strPageIdentifier='basket'/></x>");
+            DataExchange.Import(template.TemplateUsages, xml.DocumentElement); // basket is no page identifier: none
+
+            Assert.Equal(new[] { "list", "" }, new Template(s.Core, template.IDTemplate).TemplateUsages.Cast<TemplateUsage>().Select(u => u.StrPageIdentifier));
+            xml.LoadXml("<x><u IDTemplateUsageType='1'/></x>");
+            Assert.Throws<EExchangeItemMissing>(() => DataExchange.Import(template.TemplateUsages, xml.DocumentElement));
+
+            SchemaVariant main = Blue(s).MainVariant;
+            xml.LoadXml("<x><a Name='margin' Selector='h1' Value='2px'/></x>");
+            DataExchange.Import(main.CssVariables, xml.DocumentElement);
+            DataExchange.Import(main.CssDefinitions, xml.DocumentElement);
+            main = new Schema(s.Core, 1).MainVariant;
+            Assert.Equal("2px", main.GetStrSchemaAttribute(SchemaAttributeUsage.CSSVARIABLE, "margin"));
+            Assert.Equal("2px", main.GetSchemaAttribute(SchemaAttributeUsage.CSSDEFINITION, "margin", "h1").Value);
+        }
+
         #endregion
     }
 }

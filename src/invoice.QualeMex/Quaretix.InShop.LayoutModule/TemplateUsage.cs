@@ -11,7 +11,7 @@ namespace Quaretix.InShop.LayoutModule
         public Int32 IDTemplateUsage;
         public Int32 IDTemplateSet;
         public Int32 IDTemplateUsageType;
-        public Int32 IDPageIdentifier;
+        public Int32 IDPageIdentifier = Int32.MinValue;
         public Int32 IDTemplate;
 
         public override Int32 GetPrimaryKey()
