@@ -51,13 +51,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Assert.False(loaded.IsCurrencyEnabled(new Currency(s.Core, 2)));
             Assert.Equal("cs", loaded.DefaultLanguage.Code);
             Assert.Null(new Profile(s.Core, 2).DefaultLanguage);
-        }
-
-        [Fact]
-        public void RemovingALanguageTheProfileHasNotFails()
-        {
-            Store s = Shop();
-            Assert.Throws<EdbItmNotExists>(() => new Profile(s.Core, 1).RemoveLanguage(new Language(s.Core, 3)));
+            Assert.Throws<EdbItmNotExists>(() => loaded.RemoveLanguage(new Language(s.Core, 2))); // not in the profile
         }
 
         [Fact]
@@ -79,6 +73,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
             edited.Language = new Language(s.Core, 2);
             loaded.EditSkinUsageCondition(edited);
             loaded.DeleteSkinUsageCondition((SkinUsageCondition)loaded.SelectedSkinUsageConditions[1]);
+            loaded.DeleteSkinUsageCondition(new SkinUsageCondition(s.Core)); // not among them: nothing deleted
             loaded.Save();
 
             s.Core.ActiveSkin = winter;
