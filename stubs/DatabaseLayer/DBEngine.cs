@@ -12,13 +12,16 @@ using System.Threading.Tasks;
 
 namespace Quaretix.InShop.DatabaseLayer
 {
-    public class DBEngine
+    public partial class DBEngine
     {
         public DataSet Database { get; private set; }
 
         /// <summary>Answers of the stored procedures and named SQL texts: parameters in, rows out.</summary>
         public static readonly Dictionary<string, Func<DBEngine, Dictionary<string, object>, DataTable>> Procedures =
-            new Dictionary<string, Func<DBEngine, Dictionary<string, object>, DataTable>>(StringComparer.OrdinalIgnoreCase);
+            new Dictionary<string, Func<DBEngine, Dictionary<string, object>, DataTable>>(StringComparer.OrdinalIgnoreCase)
+            {
+                { "spLoadTexts", (db, p) => db.LoadTexts(p) },
+            };
 
         public DBEngine() : this(new DataSet("InShop")) { }
 

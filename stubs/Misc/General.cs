@@ -127,7 +127,10 @@ namespace Quaretix.InShop.Misc.General
         public static string HTMLToPlainText(string html) { return HttpUtility.HtmlDecode(Tag.Replace(html ?? string.Empty, string.Empty)); }
 
         /// <summary>Plain text made safe for HTML: encoded, line breaks kept.</summary>
-        public static string SimpleFilter(string text) { return HttpUtility.HtmlEncode(text ?? string.Empty).Replace("\r\n", "<br/>").Replace("\n", "<br/>"); }
+        public static string SimpleFilter(string text)
+        {
+            return (text ?? string.Empty).Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("\r\n", "<br/>").Replace("\n", "<br/>");
+        }
     }
 }
 

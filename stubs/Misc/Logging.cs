@@ -1,4 +1,4 @@
-// Stand-in for the InShop engine: its logging (Misc.Logging). Messages are kept in memory and written to the trace.
+// Stand-in for the InShop engine: its logging (Misc.Logging). Messages are kept in memory.
 using System;
 using System.Collections.Generic;
 
@@ -30,7 +30,6 @@ namespace Quaretix.InShop.Misc.Logging
         public void Write(string message)
         {
             lock (Messages) Messages.Add(message);
-            System.Diagnostics.Trace.WriteLine(message);
         }
 
         public void LogException(Exception e) { Write(e.ToString()); }

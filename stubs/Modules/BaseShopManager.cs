@@ -28,7 +28,6 @@ namespace Quaretix.InShop.Modules
             Context = context;
             SiteFolder = siteFolder;
             CacheManager = core.Cache;
-            Page = new Page();
             Shop = new Shop();
             ErrorList = new ErrorList();
             PageCache = new Hashtable(StringComparer.OrdinalIgnoreCase);
@@ -47,7 +46,8 @@ namespace Quaretix.InShop.Modules
         public string SiteFolder { get; private set; }
         public BusinessCore BusinessCore { get; private set; }
         public CacheManager CacheManager { get; private set; }
-        public Page Page { get; private set; }
+        Page _Page;
+        public Page Page { get { return _Page ?? (_Page = new Page()); } }
         public Control CurrentControl { get; set; }
         public Shop Shop { get; private set; }
         public ErrorList ErrorList { get; private set; }
@@ -199,7 +199,7 @@ namespace Quaretix.InShop.Modules
         public string GetTextValue(string textID)
         {
             InShopModuleParametersTable p = new InShopModuleParametersTable();
-            p["ID"] = textID;
+            p["TextID"] = textID;
             return Convert.ToString(ProcessTag("GetText", p));
         }
 

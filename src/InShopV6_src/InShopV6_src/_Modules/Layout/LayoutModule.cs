@@ -539,7 +539,7 @@ namespace Quaretix.InShop.LayoutModule
 
         public IInShopCollection GetCollection(string tagName, string Identity, InShopModuleParametersTable parameters)
 		{
-			return null;
+			return GetCollection(tagName, parameters);
 		}
 		#endregion  
     }

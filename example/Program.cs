@@ -1,0 +1,158 @@
+// The start of the LayoutModule: a small console program that plays the InShop engine for one request.
+// It hosts ASP.NET on the site folder (the program is built into its bin folder), reads the data file into the
+// engine's stand-in, makes the HttpContext for a URL, creates LayoutModule and calls Initialize, lets the module
+// pick the profile, language and skin as the engine does, and then runs what the command line names, printing
+// each result: the action first, then the tags.
+//
+//   mono example/site/bin/Example.exe [--data FILE] [--site FOLDER] URL [Name [param=value ...]] ...
+//
+// A Name is an action (DoChangeLanguage, ...), a tag (GetText, ...), or Collection/Tag: the tag is then run
+// for each item of the collection, as the engine renders a collection. "Modules" lists what the module registers.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Web.Hosting;
+using Quaretix.InShop.BusinessLayer;
+using Quaretix.InShop.DatabaseLayer;
+using Quaretix.InShop.Modules;
+using Layout = Quaretix.InShop.LayoutModule;
+
+namespace Quaretix.InShop.Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string data = "example/data.xml", site = "example/site";
+            List<string> rest = new List<string>();
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--data") data = args[++i];
+                else if (args[i] == "--site") site = args[++i];
+                else rest.Add(args[i]);
+            }
+            if (rest.Count == 0)
+            {
+                Console.Error.WriteLine("usage: Example.exe [--data FILE] [--site FOLDER] URL [Name [param=value ...]] ...");
+                return 2;
+            }
+            Request request = Request.Host(Path.GetFullPath(site));
+            request.Start(Path.GetFullPath(data), rest[0]);
+            foreach (string line in request.RunAll(rest.Skip(1).ToArray()))
+                Console.WriteLine(line);
+            return 0;
+        }
+    }
+
+    /// <summary>One request as the engine runs it, in the ASP.NET application of the site folder.</summary>
+    public class Request : MarshalByRefObject
+    {
+        public BaseShopManager Manager { get; private set; }
+        public Layout.LayoutModule Module { get; private set; }
+
+        /// <summary>A request object in a new ASP.NET application domain on the site folder.</summary>
+        public static Request Host(string siteFolder)
+        {
+            return (Request)ApplicationHost.CreateApplicationHost(typeof(Request), "/", siteFolder);
+        }
+
+        /// <summary>The request of a URL, as the ASP.NET host makes it.</summary>
+        class WorkerRequest : SimpleWorkerRequest
+        {
+            readonly string _Host;
+            public WorkerRequest(Uri uri) : base(uri.AbsolutePath.TrimStart('/'), uri.Query.TrimStart('?'), new StringWriter()) { _Host = uri.Host; }
+            public override string GetServerName() { return _Host; }
+            public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? _Host : base.GetKnownRequestHeader(index); }
+        }
+
+        public void Start(string dataFile, string url)
+        {
+            Start(DBEngine.FromXml(dataFile), url);
+        }
+
+        /// <summary>The engine's part of a request: the context, the module, then profile, language, level and skin.</summary>
+        public void Start(DBEngine db, string url)
+        {
+            Uri uri = new Uri(url);
+            HttpContext context = HostingEnvironment.IsHosted
+                ? new HttpContext(new WorkerRequest(uri))
+                : new HttpContext(new HttpRequest(string.Empty, uri.GetLeftPart(UriPartial.Path), uri.Query.TrimStart('?')), new HttpResponse(new StringWriter()));
+            HttpContext.Current = context;
+            BusinessCore core = new BusinessCore(db);
+            BaseShopManager manager = new BaseShopManager(core, context, HostingEnvironment.IsHosted ? HttpRuntime.AppDomainAppPath : Directory.GetCurrentDirectory());
+
+            Layout.LayoutModule module = new Layout.LayoutModule();
+            module.Initialize(new InShopModuleInfrastructure(db, core.LogModule, core.Cache, core, null, manager));
+            manager.Modules.Add(module);
+
+            Layout.Profile profile = module.GetProfile(context.Request);
+            core.ActiveProfile = profile;
+            core.ActiveLanguage = module.GetDefaultLanguageForProfile(profile) ?? core.GetDefaultLanguage();
+            manager.SelectedLevel = module.GetDefaultLevel(profile);
+            Layout.Skin skin = module.GetSkin(profile);
+            core.ActiveSkin = skin;
+            if (skin != null)
+            {
+                manager.ActualSkinID = skin.IDSkin;
+                manager.ActualTemplateSetID = skin.IDTemplateSet;
+                manager.ActualTemplateSetDirectory = skin.TemplateSet.Directory;
+            }
+            Manager = manager;
+            Module = module;
+        }
+
+        /// <summary>Runs names with their name=value parameters, the action first; the lines printed.</summary>
+        public string[] RunAll(string[] args)
+        {
+            var commands = new List<KeyValuePair<string, InShopModuleParametersTable>>();
+            foreach (string a in args)
+            {
+                int eq = a.IndexOf('=');
+                if (eq < 0 || commands.Count == 0) commands.Add(new KeyValuePair<string, InShopModuleParametersTable>(a, new InShopModuleParametersTable()));
+                else commands[commands.Count - 1].Value[a.Substring(0, eq)] = a.Substring(eq + 1);
+            }
+            List<string> lines = new List<string>();
+            foreach (var command in commands.OrderBy(c => IsAction(c.Key) ? 0 : 1))
+                lines.Add(command.Key + ": " + Run(command.Key, command.Value));
+            foreach (Error e in Manager.ErrorList)
+                lines.Add("error: " + e.Formated());
+            return lines.ToArray();
+        }
+
+        public bool IsAction(string name)
+        {
+            return Module.GetSupportedActions().Any(a => a.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Runs an action, a tag, or Collection/Tag for each item of the collection.</summary>
+        public string Run(string name, InShopModuleParametersTable parameters)
+        {
+            if (name.Equals("Modules", StringComparison.OrdinalIgnoreCase))
+                return string.Format("{0} {1}.{2} by {3}, {4}; tags: {5}; actions: {6}; pages: {7}", Module.GetModuleName(), Module.GetMajorVersion(), Module.GetMinorVersion(), Module.GetAuthor(), Module.GetCompany(),
+                    string.Join(", ", Module.GetSupportedTags().Select(t => t.Name)), string.Join(", ", Module.GetSupportedActions().Select(a => a.Name)),
+                    string.Join(", ", Module.GetSupportedPageIdentifiers().Select(p => p.Name)));
+            if (IsAction(name))
+            {
+                InShopModuleActionProcessorResult r = Module.ProcessAction(name, parameters);
+                return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage);
+            }
+            int slash = name.IndexOf('/');
+            if (slash < 0) return Convert.ToString(Module.ProcessTag(name, parameters));
+            string collectionTag = name.Substring(0, slash), childTag = name.Substring(slash + 1);
+            IInShopCollection collection = Module.GetCollection(collectionTag, parameters);
+            if (collection == null) return string.Empty;
+            if (parameters.ContainsKey("PageSize")) collection.PageSize = Convert.ToInt32(parameters["PageSize"]);
+            string identity = collectionTag + "1";
+            Manager.RegisterCollection(identity, collection);
+            List<string> items = new List<string>();
+            for (int i = 0; i < collection.Count; i++)
+            {
+                Manager.SetCollectionItem(identity, i);
+                items.Add(Convert.ToString(Module.ProcessTag(identity, childTag, parameters)));
+            }
+            return string.Join(" | ", items);
+        }
+    }
+}
