@@ -16,12 +16,19 @@ namespace Quaretix.InShop.DatabaseLayer
     {
         public DataSet Database { get; private set; }
 
+        /// <summary>Marks a method (Dictionary of parameters in, rows out) as the answer of a stored procedure or named SQL text.</summary>
+        [AttributeUsage(AttributeTargets.Method)]
+        protected class ProcedureAttribute : Attribute
+        {
+            public ProcedureAttribute(string name) { Name = name; }
+            public string Name { get; private set; }
+        }
+
         /// <summary>Answers of the stored procedures and named SQL texts: parameters in, rows out.</summary>
-        public static readonly Dictionary<string, Func<DBEngine, Dictionary<string, object>, DataTable>> Procedures =
-            new Dictionary<string, Func<DBEngine, Dictionary<string, object>, DataTable>>(StringComparer.OrdinalIgnoreCase)
-            {
-                { "spLoadTexts", (db, p) => db.LoadTexts(p) },
-            };
+        public static readonly Dictionary<string, System.Reflection.MethodInfo> Procedures = typeof(DBEngine)
+            .GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+            .Where(m => m.GetCustomAttributes(typeof(ProcedureAttribute), false).Length > 0)
+            .ToDictionary(m => ((ProcedureAttribute)m.GetCustomAttributes(typeof(ProcedureAttribute), false)[0]).Name, StringComparer.OrdinalIgnoreCase);
 
         public DBEngine() : this(new DataSet("InShop")) { }
 
@@ -106,8 +113,8 @@ namespace Quaretix.InShop.DatabaseLayer
 
         DataTable Run(string command, IEnumerable<DbParameter> pars)
         {
-            Func<DBEngine, Dictionary<string, object>, DataTable> proc;
-            if (Procedures.TryGetValue(command.Trim(), out proc)) return proc(this, Parameters(pars));
+            System.Reflection.MethodInfo proc;
+            if (Procedures.TryGetValue(command.Trim(), out proc)) return (DataTable)proc.Invoke(this, new object[] { Parameters(pars) });
             Match m = Regex.Match(command, @"^\s*SELECT\s+(\w+)\s+FROM\s+(\w+)\s+where\s+(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (!m.Success) throw new NotSupportedException("The stand-in DBEngine does not know the command: " + command);
             // a plain "SELECT column FROM table where a = 1 AND b = 2"

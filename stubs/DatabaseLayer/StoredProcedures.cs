@@ -9,13 +9,14 @@ namespace Quaretix.InShop.DatabaseLayer
 {
     public partial class DBEngine
     {
-        static int Int(Dictionary<string, object> p, string name)
+        protected static int Int(Dictionary<string, object> p, string name)
         {
             object v;
             return p.TryGetValue(name, out v) && v != null && v != DBNull.Value ? Convert.ToInt32(v) : Int32.MinValue;
         }
 
         /// <summary>spLoadTexts: (identifier, text) of each user text of the profile in the language, else in the default language.</summary>
+        [Procedure("spLoadTexts")]
         DataTable LoadTexts(Dictionary<string, object> p)
         {
             int profile = Int(p, "intIDProfile"), language = Int(p, "intIDLanguage"), defLanguage = Int(p, "intIDDefLanguage");
