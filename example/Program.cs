@@ -8,12 +8,18 @@
 //
 // A Name is an action (DoChangeLanguage, ...), a tag (GetText, ...), or Collection/Tag: the tag is then run
 // for each item of the collection, as the engine renders a collection. "Modules" lists what the module registers.
+// As the engine does, the start gives a tag's left-out optional parameters their registered defaults, hands a
+// Block=html parameter as the tag's inner template, records a tag's exception as an error, takes "CallTemplate
+// name=value ..." as the parameters of a called template for the tags after it, and at the end prints the page's
+// head and blocks (Head, DefineBlock, InsertBlock) as rendered.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Hosting;
+using System.Web.SessionState;
+using System.Web.UI.WebControls;
 using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.DatabaseLayer;
 using Quaretix.InShop.Modules;
@@ -80,6 +86,7 @@ namespace Quaretix.InShop.Example
                 ? new HttpContext(new WorkerRequest(uri))
                 : new HttpContext(new HttpRequest(string.Empty, uri.GetLeftPart(UriPartial.Path), uri.Query.TrimStart('?')), new HttpResponse(new StringWriter()));
             HttpContext.Current = context;
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("1", new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             BusinessCore core = new BusinessCore(db);
             BaseShopManager manager = new BaseShopManager(core, context, HostingEnvironment.IsHosted ? HttpRuntime.AppDomainAppPath : Directory.GetCurrentDirectory());
 
@@ -98,6 +105,8 @@ namespace Quaretix.InShop.Example
                 manager.ActualSkinID = skin.IDSkin;
                 manager.ActualTemplateSetID = skin.IDTemplateSet;
                 manager.ActualTemplateSetDirectory = skin.TemplateSet.Directory;
+                manager.ActualTemplateSetVariant = skin.TemplateSet.SelectedVariant;
+                manager.ActualTemplateSetVersion = skin.TemplateSet.SelectedVersion;
             }
             Manager = manager;
             Module = module;
@@ -115,7 +124,13 @@ namespace Quaretix.InShop.Example
             }
             List<string> lines = new List<string>();
             foreach (var command in commands.OrderBy(c => IsAction(c.Key) ? 0 : 1))
-                lines.Add(command.Key + ": " + Run(command.Key, command.Value));
+            {
+                string result = string.Empty;
+                try { result = Run(command.Key, command.Value); }
+                catch (Exception e) { Manager.SetLastTagError(e); }
+                lines.Add(command.Key + ": " + result);
+            }
+            lines.AddRange(PageTags.Render(Manager));
             foreach (Error e in Manager.ErrorList)
                 lines.Add("error: " + e.Formated());
             return lines.ToArray();
@@ -136,8 +151,14 @@ namespace Quaretix.InShop.Example
             if (IsAction(name))
             {
                 InShopModuleActionProcessorResult r = Module.ProcessAction(name, parameters);
+                if (r == null) return "no result";
                 return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage);
             }
+            if (name.Equals("CallTemplate", StringComparison.OrdinalIgnoreCase)) { PageTags.CallTemplate(Manager, parameters); return string.Empty; }
+            if (parameters["Block"] is string) parameters["Block"] = new LiteralTemplate((string)parameters["Block"]);
+            Manager.CurrentControl = new PlaceHolder();
+            foreach (InShopModuleTagInfoParam p in Module.GetSupportedTags().Where(t => t.Name.Equals(name.Substring(name.IndexOf('/') + 1), StringComparison.OrdinalIgnoreCase)).SelectMany(t => t.TagParameters))
+                if (p.IsOptional && !parameters.ContainsKey(p.Name)) parameters[p.Name] = p.DefaultValue;
             int slash = name.IndexOf('/');
             if (slash < 0) return Convert.ToString(Module.ProcessTag(name, parameters));
             string collectionTag = name.Substring(0, slash), childTag = name.Substring(slash + 1);

@@ -22,7 +22,7 @@ namespace Quaretix.InShop.BusinessLayer
             LogModule = new LogObject();
             Configuration = new ConfigurationValues();
             UserSession = new Session();
-            PriceModule = new Prices();
+            PriceModule = new Prices(this);
         }
 
         /// <summary>The shop's configuration values by name.</summary>
@@ -44,7 +44,22 @@ namespace Quaretix.InShop.BusinessLayer
 
         public class Prices
         {
-            public Currency ActiveCurrency { get; set; }
+            readonly BusinessCore _Core;
+            Currency _ActiveCurrency;
+            public Prices(BusinessCore core) { _Core = core; }
+
+            /// <summary>The currency chosen in the request, else the active language's currency, else its first enabled one.</summary>
+            public Currency ActiveCurrency
+            {
+                get
+                {
+                    Language l = _Core.ActiveLanguage;
+                    if (_ActiveCurrency != null || l == null) return _ActiveCurrency;
+                    if (l.IDCurrency > 0) return new Currency(_Core, l.IDCurrency);
+                    return l.EnabledCurrencies.Count > 0 ? l.EnabledCurrencies[0].Currency : null;
+                }
+                set { _ActiveCurrency = value; }
+            }
         }
 
         public ConfigurationValues Configuration { get; private set; }

@@ -117,15 +117,16 @@ namespace Quaretix.InShop.Modules
         {
             ActualCollection = _Collections[identity];
             ActualCollection.CurrentIndex = index;
-            ActualCollectionItemIndex = index;
+            ActualCollectionItemIndex = index + 1;
         }
 
         public IInShopCollection ActualCollection { get; private set; }
+        /// <summary>The item's number in the collection, from 1 (the paging values below count from 1 as well).</summary>
         public int ActualCollectionItemIndex { get; private set; }
         public int ActualCollectionPageSize { get { return ActualCollection == null || ActualCollection.PageSize <= 0 ? ActualCollectionItemsCount : ActualCollection.PageSize; } }
         public int ActualCollectionItemsCount { get { return ActualCollection == null ? 0 : ActualCollection.Count; } }
-        public int ActualCollectionPageIndex { get { return ActualCollectionPageSize == 0 ? 0 : ActualCollectionItemIndex / ActualCollectionPageSize; } }
-        public int ActualCollectionItemIndexOnPage { get { return ActualCollectionPageSize == 0 ? 0 : ActualCollectionItemIndex % ActualCollectionPageSize; } }
+        public int ActualCollectionPageIndex { get { return ActualCollectionPageSize == 0 || ActualCollectionItemIndex == 0 ? 0 : (ActualCollectionItemIndex - 1) / ActualCollectionPageSize + 1; } }
+        public int ActualCollectionItemIndexOnPage { get { return ActualCollectionPageSize == 0 || ActualCollectionItemIndex == 0 ? 0 : (ActualCollectionItemIndex - 1) % ActualCollectionPageSize + 1; } }
         public int ActualCollectionPageCount { get { return ActualCollectionPageSize == 0 ? 0 : (ActualCollectionItemsCount + ActualCollectionPageSize - 1) / ActualCollectionPageSize; } }
         public object ActualCollectionTime { get; private set; }
         public object ActualCollectionUsedQuery { get { return ActualCollection == null ? null : ActualCollection.UsedQuery; } }

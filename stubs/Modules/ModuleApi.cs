@@ -79,14 +79,14 @@ namespace Quaretix.InShop.Modules
 
     public class InShopModuleTagInfoParam
     {
-        public InShopModuleTagInfoParam(string name, string description, object defaultValue, bool required)
+        public InShopModuleTagInfoParam(string name, string description, object defaultValue, bool isOptional)
         {
-            Name = name; Description = description; DefaultValue = defaultValue; Required = required;
+            Name = name; Description = description; DefaultValue = defaultValue; IsOptional = isOptional;
         }
         public string Name { get; private set; }
         public string Description { get; private set; }
         public object DefaultValue { get; private set; }
-        public bool Required { get; private set; }
+        public bool IsOptional { get; private set; }
     }
 
     public class InShopModuleTagInfo
