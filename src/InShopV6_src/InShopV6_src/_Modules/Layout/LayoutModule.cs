@@ -477,6 +477,8 @@ namespace Quaretix.InShop.LayoutModule
 					return infrastructure.BaseShopManager.ActualTemplateSetVersion;
 				case "inlinestyle":
 					return GetInlineStyle(parameters);
+				case "includecss":
+					return IncludeCss(parameters);
 			}
 			return null;
 		}
@@ -514,7 +516,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             object retVal = null;
             
-            InShopModuleParametersTable start_conditions = infrastructure.BaseShopManager.LoadDataFromPageCache("STARTCONDITIONS") as InShopModuleParametersTable;
+            InShopModuleParametersTable start_conditions = infrastructure.BaseShopManager.LoadDataFromPageCache("startconditions") as InShopModuleParametersTable;
 
             if (start_conditions != null)
             {

@@ -120,6 +120,51 @@ namespace Quaretix.InShop.LayoutModule
         }
 
         /// <summary>
+        /// Zacleni CSS (tag INCLUDECSS): odkaz na soubor, nebo (Inline) jeho obsah primo v HTML
+        /// ForSchema - Href je cesta v adresari schematu aktivniho skinu
+        /// </summary>
+        /// <param name="parameters"></param>
+        /// <returns></returns>
+        private string IncludeCss(InShopModuleParametersTable parameters)
+        {
+            string result = string.Empty;
+            try
+            {
+                string href = (string)parameters.GetValue("Href", typeof(string), string.Empty);
+                if (string.IsNullOrEmpty(href))
+                    return result;
+
+                if ((bool)parameters.GetValue("ForSchema", typeof(bool), false))
+                    href = UrlPath.Combine(new[] { "~/layout/schemata", ((Skin)infrastructure.BusinessCore.ActiveSkin).Schema.Directory, href });
+
+                bool external = href.StartsWith("http://") || href.StartsWith("https://") || href.StartsWith("//");
+                if (!external && (bool)parameters.GetValue("Inline", typeof(bool), false) && File.Exists(this.MapPath(href)))
+                {
+                    string cspNonce = infrastructure.BaseShopManager.CSPNonce;
+                    if (infrastructure.BaseShopManager.TagCachingContext != null && infrastructure.BaseShopManager.TagCachingContext.IsCachingPossible)
+                    {
+                        cspNonce = "<shop:GetValue PropertyName=\"CSPNonce\" runat=server />";
+                        infrastructure.BaseShopManager.TagCachingContext.PostProcessingRequired = true;
+                    }
+                    return "<style nonce=\"" + cspNonce + "\">" + StaticFunctions.GetHtml(this.MapPath(href)) + "</style>";
+                }
+
+                if (!external)
+                {
+                    if (AppendTimestampToStaticFilesEnabled)
+                        href = AppendTimestampToStaticFiles(href);
+                    href = UrlPath.MakeVirtualPathAppAbsolute(href);
+                }
+                result = "<link rel=\"stylesheet\" type=\"text/css\" href=\"" + System.Web.HttpUtility.HtmlAttributeEncode(href) + "\" />";
+            }
+            catch (Exception exc)
+            {
+                infrastructure.BaseShopManager.SetLastError(exc);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Vrati variantu schematu ulozenou v session (v server modu)
         /// </summary>
         /// <returns></returns>
