@@ -71,7 +71,7 @@ namespace Quaretix.InShop.LayoutModule
                                         if (dhmIndex >= 0)
                                         {
                                             if (!string.IsNullOrEmpty(meta.Content))
-                                                dhmetas.Add(meta);
+                                                dhmetas[dhmIndex] = meta;
                                         }
                                         else
                                             dhmetas.Add(meta);
