@@ -297,7 +297,8 @@ namespace Quaretix.InShop.BusinessLayer
 
         public void Save(bool CheckVersion)
         {
-            SaveAttrs(CheckVersion);
+            if (_SignedAsDeleted) DeleteFromStore();
+            else SaveAttrs(CheckVersion);
         }
 
         public Task SaveAsync(bool CheckVersion = false)
@@ -333,7 +334,10 @@ namespace Quaretix.InShop.BusinessLayer
 
         internal void DeleteFromStore() { Delete(true); }
 
-        public void SignedAsDeleted(bool deleted) { if (deleted) DeleteFromStore(); }
+        bool _SignedAsDeleted;
+
+        /// <summary>Marks the object to be deleted by its next Save.</summary>
+        public void SignedAsDeleted(bool ForceDelete) { _SignedAsDeleted = true; }
 
         internal void FillFrom(DataRow row) { Fill(row); }
 
