@@ -4,10 +4,11 @@
 // pick the profile, language and skin as the engine does, and then runs what the command line names, printing
 // each result: the action first, then the tags.
 //
-//   mono example/site/bin/Example.exe [--data FILE] [--site FOLDER] URL [Name [param=value ...]] ...
+//   mono example/site/bin/Example.exe [--data FILE] [--site FOLDER] URL [Name [param=value ...]] ... [URL ...]
 //
 // A Name is an action (DoChangeLanguage, ...), a tag (GetText, ...), or Collection/Tag: the tag is then run
 // for each item of the collection, as the engine renders a collection. "Modules" lists what the module registers.
+// A Name with a dot is a public call (see Calls.cs); param:bool=true hands a bool. A later URL starts the next request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,14 +41,21 @@ namespace Quaretix.InShop.Example
             }
             Request request = Request.Host(Path.GetFullPath(site));
             request.Start(Path.GetFullPath(data), rest[0]);
-            foreach (string line in request.RunAll(rest.Skip(1).ToArray()))
-                Console.WriteLine(line);
+            // a later URL is the next request of the same application: the same data and the same cache
+            for (int i = 1, next; i <= rest.Count; i = next + 1)
+            {
+                next = rest.FindIndex(i, a => a.StartsWith("http://") || a.StartsWith("https://"));
+                if (next < 0) next = rest.Count;
+                foreach (string line in request.RunAll(rest.GetRange(i, next - i).ToArray()))
+                    Console.WriteLine(line);
+                if (next < rest.Count) { Console.WriteLine(rest[next]); request.Next(rest[next]); }
+            }
             return 0;
         }
     }
 
     /// <summary>One request as the engine runs it, in the ASP.NET application of the site folder.</summary>
-    public class Request : MarshalByRefObject
+    public partial class Request : MarshalByRefObject
     {
         public BaseShopManager Manager { get; private set; }
         public Layout.LayoutModule Module { get; private set; }
@@ -103,6 +111,9 @@ namespace Quaretix.InShop.Example
             Module = module;
         }
 
+        /// <summary>The next request of the application, on the same data.</summary>
+        public void Next(string url) { _Objects.Clear(); Start(Manager.BusinessCore.DBEngineMod, url); }
+
         /// <summary>Runs names with their name=value parameters, the action first; the lines printed.</summary>
         public string[] RunAll(string[] args)
         {
@@ -111,6 +122,7 @@ namespace Quaretix.InShop.Example
             {
                 int eq = a.IndexOf('=');
                 if (eq < 0 || commands.Count == 0) commands.Add(new KeyValuePair<string, InShopModuleParametersTable>(a, new InShopModuleParametersTable()));
+                else if (a.Substring(0, eq).EndsWith(":bool")) commands[commands.Count - 1].Value[a.Substring(0, eq - 5)] = bool.Parse(a.Substring(eq + 1)); // a bound value: handed typed
                 else commands[commands.Count - 1].Value[a.Substring(0, eq)] = a.Substring(eq + 1);
             }
             List<string> lines = new List<string>();
@@ -138,6 +150,7 @@ namespace Quaretix.InShop.Example
                 InShopModuleActionProcessorResult r = Module.ProcessAction(name, parameters);
                 return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage);
             }
+            if (IsCall(name)) return Call(name, parameters);
             int slash = name.IndexOf('/');
             if (slash < 0) return Convert.ToString(Module.ProcessTag(name, parameters));
             string collectionTag = name.Substring(0, slash), childTag = name.Substring(slash + 1);
