@@ -148,6 +148,8 @@ namespace Quaretix.InShop.LayoutModule
                     _SchemaVariants.DisableRemovingFromCache();
                 _SchemaVariants.SaveCollection(CheckVersion);
             }
+            if (_ImageUsages != null)
+                _ImageUsages.SaveCollection(CheckVersion);
         }
 
         public override void DisableRemovingFromCache(bool onlyInternals)
