@@ -89,7 +89,7 @@ namespace Quaretix.InShop.LayoutModule
                     if (System.IO.File.Exists(localPath))
                     {
                         DateTime lastModifiedTime = System.IO.File.GetLastWriteTime(localPath);
-                        result = UrlPath.SetUrlParameter(result, "timestamp", lastModifiedTime.ToString("yyyyMMddhhmmss"));
+                        result = UrlPath.SetUrlParameter(result, "timestamp", lastModifiedTime.ToString("yyyyMMddHHmmss"));
                     }
                 }
             }
