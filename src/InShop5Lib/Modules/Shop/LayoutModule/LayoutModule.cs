@@ -710,7 +710,9 @@ namespace Quaretix.InShop.LayoutModule
 					usage.Schema = schema;
 					usage.Image = img;
 					usage.Language = infrastructure.BusinessCore.ActiveLanguage;
+					img.ImageUsages.Add(usage);
 				}
+				identifier.SelectedImage = img;
 			}
 			if(this.infrastructure != null && infrastructure.BusinessCore.ServerMode)
 				identifier.DisableRemovingFromCache(false);
