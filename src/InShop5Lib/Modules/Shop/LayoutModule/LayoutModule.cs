@@ -806,7 +806,7 @@ namespace Quaretix.InShop.LayoutModule
 			if(imageUsage == null)
 			{
 				imageUsage = GetImageUsageCondition(ImageIdentifier, Schema, infrastructure.BusinessCore.GetDefaultLanguage());
-				if(imageUsage != null)
+				if(imageUsage == null)
 				{
 					Skin skin = GetDefaultSkin(infrastructure.BusinessCore.ActiveProfile as Profile);
 					if(skin != null)
