@@ -710,7 +710,9 @@ namespace Quaretix.InShop.LayoutModule
 					usage.Schema = schema;
 					usage.Image = img;
 					usage.Language = infrastructure.BusinessCore.ActiveLanguage;
+					img.ImageUsages.Add(usage);
 				}
+				identifier.SelectedImage = img;
 			}
 			if(this.infrastructure != null && infrastructure.BusinessCore.ServerMode)
 				identifier.DisableRemovingFromCache(false);
@@ -804,7 +806,7 @@ namespace Quaretix.InShop.LayoutModule
 			if(imageUsage == null)
 			{
 				imageUsage = GetImageUsageCondition(ImageIdentifier, Schema, infrastructure.BusinessCore.GetDefaultLanguage());
-				if(imageUsage != null)
+				if(imageUsage == null)
 				{
 					Skin skin = GetDefaultSkin(infrastructure.BusinessCore.ActiveProfile as Profile);
 					if(skin != null)
