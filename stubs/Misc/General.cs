@@ -60,6 +60,7 @@ namespace Quaretix.InShop.Misc.General
         {
             if (type == null) return value;
             if (value is string && ((string)value).Length == 0 && type != typeof(string)) return null;
+            if (type == typeof(string[]) && !(value is string[]) && value != null && value != DBNull.Value) return Convert.ToString(value).Split(';');
             return DBEngine.ToType(value, type);
         }
     }
