@@ -119,8 +119,11 @@ namespace Quaretix.InShop.BusinessLayer
             if (!_BasicConditionsAdded) { _BasicConditionsAdded = true; AddBasicConditions(); }
             if (OnResetConditions != null) OnResetConditions(_DynamicSql);
             IEnumerable<DataRow> rows;
+            bool named = _ParentCollection == null && DBEngine.Procedures.ContainsKey(Name);
             if (_ParentCollection != null)
                 rows = _ParentCollection.Items.Select(i => i.Row).Where(r => r != null);
+            else if (named)
+                rows = NamedQueryRows(); // the engine's SQL of the collection's name, its filters as parameters
             else
             {
                 DataTable t = BaseBusinessObject.TableOf(_BusinessCore.DBEngineMod, ItemType);
@@ -134,12 +137,28 @@ namespace Quaretix.InShop.BusinessLayer
                     rows = rows.Where(r => DBEngine.ValueEquals(r[column], key));
                 }
             }
-            rows = _ViewFilter.Apply(_DynamicSql.Apply(rows));
+            if (!named) rows = _ViewFilter.Apply(_DynamicSql.Apply(rows));
             foreach (DataRow row in rows)
             {
                 BaseBusinessObject item = CreateItem(row);
                 if (_ItemFilters.All(f => f(item))) { item.CollectionIndex = _Items.Count; _Items.Add(item); }
             }
+        }
+
+        /// <summary>The item rows whose keys the named query selects, given the owner's key, the active language
+        /// (ForCurrentLang) and the filter values by constraint name.</summary>
+        IEnumerable<DataRow> NamedQueryRows()
+        {
+            Dictionary<string, object> p = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            BaseBusinessObject owner = ParentObject as BaseBusinessObject;
+            if (owner != null) p[owner.PkColumn] = owner.PrimaryKey;
+            if (_DynamicSql.ForCurrentLang && _BusinessCore.ActiveLanguage != null) p["IDLanguage"] = _BusinessCore.ActiveLanguage.IDLanguage;
+            foreach (WhereFilterValue v in _DynamicSql.FilterRoot.Values) p[v.Constraint.Name] = v.Value is BaseBusinessObject ? ((BaseBusinessObject)v.Value).PrimaryKey : v.Value;
+            DataTable keys = _BusinessCore.DBEngineMod.Select(Name, p);
+            DataTable t = BaseBusinessObject.TableOf(_BusinessCore.DBEngineMod, ItemType);
+            string column = keys.Columns[0].ColumnName;
+            return t == null ? Enumerable.Empty<DataRow>() : keys.Rows.Cast<DataRow>()
+                .Select(k => t.Rows.Cast<DataRow>().FirstOrDefault(r => r.RowState != DataRowState.Deleted && DBEngine.ValueEquals(r[column], k[0]))).Where(r => r != null).ToList();
         }
 
         BaseBusinessObject CreateItem(DataRow row)

@@ -206,6 +206,8 @@ namespace Quaretix.InShop.Modules
         /// <summary>Runs a tag of the first loaded module that supports it.</summary>
         public object ProcessTag(string tagName, InShopModuleParametersTable parameters)
         {
+            if (tagName.Equals("ShopUrl", StringComparison.OrdinalIgnoreCase)) // the engine's own tag: the shop's address
+                return Context.Request.Url.GetLeftPart(UriPartial.Authority) + "/";
             foreach (IInShopModuleTagProcessor m in Modules.OfType<IInShopModuleTagProcessor>())
                 if (m.GetSupportedTags().Any(t => string.Equals(t.Name, tagName, StringComparison.OrdinalIgnoreCase)))
                     return m.ProcessTag(tagName, parameters);
