@@ -96,6 +96,7 @@ namespace Quaretix.InShop.LayoutModule
             if (cacheManager == null)
                 return;
             _cfgTable = null;
+            _configTable = null;
             _cfgLangTable = null;
 
             Type DataObjType = typeof(Hashtable);
@@ -258,7 +259,7 @@ namespace Quaretix.InShop.LayoutModule
             if (_configTable == null)
             {
                 var cacheKey = getConfigTableCacheKey();
-                Hashtable configTable = (Hashtable)infrastructure.BaseShopManager.LoadDataFromCache(typeof(Hashtable), cacheKey.GetHashCode());
+                Hashtable configTable = getCfgTable();
                 _configTable = configTable;
             }
 
