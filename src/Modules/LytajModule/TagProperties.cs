@@ -943,7 +943,7 @@ namespace Quaretix.InShop.LayoutModule
             {
                 if (PossibleValues != null && PossibleTexts != null && PossibleTexts.Count > 0 && PossibleValues.Count == PossibleTexts.Count)
                 {
-                    int ind = PossibleValues.IndexOf(value.ToString());
+                    int ind = PossibleValues.FindIndex(v => Convert.ToString(v) == value.ToString());
                     if (ind != -1)
                         return PossibleTexts[ind];
                 }

@@ -235,7 +235,7 @@ namespace Quaretix.InShop.LayoutModule
 				if (this.PossibleValues != null && this.PossibleTexts != null 
 					&& PossibleTexts.Count > 0 && PossibleValues.Count == PossibleTexts.Count)
 				{
-					int index = PossibleValues.IndexOf(value.ToString());
+					int index = PossibleValues.FindIndex(v => Convert.ToString(v) == value.ToString());
 					if (!(index == -1))
 						return this.PossibleTexts[index];
 				}

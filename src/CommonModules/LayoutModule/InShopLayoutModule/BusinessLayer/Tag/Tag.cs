@@ -480,7 +480,7 @@ namespace Quaretix.InShop.LayoutModule {
                 System.Collections.Generic.List<BaseBusinessObject> bos = tp.TagPropertyLangValues.GetItems().FindAll((item)=> ((TagPropertyLangValue)item).IDProfile == idProfile );
                 
                 foreach (int idlanguage in value.Keys) {
-                    TagPropertyLangValue tplv = tp.GetTagPropertyLangValue(idlanguage, idProfile) as TagPropertyLangValue;
+                    TagPropertyLangValue tplv = tp.TagPropertyLangValues.GetByProfileAndLanguage(idProfile, idlanguage);
                     if (tplv != null)
                     {
                         bos.Remove(tplv);
