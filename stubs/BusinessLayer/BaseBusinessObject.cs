@@ -242,7 +242,21 @@ namespace Quaretix.InShop.BusinessLayer
         {
             if (foreignKey != newKey) _Dirty = true;
             foreignKey = newKey;
+            FieldInfo f = value == null ? null : Attributes.GetType().GetField(value.PkColumn ?? "");
+            if (f != null && newKey == Int32.MinValue) _Unsaved[f] = value; // its key is taken when this object is saved
             return value;
+        }
+
+        /// <summary>Related objects set before they had a key, by the field of their key.</summary>
+        readonly Dictionary<FieldInfo, BaseBusinessObject> _Unsaved = new Dictionary<FieldInfo, BaseBusinessObject>();
+
+        void TakeKeysOfSavedRelated()
+        {
+            foreach (var u in _Unsaved.Where(u => (int)u.Key.GetValue(Attributes) == Int32.MinValue && u.Value.PrimaryKey != Int32.MinValue).ToList())
+            {
+                u.Key.SetValue(Attributes, u.Value.PrimaryKey);
+                _Dirty = true;
+            }
         }
 
         protected object SetProperty(BaseBusinessObject current, BaseBusinessObject value, ref int foreignKey, int newKey, string propertyName)
@@ -309,6 +323,7 @@ namespace Quaretix.InShop.BusinessLayer
         /// <summary>Writes the attributes to the row; a new object gets the next key.</summary>
         protected virtual void SaveAttrs(bool CheckVersion)
         {
+            TakeKeysOfSavedRelated();
             DataTable t = Table(true);
             DataRow row = Row != null && Row.RowState != DataRowState.Deleted && Row.RowState != DataRowState.Detached ? Row : null;
             if (row == null)
@@ -340,6 +355,7 @@ namespace Quaretix.InShop.BusinessLayer
         /// <summary>Gives an item of an owner's collection the owner's key, where its field is still empty.</summary>
         internal void SetForeignKey(BaseBusinessObject owner)
         {
+            TakeKeysOfSavedRelated();
             FieldInfo f = Attributes.GetType().GetField(owner.PkColumn ?? "");
             if (f != null && f != PkField(Attributes) && f.FieldType == typeof(int) && ((int)f.GetValue(Attributes) == Int32.MinValue || (int)f.GetValue(Attributes) == 0))
             {

@@ -227,7 +227,18 @@ namespace Quaretix.InShop.BusinessLayer
             Items.Clear();
         }
 
-        public void Refresh() { _Items = null; }
+        /// <summary>Reads the stored items again; items not yet saved (new or changed) stay in it.</summary>
+        public void Refresh()
+        {
+            List<BaseBusinessObject> pending = _Items == null ? new List<BaseBusinessObject>() : _Items.Where(i => i.Row == null || i.IsChanged).ToList();
+            _Items = null;
+            foreach (BaseBusinessObject item in pending)
+            {
+                int index = Items.FindIndex(i => i.Row != null && i.Row == item.Row);
+                if (index >= 0) Items[index] = item; else Items.Add(item);
+                item.CollectionIndex = Items.IndexOf(item);
+            }
+        }
 
         public Task RefreshAsync() { Refresh(); return Task.FromResult(0); }
 

@@ -80,7 +80,11 @@ namespace Quaretix.InShop.BusinessLayer
 
         public Language GetLanguage(int IDLanguage) { return new Language(this, IDLanguage); }
 
-        public Language GetLanguageByExtID(string externalID) { return new Language(this, externalID); }
+        /// <summary>The language of the external id; null when there is none.</summary>
+        public Language GetLanguageByExtID(string externalID)
+        {
+            return DBEngineMod.Rows("Language").Any(r => r.Table.Columns.Contains("ExternalID") && DBEngine.ValueEquals(r["ExternalID"], externalID)) ? new Language(this, externalID) : null;
+        }
 
         public LanguageCollection GetLanguages() { return new LanguageCollection(this, "LanguageCollection"); }
 
