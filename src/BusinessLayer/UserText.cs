@@ -1030,6 +1030,7 @@ namespace Quaretix.InShop.LayoutModule
                 else
                 {
                     userLangText.Text = String.Empty;
+                    userLangText.UseUserText = false;
                 }
             }
         }
