@@ -491,7 +491,7 @@ namespace Quaretix.InShop.LayoutModule
                 baseShopManager.RemoveFromCache(typeof(InShopTextsTable), key.GetHashCode());
 
                 //hacni: osetri i stavajici cache z page cache
-                infrastructure.BaseShopManager.RemovePageCache(key);
+                infrastructure.BaseShopManager.RemovePageCache(key.ToLower());
             }
         }
 
@@ -521,7 +521,7 @@ namespace Quaretix.InShop.LayoutModule
             {
                 if (infrastructure.BaseShopManager != null)
                 {
-                    if (!infrastructure.BaseShopManager.IsDataInPageCache(textsKey))
+                    if (!infrastructure.BaseShopManager.IsDataInPageCache(textsKey.ToLower()))
                     {
                         //promazou se texty i zmapuji se nove
                         InShopTextsTable newData = new InShopTextsTable();

@@ -889,7 +889,7 @@ namespace Quaretix.InShop.LayoutModule
 					}
 					infrastructure.BaseShopManager.SaveDataToCache(hashKey.GetHashCode(), textsCache);
 				}
-				infrastructure.BaseShopManager.RemovePageCache(hashKey);
+				infrastructure.BaseShopManager.RemovePageCache(hashKey.ToLower());
 			}
 			catch(Exception ex)
 			{
