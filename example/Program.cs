@@ -115,7 +115,12 @@ namespace Quaretix.InShop.Example
             }
             List<string> lines = new List<string>();
             foreach (var command in commands.OrderBy(c => IsAction(c.Key) ? 0 : 1))
-                lines.Add(command.Key + ": " + Run(command.Key, command.Value));
+            {
+                string result;
+                try { result = Run(command.Key, command.Value); }
+                catch (Exception e) { Manager.SetLastTagError(e); result = string.Empty; } // the engine records the error of a failing tag and goes on
+                lines.Add(command.Key + ": " + result);
+            }
             foreach (Error e in Manager.ErrorList)
                 lines.Add("error: " + e.Formated());
             return lines.ToArray();

@@ -55,6 +55,6 @@ namespace Quaretix.InShop.Misc.Exceptions
     public class ExceptionWithFormatConsts : EInShopException
     {
         public ExceptionWithFormatConsts(string message, params object[] formatConsts) : base(message) { FormatConsts = formatConsts; }
-        public object FormatConsts { get; set; }
+        public object[] FormatConsts { get; set; }
     }
 }
