@@ -607,7 +607,7 @@ namespace Quaretix.InShop.LayoutModule
                     result = defText;
                 }
 
-                if (!string.IsNullOrEmpty(result) && result.IndexOf('{') > 0)
+                if (!string.IsNullOrEmpty(result) && result.IndexOf('{') >= 0)
                 {
                     string param1 = parameters.GetValue("param1", string.Empty);
                     string param2 = parameters.GetValue("param2", string.Empty);
