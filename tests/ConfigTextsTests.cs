@@ -67,7 +67,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
             return s;
         }
 
-        static string Cz = "http://shop-cz.example/", En = "http://shop-en.example/";
+        const string Cz = "http://shop-cz.example/", En = "http://shop-en.example/";
 
         static string Table(Hashtable t) { return string.Join(",", t.Keys.Cast<string>().OrderBy(k => k).Select(k => k + "=" + (t[k] is string[] ? string.Join(";", (string[])t[k]) : t[k]))); }
 
@@ -118,7 +118,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
             {
                 LayoutModule m = x.Module;
                 Tag shop = m.GetTag("Shop");
-                string before = m.GetConfigValue(shop, "Columns") + " " + m.GetConfigValue(new List<object> { shop }, "Payments", "card") + " " + m.GetConfigValue("Shop", "Nothing", 5);
+                string before = m.GetConfigValue(shop, "Columns") + " " + string.Join(";", (string[])m.GetConfigValue(new List<object> { shop }, "Payments", "card")) + " " + m.GetConfigValue("Shop", "Nothing", 5);
                 shop.SetTagValue("Columns", 3);
                 shop.Save();
                 string stale = m.GetConfigValue("Shop.Columns").ToString();
@@ -126,7 +126,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 return new[] { before, stale, m.GetConfigValue(shop, "Columns") + " " + m.GetConfigValue("Shop.Columns"), Table(m.GetConfigValues(2, 1)),
                     Table(m.GetConfigLangValues(1, 2)), string.Join(",", m.GetConfigNames(1, 1)) };
             });
-            Assert.Equal(new[] { "2 System.String[] 5", "2", "3 3" }, r.Take(3));
+            Assert.Equal(new[] { "2 card;transfer 5", "2", "3 3" }, r.Take(3)); // 7 is not possible in the template set
             Assert.Equal("shopcolumns=3,shoppayments=card;transfer,shopshowprices=True,shoptitle=InShop,shopwidth=960,webconfig.skinlite_fallback=2020", r[3]);
             Assert.Equal("shoptitle=The shop", r[4]);
             Assert.Equal("shop.title,shop.columns,shop.showprices,shop.payments,shop.width,webconfig.skin.lite_fallback", r[5]);
