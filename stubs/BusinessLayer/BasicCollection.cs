@@ -119,7 +119,7 @@ namespace Quaretix.InShop.BusinessLayer
             if (!_BasicConditionsAdded) { _BasicConditionsAdded = true; AddBasicConditions(); }
             if (OnResetConditions != null) OnResetConditions(_DynamicSql);
             IEnumerable<DataRow> rows;
-            bool named = _ParentCollection == null && DBEngine.Procedures.ContainsKey(Name);
+            bool named = _ParentCollection == null && Name != null && DBEngine.Procedures.ContainsKey(Name);
             if (_ParentCollection != null)
                 rows = _ParentCollection.Items.Select(i => i.Row).Where(r => r != null);
             else if (named)
