@@ -96,6 +96,7 @@ namespace Quaretix.InShop.LayoutModule
             if (cacheManager == null)
                 return;
             _cfgTable = null;
+            _configTable = null;
             _cfgLangTable = null;
 
             Type DataObjType = typeof(Hashtable);
@@ -258,7 +259,7 @@ namespace Quaretix.InShop.LayoutModule
             if (_configTable == null)
             {
                 var cacheKey = getConfigTableCacheKey();
-                Hashtable configTable = (Hashtable)infrastructure.BaseShopManager.LoadDataFromCache(typeof(Hashtable), cacheKey.GetHashCode());
+                Hashtable configTable = getCfgTable();
                 _configTable = configTable;
             }
 
@@ -490,7 +491,7 @@ namespace Quaretix.InShop.LayoutModule
                 baseShopManager.RemoveFromCache(typeof(InShopTextsTable), key.GetHashCode());
 
                 //hacni: osetri i stavajici cache z page cache
-                infrastructure.BaseShopManager.RemovePageCache(key);
+                infrastructure.BaseShopManager.RemovePageCache(key.ToLower());
             }
         }
 
@@ -520,7 +521,7 @@ namespace Quaretix.InShop.LayoutModule
             {
                 if (infrastructure.BaseShopManager != null)
                 {
-                    if (!infrastructure.BaseShopManager.IsDataInPageCache(textsKey))
+                    if (!infrastructure.BaseShopManager.IsDataInPageCache(textsKey.ToLower()))
                     {
                         //promazou se texty i zmapuji se nove
                         InShopTextsTable newData = new InShopTextsTable();
@@ -606,7 +607,7 @@ namespace Quaretix.InShop.LayoutModule
                     result = defText;
                 }
 
-                if (!string.IsNullOrEmpty(result) && result.IndexOf('{') > 0)
+                if (!string.IsNullOrEmpty(result) && result.IndexOf('{') >= 0)
                 {
                     string param1 = parameters.GetValue("param1", string.Empty);
                     string param2 = parameters.GetValue("param2", string.Empty);
