@@ -29,7 +29,14 @@ namespace Quaretix.InShop.BusinessLayer
         public class ConfigurationValues
         {
             public readonly Dictionary<string, object> Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            public object Get(string name, object defaultValue) { object v; return Values.TryGetValue(name, out v) ? v : defaultValue; }
+            /// <summary>A value by name, else the web.config setting of that name (of the default's type), else the default.</summary>
+            public object Get(string name, object defaultValue)
+            {
+                object v;
+                if (Values.TryGetValue(name, out v)) return v;
+                string setting = System.Web.Configuration.WebConfigurationManager.AppSettings[name];
+                return setting == null ? defaultValue : defaultValue == null ? setting : DBEngine.ToType(setting, defaultValue.GetType());
+            }
             public bool GetBoolValue(string name, bool defaultValue) { return (bool)DBEngine.ToType(Get(name, defaultValue), typeof(bool)); }
             public int GetIntValue(string name, int defaultValue) { return (int)DBEngine.ToType(Get(name, defaultValue), typeof(int)); }
         }
@@ -66,7 +73,8 @@ namespace Quaretix.InShop.BusinessLayer
         public bool IsImport { get; set; }
         public bool BuiltImportMode { get; set; }
         public bool XmlFeedMode { get; set; }
-        public bool IsExternalResourcesInstalled { get; set; }
+        /// <summary>The object store has the register of external resources.</summary>
+        public bool IsExternalResourcesInstalled { get { return DBEngineMod.Table("ExternalResource") != null; } }
 
         public enum EnumMasterMode { None, Master, Client, emRemote }
         public bool IsMasterExchangeMode(object mode) { return false; }

@@ -227,13 +227,13 @@ namespace Quaretix.InShop.BusinessLayer
 
         public Task<ExternalResourceUsage> FindItemAsync(ISObjectTypeEnum type, string tagName, string propertyName, string groupID, string url, ExternalResource.EnumResourceType resourceType, object usage, ExternalResource.EnumUrlType urlType)
         {
-            return Task.FromResult(GetItems().Cast<ExternalResourceUsage>().FirstOrDefault(u => u.Is(groupID, tagName + "." + propertyName, url, resourceType, usage)));
+            return Task.FromResult(GetItems().Cast<ExternalResourceUsage>().FirstOrDefault(u => u.Is(groupID, tagName + ":" + propertyName, url, resourceType, usage)));
         }
 
         public Task<ExternalResourceUsageCollection> FindItemsAsync(ISObjectTypeEnum type, string groupID, string tagName, string propertyName)
         {
             ExternalResourceUsageCollection result = new ExternalResourceUsageCollection(_BusinessCore, Name) { ManuallyFilled = true };
-            foreach (ExternalResourceUsage u in GetItems().Cast<ExternalResourceUsage>().Where(u => u.ObjectID == groupID && u.Path == tagName + "." + propertyName))
+            foreach (ExternalResourceUsage u in GetItems().Cast<ExternalResourceUsage>().Where(u => u.ObjectID == groupID && u.Path == tagName + ":" + propertyName))
                 result.Add(u);
             return Task.FromResult(result);
         }

@@ -85,7 +85,7 @@ namespace Quaretix.InShop.Modules
         public bool AbsoluteUrlsRequired { get; set; }
         public bool Precompilling { get; set; }
         public bool DebugLayoutByDomain { get; set; }
-        public bool IsCSPCheckEnabled { get; set; }
+        public bool IsCSPCheckEnabled { get { return (bool)DBEngine.ToType(GetWebConfigValue("Headers.CSP.CheckEnabled", "false"), typeof(bool)); } }
         public string CSPNonce { get; private set; }
         public string CSPHeader { get; set; }
         public string TestCSPHeader { get; set; }
@@ -169,7 +169,7 @@ namespace Quaretix.InShop.Modules
 
         #region configuration and other modules
 
-        public object GetWebConfigValue(string name, string defaultValue) { string v; return WebConfig.TryGetValue(name, out v) ? v : defaultValue; }
+        public object GetWebConfigValue(string name, string defaultValue) { string v; return WebConfig.TryGetValue(name, out v) ? v : System.Web.Configuration.WebConfigurationManager.AppSettings[name] ?? defaultValue; }
 
         /// <summary>A config value of the shop: asked of the module that answers the GetConfigValue tag.</summary>
         public object GetConfigValue(string config, string property, Type type, object defaultValue)
@@ -227,14 +227,15 @@ namespace Quaretix.InShop.Modules
             return phys;
         }
 
-        public string GetProcessedPhysicalPath(string physicalPath) { return physicalPath; }
+        /// <summary>Where the processed copy of a custom page goes: beside it, as name.processed.ext.</summary>
+        public string GetProcessedPhysicalPath(string physicalPath) { return Path.ChangeExtension(physicalPath, ".processed" + Path.GetExtension(physicalPath)); }
 
         public IInshopParser GetParser(InShopModuleInfrastructure infrastructure) { return new ShopParser(this); }
 
         public AnalyzeExternalResourcesOptions AnalyzeExternalResources { get; set; }
-        public AnalyzeExternalResourcesOptions GetAnalyzeExternalResourcesOptions() { return AnalyzeExternalResources ?? new AnalyzeExternalResourcesOptions(); }
+        public AnalyzeExternalResourcesOptions GetAnalyzeExternalResourcesOptions() { return AnalyzeExternalResources ?? CspSettings.Options<AnalyzeExternalResourcesOptions>("Headers.CSP.AnalyzeExternalResources"); }
 
-        public CSPContentCheckOptions GetCSPContentCheckOptions(string name) { return new CSPContentCheckOptions(); }
+        public CSPContentCheckOptions GetCSPContentCheckOptions(string name) { return CspSettings.Options<CSPContentCheckOptions>("Headers.CSP.ContentCheck." + name, "Headers.CSP.ContentCheck"); }
 
         public Task<ExternalResourceUsagesUpdateResult> UpdateExternalResourcesForTemplateAsync(string virtualPath, List<LinkedResource> resources, ExternalResourceCollection collection, object owner)
         {

@@ -39,11 +39,11 @@ namespace Quaretix.InShop.Modules
         public string GetAllErrorsFormated() { return string.Join("<br/>", this.Select(e => e.Formated())); }
     }
 
-    /// <summary>The shop's own settings by name, with ${name} variables.</summary>
+    /// <summary>The shop's own settings by name (else the web.config setting of that name), with ${name} variables.</summary>
     public class Shop
     {
         public readonly Dictionary<string, string> Properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        public string GetStringProperty(string name, string defaultValue) { string v; return Properties.TryGetValue(name, out v) ? v : defaultValue; }
+        public string GetStringProperty(string name, string defaultValue) { string v; return Properties.TryGetValue(name, out v) ? v : System.Web.Configuration.WebConfigurationManager.AppSettings[name] ?? defaultValue; }
         public bool GetBoolProperty(string name, bool defaultValue) { return (bool)DBEngine.ToType(GetStringProperty(name, defaultValue.ToString()), typeof(bool)); }
         public int GetIntProperty(string name, int defaultValue) { return (int)DBEngine.ToType(GetStringProperty(name, defaultValue.ToString()), typeof(int)); }
         public string ReplaceVariables(string text)
