@@ -297,6 +297,12 @@ namespace Quaretix.InShop.LayoutModule
                     res2.Result = true;
                     res2.SystemMessage = "Async action starting";
                     return res2;
+                case "checkcspincustompage":
+                    infrastructure.BaseShopManager.InvokeAsyncAction(actionName, 0, parameters, 1, "LayoutModule.ProcessAction");
+                    InShopModuleActionProcessorResult res3 = new InShopModuleActionProcessorResult();
+                    res3.Result = true;
+                    res3.SystemMessage = "Async action starting";
+                    return res3;
             }
 
             throw new EInShopModuleActionIsNotExists(actionName);
@@ -471,7 +477,7 @@ namespace Quaretix.InShop.LayoutModule
                                 }
                                 
                             }
-                            if (langAttrs.GetDataSaveState() == EnumSaveState.Changed)
+                            if (langAttrs.GetDataSaveState() == EnumSaveState.Updated)
                             {
                                 isChange = true;
                                 await langAttrs.SaveAsync(true);
