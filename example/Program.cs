@@ -116,6 +116,8 @@ namespace Quaretix.InShop.Example
             List<string> lines = new List<string>();
             foreach (var command in commands.OrderBy(c => IsAction(c.Key) ? 0 : 1))
                 lines.Add(command.Key + ": " + Run(command.Key, command.Value));
+            foreach (InShopModuleActionProcessorResult r in Manager.AsyncResults)
+                lines.Add("async: " + Format(r));
             foreach (Error e in Manager.ErrorList)
                 lines.Add("error: " + e.Formated());
             return lines.ToArray();
@@ -124,6 +126,13 @@ namespace Quaretix.InShop.Example
         public bool IsAction(string name)
         {
             return Module.GetSupportedActions().Any(a => a.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        static string Format(InShopModuleActionProcessorResult r)
+        {
+            InShopModuleAsyncActionProcessorResult a = r as InShopModuleAsyncActionProcessorResult;
+            return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage)
+                + (a == null ? string.Empty : string.Format(" error={0} CSPHeader={1}", a.Error, a.ResultData["CSPHeader"]));
         }
 
         /// <summary>Runs an action, a tag, or Collection/Tag for each item of the collection.</summary>
@@ -135,9 +144,14 @@ namespace Quaretix.InShop.Example
                     string.Join(", ", Module.GetSupportedPageIdentifiers().Select(p => p.Name)));
             if (IsAction(name))
             {
-                InShopModuleActionProcessorResult r = Module.ProcessAction(name, parameters);
-                return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage);
+                // the engine hands a page's physical path with its virtual one
+                if (parameters.ContainsKey("VirtualPath") && !parameters.ContainsKey("PhysicalPath"))
+                    parameters["PhysicalPath"] = Manager.GetMapPathString(Convert.ToString(parameters["VirtualPath"]));
+                return Format(Module.ProcessAction(name, parameters));
             }
+            // the engine's call of the module's CSP header builder
+            if (name.Equals("ProcessActionAsync", StringComparison.OrdinalIgnoreCase))
+                return Format(Module.ProcessActionAsync(parameters, Manager.BusinessCore.LogModule).GetAwaiter().GetResult());
             int slash = name.IndexOf('/');
             if (slash < 0) return Convert.ToString(Module.ProcessTag(name, parameters));
             string collectionTag = name.Substring(0, slash), childTag = name.Substring(slash + 1);
