@@ -132,7 +132,7 @@ namespace Quaretix.InShop.Example
         {
             InShopModuleAsyncActionProcessorResult a = r as InShopModuleAsyncActionProcessorResult;
             return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage)
-                + (a == null ? string.Empty : string.Format(" error={0} CSPHeader={1}", a.Error, a.ResultData["CSPHeader"]));
+                + (string.IsNullOrEmpty(r.Error) ? string.Empty : " error=" + r.Error) + (a == null ? string.Empty : " CSPHeader=" + a.ResultData["CSPHeader"]);
         }
 
         /// <summary>Runs an action, a tag, or Collection/Tag for each item of the collection.</summary>

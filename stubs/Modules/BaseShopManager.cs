@@ -270,12 +270,15 @@ namespace Quaretix.InShop.Modules
             InvokeAsyncAction(actionName, delay, parameters, priority, source, BusinessCore.LogModule);
         }
 
-        /// <summary>Runs the async action of the first loaded module that processes async actions, and keeps its result.</summary>
+        /// <summary>Runs the async action of the first loaded module that processes async actions, and keeps its result
+        /// (a failed action as a result with its error, as the engine's queue records it).</summary>
         public void InvokeAsyncAction(string actionName, int delay, InShopModuleParametersTable parameters, int priority, string source, ILogger logger)
         {
             foreach (IAsyncActionProcessor m in Modules.OfType<IAsyncActionProcessor>())
             {
-                InShopModuleActionProcessorResult r = Task.Run(() => m.ProcessActionAsync(actionName, parameters, logger, new AbortableAction())).GetAwaiter().GetResult();
+                InShopModuleActionProcessorResult r;
+                try { r = Task.Run(() => m.ProcessActionAsync(actionName, parameters, logger, new AbortableAction())).GetAwaiter().GetResult(); }
+                catch (Exception e) { r = new InShopModuleActionProcessorResult(false, null) { Error = e.Message }; }
                 AsyncResults.Add(r);
                 return;
             }
