@@ -143,6 +143,8 @@ namespace Quaretix.InShop.Example
                 lines.Add(command.Key + ": " + result);
             }
             lines.AddRange(PageTags.Render(Manager));
+            foreach (InShopModuleActionProcessorResult r in Manager.AsyncResults)
+                lines.Add("async: " + Format(r));
             foreach (Error e in Manager.ErrorList)
                 lines.Add("error: " + e.Formated());
             return lines.ToArray();
@@ -151,6 +153,13 @@ namespace Quaretix.InShop.Example
         public bool IsAction(string name)
         {
             return Module.GetSupportedActions().Any(a => a.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        static string Format(InShopModuleActionProcessorResult r)
+        {
+            InShopModuleAsyncActionProcessorResult a = r as InShopModuleAsyncActionProcessorResult;
+            return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage)
+                + (string.IsNullOrEmpty(r.Error) ? string.Empty : " error=" + r.Error) + (a == null ? string.Empty : " CSPHeader=" + a.ResultData["CSPHeader"]);
         }
 
         /// <summary>Runs an action, a tag, or Collection/Tag for each item of the collection.</summary>
@@ -162,10 +171,14 @@ namespace Quaretix.InShop.Example
                     string.Join(", ", Module.GetSupportedPageIdentifiers().Select(p => p.Name)));
             if (IsAction(name))
             {
-                InShopModuleActionProcessorResult r = Module.ProcessAction(name, parameters);
-                if (r == null) return "no result";
-                return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage);
+                // the engine hands a page's physical path with its virtual one
+                if (parameters.ContainsKey("VirtualPath") && !parameters.ContainsKey("PhysicalPath"))
+                    parameters["PhysicalPath"] = Manager.GetMapPathString(Convert.ToString(parameters["VirtualPath"]));
+                return Format(Module.ProcessAction(name, parameters));
             }
+            // the engine's call of the module's CSP header builder
+            if (name.Equals("ProcessActionAsync", StringComparison.OrdinalIgnoreCase))
+                return Format(Module.ProcessActionAsync(parameters, Manager.BusinessCore.LogModule).GetAwaiter().GetResult());
             if (IsCall(name)) return Call(name, parameters);
             if (name.Equals("CallTemplate", StringComparison.OrdinalIgnoreCase)) { PageTags.CallTemplate(Manager, parameters); return string.Empty; }
             if (parameters["Block"] is string) parameters["Block"] = new LiteralTemplate((string)parameters["Block"]);
