@@ -157,6 +157,7 @@ namespace Quaretix.InShop.Example
 
         static string Format(InShopModuleActionProcessorResult r)
         {
+            if (r == null) return "no result";
             InShopModuleAsyncActionProcessorResult a = r as InShopModuleAsyncActionProcessorResult;
             return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage)
                 + (string.IsNullOrEmpty(r.Error) ? string.Empty : " error=" + r.Error) + (a == null ? string.Empty : " CSPHeader=" + a.ResultData["CSPHeader"]);
