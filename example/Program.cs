@@ -98,6 +98,8 @@ namespace Quaretix.InShop.Example
                 manager.ActualSkinID = skin.IDSkin;
                 manager.ActualTemplateSetID = skin.IDTemplateSet;
                 manager.ActualTemplateSetDirectory = skin.TemplateSet.Directory;
+                manager.ActualTemplateSetVariant = skin.TemplateSet.SelectedVariant;
+                manager.ActualTemplateSetVersion = skin.TemplateSet.SelectedVersion;
             }
             Manager = manager;
             Module = module;
@@ -126,6 +128,20 @@ namespace Quaretix.InShop.Example
             return Module.GetSupportedActions().Any(a => a.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>The result of the request's action, which the engine hands to the layout.</summary>
+        public InShopModuleActionProcessorResult LastActionResult { get; private set; }
+
+        /// <summary>The engine asks the layout of the page: the action's result, or the page PageIdentifier= (welcome).</summary>
+        string RequestLayout(InShopModuleParametersTable parameters)
+        {
+            InShopModuleActionProcessorResult r = LastActionResult ?? new InShopModuleActionProcessorResult(true, parameters.ContainsKey("PageIdentifier") ? (string)parameters["PageIdentifier"] : "welcome");
+            Layout.LayoutInfo info = Module.GetLayoutInfo(r, HttpContext.Current.Request);
+            Layout.Skin skin = (Layout.Skin)Manager.BusinessCore.ActiveSkin;
+            return string.Format("profile={0} language={1} level={2} skin={3} schema={4} original={5} templates: {6}", Manager.ActualProfileID, Manager.BusinessCore.ActiveLanguage.Code,
+                Manager.SelectedLevel.IDLevel, skin == null ? "-" : skin.UniqueID, info.SchemaPath, info.OriginalSchemaPath,
+                string.Join(" ", info.TemplatesPath.Keys.Cast<string>().OrderBy(k => k).Select(k => k + "=" + info.TemplatesPath[k])));
+        }
+
         /// <summary>Runs an action, a tag, or Collection/Tag for each item of the collection.</summary>
         public string Run(string name, InShopModuleParametersTable parameters)
         {
@@ -133,9 +149,11 @@ namespace Quaretix.InShop.Example
                 return string.Format("{0} {1}.{2} by {3}, {4}; tags: {5}; actions: {6}; pages: {7}", Module.GetModuleName(), Module.GetMajorVersion(), Module.GetMinorVersion(), Module.GetAuthor(), Module.GetCompany(),
                     string.Join(", ", Module.GetSupportedTags().Select(t => t.Name)), string.Join(", ", Module.GetSupportedActions().Select(a => a.Name)),
                     string.Join(", ", Module.GetSupportedPageIdentifiers().Select(p => p.Name)));
+            if (name.Equals("Layout", StringComparison.OrdinalIgnoreCase))
+                return RequestLayout(parameters);
             if (IsAction(name))
             {
-                InShopModuleActionProcessorResult r = Module.ProcessAction(name, parameters);
+                InShopModuleActionProcessorResult r = LastActionResult = Module.ProcessAction(name, parameters);
                 return string.Format("result={0} page={1} redirect={2} message={3}", r.Result, r.PageIdentifier, r.RedirectUrl, r.SystemMessage);
             }
             int slash = name.IndexOf('/');

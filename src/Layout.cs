@@ -211,9 +211,9 @@ namespace Quaretix.InShop.LayoutModule
                 if (!skin.Schema.IsInsertedLayoutCss(skin.Schema.SelectedLayout) && skin.Schema.OriginalSchema != null)
                 {
                     string OriginalSchemaPath = UrlPath.Combine(new[] { "~/layout/schemata", skin.Schema.OriginalSchema.Directory, name });
-                    string s1 = GetMapPathString(SchemaPath);
+                    string s1 = GetMapPathString(OriginalSchemaPath);
                     if (File.Exists(s1))
-                        result.OriginalSchemaPath = UrlPath.Combine(new[] { "~/layout/schemata", OriginalSchemaPath });
+                        result.OriginalSchemaPath = OriginalSchemaPath;
                 }
                 string s2 = GetMapPathString(SchemaPath);
                 if (File.Exists(s2))

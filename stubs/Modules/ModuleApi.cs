@@ -210,7 +210,7 @@ namespace Quaretix.InShop.Modules
 
     public class InShopModuleActionProcessorResult
     {
-        public InShopModuleActionProcessorResult() { TemplatesPath = new Hashtable(); }
+        public InShopModuleActionProcessorResult() { TemplatesPath = new Hashtable(); LayoutIncluded = true; }
         public InShopModuleActionProcessorResult(bool result, string pageIdentifier) : this()
         {
             Result = result;

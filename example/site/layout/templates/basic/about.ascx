@@ -1,0 +1,1 @@
+<%@ Control Language="C#" %><div class="about">basic about</div>

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" %><div class="layout">basic layout</div>

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" %><div class="menu">basic menu</div>

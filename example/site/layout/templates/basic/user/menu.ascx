@@ -1,0 +1,1 @@
+<%@ Control Language="C#" %><div class="menu">custom menu</div>
