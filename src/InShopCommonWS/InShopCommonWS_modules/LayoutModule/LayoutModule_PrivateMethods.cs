@@ -257,7 +257,7 @@ namespace Quaretix.InShop.LayoutModule
                     templatefile = templatefile.Replace(".", "_text.");                      
                 }
 
-                newCache.Add(entry.Key, templatefile);
+                newCache[entry.Key] = templatefile;
               }
             }
           }
