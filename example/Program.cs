@@ -61,10 +61,11 @@ namespace Quaretix.InShop.Example
         /// <summary>The request of a URL, as the ASP.NET host makes it.</summary>
         class WorkerRequest : SimpleWorkerRequest
         {
-            readonly string _Host;
-            public WorkerRequest(Uri uri) : base(uri.AbsolutePath.TrimStart('/'), uri.Query.TrimStart('?'), new StringWriter()) { _Host = uri.Host; }
-            public override string GetServerName() { return _Host; }
-            public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? _Host : base.GetKnownRequestHeader(index); }
+            readonly Uri _Uri;
+            public WorkerRequest(Uri uri) : base(uri.AbsolutePath.TrimStart('/'), uri.Query.TrimStart('?'), new StringWriter()) { _Uri = uri; }
+            public override string GetServerName() { return _Uri.Host; }
+            public override int GetLocalPort() { return _Uri.Port; }
+            public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? _Uri.Authority : base.GetKnownRequestHeader(index); }
         }
 
         public void Start(string dataFile, string url)

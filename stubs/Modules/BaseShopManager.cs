@@ -99,7 +99,8 @@ namespace Quaretix.InShop.Modules
 
         public void SetCartData(string name, string value, int validity) { Session["Cart:" + name] = value; }
 
-        public string getCurrentDomain() { return Context.Request.Url.Host; }
+        /// <summary>The request's domain, with its port when not the default one.</summary>
+        public string getCurrentDomain() { return Context.Request.Url.Authority; }
 
         #endregion
 
@@ -219,10 +220,11 @@ namespace Quaretix.InShop.Modules
             return Path.Combine(SiteFolder, relative);
         }
 
+        /// <summary>The file of a template; a custom one is the shop's own (in ~/layout/pages or a template set's user folder).</summary>
         public string GetPhysTemplatePath(string path, out bool isCustomTemplate, out DateTime timeStamp)
         {
             string phys = GetMapPathString(path);
-            isCustomTemplate = path.IndexOf("/custom", StringComparison.OrdinalIgnoreCase) >= 0;
+            isCustomTemplate = path.StartsWith("~/layout/pages/", StringComparison.OrdinalIgnoreCase) || path.IndexOf("/user/", StringComparison.OrdinalIgnoreCase) >= 0;
             timeStamp = File.Exists(phys) ? File.GetLastWriteTime(phys) : DateTime.MinValue;
             return phys;
         }

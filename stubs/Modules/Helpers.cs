@@ -173,7 +173,8 @@ namespace Quaretix.InShop.Modules
             return i <= 0 ? "/" : p.Substring(0, i);
         }
 
-        public static string GetAbsoluteUrl(string baseUrl, string url) { return HasHost(url) ? url : new Uri(new Uri(baseUrl), url).ToString(); }
+        /// <summary>A URL of the domain ("/inshop/a.aspx" on "shop.example" is "http://shop.example/inshop/a.aspx").</summary>
+        public static string GetAbsoluteUrl(string url, string domain) { return HasHost(url) ? url : "http://" + domain + "/" + url.TrimStart('/'); }
 
         public static string MakeVirtualPathAppAbsolute(string path) { return (path ?? string.Empty).StartsWith("~") ? path.Substring(1) : path; }
 

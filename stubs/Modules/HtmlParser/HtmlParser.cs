@@ -43,7 +43,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
         public string name { get { return Node.Name; } }
         public AttributeList attributes { get { return new AttributeList(Node); } }
         public HtmlTag ParentTag { get { return Node.ParentNode == null ? null : new HtmlTag(Node.ParentNode); } }
-        public List<Agility.HtmlNode> ChildNodes { get { return new NodeList(Node); } }
+        public NodeList ChildNodes { get { return new NodeList(Node); } }
         public string innerHtml { get { return Node.InnerHtml; } set { Node.InnerHtml = value; } }
 
         /// <summary>The tag's source; setting it replaces the tag by the parsed source.</summary>
@@ -65,7 +65,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
         public void InsertRawTextBeforeTag(string text, HtmlTag tag) { Node.InsertBefore(Node.OwnerDocument.CreateTextNode(text), tag.Node); }
 
         /// <summary>The child nodes; clearing the list removes them from the tag.</summary>
-        class NodeList : List<Agility.HtmlNode>
+        public class NodeList : List<Agility.HtmlNode>
         {
             readonly Agility.HtmlNode _Owner;
             public NodeList(Agility.HtmlNode owner) : base(owner.ChildNodes) { _Owner = owner; }
