@@ -132,10 +132,11 @@ namespace Quaretix.InShop.Example
         /// <summary>The result of the request's action, which the engine hands to the layout.</summary>
         public InShopModuleActionProcessorResult LastActionResult { get; private set; }
 
-        /// <summary>The engine asks the layout of the page: the action's result, or the page PageIdentifier= (welcome).</summary>
+        /// <summary>The engine renders the page of the action's result, or the page PageIdentifier= (welcome): its layout.</summary>
         string RequestLayout(InShopModuleParametersTable parameters)
         {
             InShopModuleActionProcessorResult r = LastActionResult ?? new InShopModuleActionProcessorResult(true, parameters.ContainsKey("PageIdentifier") ? (string)parameters["PageIdentifier"] : "welcome");
+            Manager.ActualPageIdentifier = r.PageIdentifier;
             Layout.LayoutInfo info = Module.GetLayoutInfo(r, HttpContext.Current.Request);
             Layout.Skin skin = (Layout.Skin)Manager.BusinessCore.ActiveSkin;
             return string.Format("profile={0} language={1} level={2} skin={3} schema={4} original={5} templates: {6}", Manager.ActualProfileID, Manager.BusinessCore.ActiveLanguage.Code,
