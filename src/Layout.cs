@@ -124,8 +124,8 @@ namespace Quaretix.InShop.LayoutModule
 
             if (infrastructure.BaseShopManager.ActualTemplateSetDirectory == string.Empty)
             {
-                infrastructure.BaseShopManager.ActualTemplateSetDirectory = "~/layout/templates" + "/" + skin.TemplateSet.Directory;
-                infrastructure.BaseShopManager.ActualTemplateSetVariant = "~/layout/templates" + "/" + skin.TemplateSet.SelectedVariant;
+                infrastructure.BaseShopManager.ActualTemplateSetDirectory = skin.TemplateSet.Directory;
+                infrastructure.BaseShopManager.ActualTemplateSetVariant = skin.TemplateSet.SelectedVariant;
             }
 
             if (infrastructure.BaseShopManager.ActualTemplateSetID == int.MinValue) infrastructure.BaseShopManager.ActualTemplateSetID = skin.TemplateSet.IDTemplateSet;
