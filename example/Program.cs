@@ -75,10 +75,11 @@ namespace Quaretix.InShop.Example
         /// <summary>The request of a URL, as the ASP.NET host makes it.</summary>
         class WorkerRequest : SimpleWorkerRequest
         {
-            readonly string _Host;
-            public WorkerRequest(Uri uri) : base(uri.AbsolutePath.TrimStart('/'), uri.Query.TrimStart('?'), new StringWriter()) { _Host = uri.Host; }
-            public override string GetServerName() { return _Host; }
-            public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? _Host : base.GetKnownRequestHeader(index); }
+            readonly Uri _Uri;
+            public WorkerRequest(Uri uri) : base(uri.AbsolutePath.TrimStart('/'), uri.Query.TrimStart('?'), new StringWriter()) { _Uri = uri; }
+            public override string GetServerName() { return _Uri.Host; }
+            public override int GetLocalPort() { return _Uri.Port; }
+            public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? _Uri.Authority : base.GetKnownRequestHeader(index); }
         }
 
         public void Start(string dataFile, string url)
@@ -163,6 +164,21 @@ namespace Quaretix.InShop.Example
                 + (string.IsNullOrEmpty(r.Error) ? string.Empty : " error=" + r.Error) + (a == null ? string.Empty : " CSPHeader=" + a.ResultData["CSPHeader"]);
         }
 
+        /// <summary>The result of the request's action, which the engine hands to the layout.</summary>
+        public InShopModuleActionProcessorResult LastActionResult { get; private set; }
+
+        /// <summary>The engine renders the page of the action's result, or the page PageIdentifier= (welcome): its layout.</summary>
+        string RequestLayout(InShopModuleParametersTable parameters)
+        {
+            InShopModuleActionProcessorResult r = LastActionResult ?? new InShopModuleActionProcessorResult(true, parameters.ContainsKey("PageIdentifier") ? (string)parameters["PageIdentifier"] : "welcome");
+            Manager.ActualPageIdentifier = r.PageIdentifier;
+            Layout.LayoutInfo info = Module.GetLayoutInfo(r, HttpContext.Current.Request);
+            Layout.Skin skin = (Layout.Skin)Manager.BusinessCore.ActiveSkin;
+            return string.Format("profile={0} language={1} level={2} skin={3} schema={4} original={5} templates: {6}", Manager.ActualProfileID, Manager.BusinessCore.ActiveLanguage.Code,
+                Manager.SelectedLevel.IDLevel, skin == null ? "-" : skin.UniqueID, info.SchemaPath, info.OriginalSchemaPath,
+                string.Join(" ", info.TemplatesPath.Keys.Cast<string>().OrderBy(k => k).Select(k => k + "=" + info.TemplatesPath[k])));
+        }
+
         /// <summary>Runs an action, a tag, or Collection/Tag for each item of the collection.</summary>
         public string Run(string name, InShopModuleParametersTable parameters)
         {
@@ -170,12 +186,14 @@ namespace Quaretix.InShop.Example
                 return string.Format("{0} {1}.{2} by {3}, {4}; tags: {5}; actions: {6}; pages: {7}", Module.GetModuleName(), Module.GetMajorVersion(), Module.GetMinorVersion(), Module.GetAuthor(), Module.GetCompany(),
                     string.Join(", ", Module.GetSupportedTags().Select(t => t.Name)), string.Join(", ", Module.GetSupportedActions().Select(a => a.Name)),
                     string.Join(", ", Module.GetSupportedPageIdentifiers().Select(p => p.Name)));
+            if (name.Equals("Layout", StringComparison.OrdinalIgnoreCase))
+                return RequestLayout(parameters);
             if (IsAction(name))
             {
                 // the engine hands a page's physical path with its virtual one
                 if (parameters.ContainsKey("VirtualPath") && !parameters.ContainsKey("PhysicalPath"))
                     parameters["PhysicalPath"] = Manager.GetMapPathString(Convert.ToString(parameters["VirtualPath"]));
-                return Format(Module.ProcessAction(name, parameters));
+                return Format(LastActionResult = Module.ProcessAction(name, parameters));
             }
             // the engine's call of the module's CSP header builder
             if (name.Equals("ProcessActionAsync", StringComparison.OrdinalIgnoreCase))
