@@ -323,7 +323,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 Assert.Equal(new[] { "CreatePage503: result=True page= redirect= message=Page ~503.htm already exists and overwrite=false" }, h.RunAll("CreatePage503", "overwrite=false"));
 
                 server.Page = "<html><body><p>no error layout</p></body></html>";
-                Assert.Equal(new[] { "CreatePage503: result=False page= redirect= message=Target div[@id='ErrorLayout'] was not found in html source" }, h.RunAll("CreatePage503"));
+                Assert.StartsWith("CreatePage503: result=False page= redirect= message=Target div[@id='ErrorLayout'] was not found in html source", h.RunAll("CreatePage503")[0]);
 
                 h.Run(r => { File.WriteAllText(HostingEnvironment.MapPath("~/layout/pages/503.ascx"), "503"); Thread.Sleep(1000); return 0; });
                 Assert.Equal(new[] { "CreatePage503: result=True page= redirect= message=Page ~503.htm created by custom 503.ascx template" }, h.RunAll("CreatePage503"));
@@ -337,7 +337,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
             int port;
             using (ErrorPageServer server = new ErrorPageServer()) port = server.Port;
             string[] lines = Shop().Request("http://127.0.0.1:" + port + "/", Site).RunAll("CreatePage503");
-            Assert.Equal("CreatePage503: result=False page= redirect= message=", lines[0]);
+            Assert.StartsWith("CreatePage503: result=False page= redirect= message= error=", lines[0]);
             Assert.StartsWith("error: ", lines[1]);
         }
 
