@@ -14,16 +14,24 @@ namespace Quaretix.InShop.LayoutModule.Tests
         public readonly DBEngine DB = new DBEngine();
         public readonly BusinessCore Core;
 
+        /// <summary>The test sites of earlier runs go.</summary>
+        static Store()
+        {
+            foreach (string old in Directory.GetDirectories(Path.GetTempPath(), "layoutmodule-site*"))
+                try { Directory.Delete(old, true); } catch (IOException) { }
+        }
+
         public Store() { Core = new BusinessCore(DB); }
 
         /// <summary>A request of the start on this data in an ASP.NET application on a new site folder
         /// (with the given files, as path, content pairs, and web.config settings); the assemblies go to its bin folder.</summary>
         public Hosted Request(string url, string[] files = null, params string[] settings)
         {
-            string site = Path.Combine(Path.GetTempPath(), "site" + Guid.NewGuid().ToString("N"));
+            string site = Path.Combine(Path.GetTempPath(), "layoutmodule-site" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(site, "bin"));
             foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
-                if (f.EndsWith(".dll") || f.EndsWith(".exe")) File.Copy(f, Path.Combine(site, "bin", Path.GetFileName(f)));
+                if (System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(f), @"^(Quaretix\..*\.dll|Example\.exe|LayoutModule\.Tests\.dll|HtmlAgilityPack\.dll|ExCSS\.dll|xunit\.(assert|core|abstractions)\.dll)$"))
+                    File.Copy(f, Path.Combine(site, "bin", Path.GetFileName(f)));
             for (int i = 0; files != null && i < files.Length; i += 2)
             {
                 string path = Path.Combine(site, files[i]);
