@@ -52,8 +52,6 @@ namespace Quaretix.InShop.Modules
         public ExternalResource.EnumUsageType Usage { get; set; }
     }
 
-    public class ExternalResourcesInfo { }
-
     public class ExternalResourceUsagesUpdateResult
     {
         public int AddedCount { get; set; }
