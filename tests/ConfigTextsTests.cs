@@ -100,6 +100,14 @@ namespace Quaretix.InShop.LayoutModule.Tests
         }
 
         [Fact]
+        public void ConfigAndGetDynTextReadTheParametersTheyRegister()
+        {
+            Hosted h = Shop().Request(Cz);
+            string[] names = h.Run(r => r.Module.GetSupportedTags().Where(t => t.Name == "Config" || t.Name == "GetDynText").SelectMany(t => t.TagParameters).Select(p => p.Name).ToArray());
+            Assert.Equal(new[] { "Config: 4", "GetDynText: Slovensko" }, h.RunAll("Config", names[0] + "=Shop.Columns", "GetDynText", names[1] + "=Country_{0}", names[2] + "=SK").Take(2));
+        }
+
+        [Fact]
         public void ErrorMessagesShowTheErrorsTheStartRecorded()
         {
             string[] lines = Shop().Request(Cz).RunAll("Config", "config=Shop", "GetText", "TextID=Greeting", "param1=Jan", "ErrorMessages", "Property=usererror",

@@ -193,6 +193,19 @@ namespace Quaretix.InShop.LayoutModule.Tests
         }
 
         [Fact]
+        public void ReplacingOrDeletingTheImageOfAnIdentifierKeepsTheUsageOfAnotherThatSharesIt()
+        {
+            foreach (bool delete in new[] { true, false })
+            {
+                Store s = Active(1, 1).Row("ImageIdentifier", "IDImageIdentifier", 4, "Name", "Badge")
+                    .Row("ImageUsageCondition", "IDImageUsageCondition", 7, "IDSchema", 1, "IDLanguage", 1, "IDImageIdentifier", 4, "IDImage", 4);
+                ImageIdentifier banner = new ImageIdentifier(s.Core, "Banner");
+                if (delete) banner.DeleteImage(); else banner.UpdateImage(new Image(s.Core, 1));
+                Assert.Equal(new[] { 5, 7 }, new Image(s.Core, 4).ImageUsages.Cast<ImageUsageCondition>().Select(u => u.IDImageUsageCondition));
+            }
+        }
+
+        [Fact]
         public void UsageFindersMatchSchemaLanguageAndIdentifier()
         {
             Store s = Active(1, 2);

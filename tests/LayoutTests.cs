@@ -112,13 +112,13 @@ namespace Quaretix.InShop.LayoutModule.Tests
         {
             string[] defaults = Shop().Request("http://shop-en.example/").Run(r => new[]
             {
-                r.Manager.BusinessCore.ActiveLanguage.Code, r.Manager.SelectedLevel.IDLevel.ToString(), r.Module.GetDefaultCurrencyID(0).ToString(),
+                r.Manager.BusinessCore.ActiveLanguage.Code, r.Manager.SelectedLevel.IDLevel.ToString(), r.Module.GetDefaultCurrencyID(1).ToString(),
                 r.Module.GetDefaultLanguageID(3).ToString(), r.Module.GetDefaultLanguageID(r.Module.GetProfile(1)).ToString(),
                 r.Module.GetDefaultLanguageForProfile(r.Module.GetProfile(4)) == null ? "none" : "?",
                 r.Module.GetDefaultLevel(r.Module.GetProfile(1)).IDLevel.ToString(), r.Manager.ErrorList.Count.ToString(),
                 r.Module.GetDefaultLevel(r.Module.GetProfile(4)).IDLevel.ToString(), r.Manager.ErrorList.Single().UserMessage
             });
-            Assert.Equal(new[] { "en", "4", "2", "2", "1", "none", "3", "0", "3", "Default Level is not valid for profile " }, defaults);
+            Assert.Equal(new[] { "en", "4", "1", "2", "1", "none", "3", "0", "3", "Default Level is not valid for profile " }, defaults);
         }
 
         [Fact]
@@ -229,7 +229,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
         [Fact]
         public void TemplateSetVersionsAreTheVersionFoldersNewestFirst()
         {
-            string[] sets = Shop().Request("http://shop-en.example/", Site.Concat(new[] { "layout/pages/Layout.ascx", "<div> <shop:SetTemplateSetVersion value=\"2.1\" runat=server /></div>" }).ToArray()).Run(r =>
+            string[] sets = Shop().Request("http://shop-en.example/", Site.Concat(new[] { "layout/pages/Layout.ascx", "<shop:SetTemplateSetVersion value=\"2.1\" runat=server /><div></div>" }).ToArray()).Run(r =>
             {
                 TemplateSet modern = r.Module.GetTemplateSet("MODERN");
                 string notServer = r.Module.getSessionTemplateSetVariant() ?? "none";
@@ -268,7 +268,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
             const string layout = "LAYOUT=~/layout/templates/basic/layout.ascx ";
             Assert.Equal(layout + "MAINBAR=~/layout/templates/basic/cart.ascx MAINBAR_ORIG=cart.ascx", Layout(h, "ViewTemplate", "PageIdentifier=welcome;cart", "Layout"));
             Assert.Equal(layout + "MAINBAR=~/layout/templates/basic/cart.ascx MAINBAR_ORIG=cart.ascx", Layout(h, "ShowPage", "TemplateID=3", "Layout"));
-            Assert.Equal(layout + "MAINBAR=~/layout/pages/about.ascx MAINBAR_ORIG=about", Layout(h, "ViewTemplate", "Path=about", "Layout"));
+            Assert.Equal(layout + "MAINBAR=~/layout/pages/about.ascx MAINBAR_ORIG=about", Layout(h, "ViewTemplate", "Path=cart;about", "Layout")); // the last template takes the position
             Assert.Equal(layout + "MAINBAR=~/layout/templates/basic/about.ascx MAINBAR_ORIG=about", Layout(h, "ViewTemplate", "Path=about", "UserTemplateEnabled=false", "Layout"));
             Assert.Equal("MAINBAR=~/layout/templates/basic/user/menu.ascx MAINBAR_ORIG=menu", Layout(h, "ViewTemplate", "Path=menu", "LayoutNotIncluded=true", "Layout"));
             Assert.Equal(layout.Trim(), Layout(h, "ViewTemplate", "Path=missing", "Layout"));

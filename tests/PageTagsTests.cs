@@ -77,10 +77,10 @@ namespace Quaretix.InShop.LayoutModule.Tests
         [Fact]
         public void PagingTagsFollowTheRenderedItem()
         {
-            Assert.Equal(new[] { "GetItemsCount: 0", "LanguageList/IsLastItemIndexOnPage: False | True", "LanguageList/GetItemIndex: 1 | 2",
+            Assert.Equal(new[] { "GetItemsCount: 0", "LanguageList/IsLastItemIndexOnPage: True | True", "LanguageList/GetItemIndex: 1 | 2",
                 "LanguageList/IsFirstItemIndex: True | False", "LanguageList/IsLastItemIndex: False | True", "LanguageList/GetItemIndexOnPage: 1 | 1",
                 "LanguageList/IsFirstItemIndexOnPage: True | True", "LanguageList/GetPageIndex: 1 | 2", "LanguageList/GetPageCount: 2 | 2", "GetItemsCount: 2", "GetPageSize: 1" },
-                Run("GetItemsCount", "LanguageList/IsLastItemIndexOnPage", "LanguageList/GetItemIndex", "PageSize=1", "LanguageList/IsFirstItemIndex", "PageSize=1",
+                Run("GetItemsCount", "LanguageList/IsLastItemIndexOnPage", "PageSize=1", "LanguageList/GetItemIndex", "PageSize=1", "LanguageList/IsFirstItemIndex", "PageSize=1",
                     "LanguageList/IsLastItemIndex", "PageSize=1", "LanguageList/GetItemIndexOnPage", "PageSize=1", "LanguageList/IsFirstItemIndexOnPage", "PageSize=1",
                     "LanguageList/GetPageIndex", "PageSize=1", "LanguageList/GetPageCount", "PageSize=1", "GetItemsCount", "GetPageSize"));
         }

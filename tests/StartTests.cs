@@ -37,9 +37,18 @@ namespace Quaretix.InShop.LayoutModule.Tests
             });
             Assert.Equal("LayoutModule", registered[0]);
             Assert.Equal("True", registered[1]);
-            Assert.Equal(41, registered[2].Split(',').Length);
+            Assert.Equal(42, registered[2].Split(',').Length);
             Assert.Contains("IncludeCss", registered[2].Split(','));
             Assert.Equal(new[] { "8", "staticpage", "0", "1" }, registered.Skip(3));
+        }
+
+        [Fact]
+        public void SampleDataGivesTheDarkDomainItsSchemaAndTemplates()
+        {
+            Store s = new Store();
+            s.DB.Database.ReadXml(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../example/data.xml"));
+            string layout = s.Request("http://shop-dark.example/", new[] { "layout/schemata/dark/View/css/styles.css", "s" }).RunAll("Layout").Single();
+            Assert.Contains("skin=DARK_SKIN schema=~/layout/schemata/dark/View/css/styles.css original= templates: LAYOUT=", layout);
         }
 
         [Fact]

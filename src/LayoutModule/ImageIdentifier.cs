@@ -80,7 +80,7 @@ namespace Quaretix.InShop.LayoutModule
 		{
 			if (this.SelectedImage != null)
 			{
-				ImageUsageCondition iuc = this.SelectedImage.ImageUsages.GetUsageBySchemaAndLang(((Skin)_BusinessCore.ActiveSkin).Schema, this._BusinessCore.ActiveLanguage);
+				ImageUsageCondition iuc = this.SelectedImage.ImageUsages.GetUsageBySchemaAndLangAndImgIdent(((Skin)_BusinessCore.ActiveSkin).IDSchema, this._BusinessCore.ActiveLanguage.IDLanguage, this.IDImageIdentifier);
 				if (iuc != null)
 				{
 					this.SelectedImage.ImageUsages.Remove(iuc);
@@ -105,7 +105,7 @@ namespace Quaretix.InShop.LayoutModule
 		{
 			if (this.SelectedImage != null)
 			{
-				ImageUsageCondition iuc = this.SelectedImage.ImageUsages.GetUsageBySchemaAndLang(((Skin)_BusinessCore.ActiveSkin).Schema, this._BusinessCore.ActiveLanguage);
+				ImageUsageCondition iuc = this.SelectedImage.ImageUsages.GetUsageBySchemaAndLangAndImgIdent(((Skin)_BusinessCore.ActiveSkin).IDSchema, this._BusinessCore.ActiveLanguage.IDLanguage, this.IDImageIdentifier);
 				if (iuc != null)
 				{
 					this.SelectedImage.ImageUsages.Remove(iuc);

@@ -302,9 +302,9 @@ namespace Quaretix.InShop.LayoutModule
           for (int i = 0; i < templates.Count; i++)
           {
             var targetPosition = (i < positions.Count-1) ? i : positions.Count - 1;
-            newCache.Add(positions[targetPosition], templates[i].Path);
+            newCache[positions[targetPosition]] = templates[i].Path;
             if (positions[targetPosition].ToUpper() == "MAINBAR")
-              newCache.Add("MAINBAR_ORIG", templates[i].OriginalPath);
+              newCache["MAINBAR_ORIG"] = templates[i].OriginalPath;
           }
 
           //ulozi vysledek metody

@@ -264,7 +264,7 @@ namespace Quaretix.InShop.LayoutModule
 			{
 				string tplSrc = StaticFunctions.GetHtml(mapPath);
 				int tplSetVerTagBegPos = tplSrc.IndexOf("<shop:SetTemplateSetVersion");
-				if(tplSetVerTagBegPos > 0)
+				if(tplSetVerTagBegPos >= 0)
 				{
 					int tplSetVerTagEndPos = tplSrc.IndexOf('>',tplSetVerTagBegPos + 24);
 					string tplVerTag = tplSrc.Substring(

@@ -262,6 +262,9 @@ namespace Quaretix.InShop.LayoutModule
 			tag = new InShopModuleTagInfo("IsLastItemIndexOnPage", "Vraci true/false, zda se jedna o posledni index aktualni stranky aktualne zobrazeneho prvku kolekce.", InShopModuleTagType.Brkitter, InShopModulePrecompilableType.On);
 			supportedTags.Add(tag);
 
+			tag = new InShopModuleTagInfo("GetPageIndex", "Zobrazi index aktualni stranky zobrazene kolekce.", InShopModuleTagType.Brkitter, InShopModulePrecompilableType.On);
+			supportedTags.Add(tag);
+
 			tag = new InShopModuleTagInfo("GetPageSize", "Zobrazi strankovani kolekce.", InShopModuleTagType.Brkitter, InShopModulePrecompilableType.On);
 			supportedTags.Add(tag);
 
@@ -280,7 +283,7 @@ namespace Quaretix.InShop.LayoutModule
 			supportedTags.Add(tag);
 
 			tag = new InShopModuleTagInfo("Config", "Vrati hodnotu konfiguracniho parametru (zkratka pro GetConfigValue).", InShopModuleTagType.Brkitter, InShopModulePrecompilableType.CanBePrecompiled);
-	        tag.TagParameters.Add(new InShopModuleTagInfoParam("Name", "Jmeno konfiguracniho parametru a jeho vlastnosti oddelene teckou.", "", /* isOptional = */ false));
+	        tag.TagParameters.Add(new InShopModuleTagInfoParam("config", "Jmeno konfiguracniho parametru a jeho vlastnosti oddelene teckou.", "", /* isOptional = */ false));
 		    supportedTags.Add(tag);
 
 	        tag = new InShopModuleTagInfo("GetWebConfig", "Vrati hodnotu konfiguracniho parametru.", InShopModuleTagType.Brkitter, InShopModulePrecompilableType.On);
@@ -294,9 +297,9 @@ namespace Quaretix.InShop.LayoutModule
 
 			tag = new InShopModuleTagInfo("GetDynText", "Vrati jazykovou mutaci textu, nepředkompilovává se.", InShopModuleTagType.Brkitter, InShopModulePrecompilableType.On);
 			tag.TagParameters.Add(new InShopModuleTagInfoParam("TextID", "Šablona identifikatoru textu.", "", /* isOptional = */ false));
-			tag.TagParameters.Add(new InShopModuleTagInfoParam("Param1", "Hodnota parametru 0.", "", /* isOptional = */ false));
-			tag.TagParameters.Add(new InShopModuleTagInfoParam("Param2", "Hodnota parametru 1.", "", /* isOptional = */ false));
-			tag.TagParameters.Add(new InShopModuleTagInfoParam("Param3", "Hodnota parametru 2.", "", /* isOptional = */ false));
+			tag.TagParameters.Add(new InShopModuleTagInfoParam("idparam0", "Hodnota parametru 0.", "", /* isOptional = */ false));
+			tag.TagParameters.Add(new InShopModuleTagInfoParam("idparam1", "Hodnota parametru 1.", "", /* isOptional = */ false));
+			tag.TagParameters.Add(new InShopModuleTagInfoParam("idparam2", "Hodnota parametru 2.", "", /* isOptional = */ false));
 			supportedTags.Add(tag);
 
 			tag = new InShopModuleTagInfo("GetTemplateParameter", "Vrati hodnotu parametru pouziteho v tagu CallTemplate.", InShopModuleTagType.Brkitter, InShopModulePrecompilableType.On);

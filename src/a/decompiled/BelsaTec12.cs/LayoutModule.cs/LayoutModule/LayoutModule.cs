@@ -451,9 +451,6 @@ namespace Quaretix.InShop.LayoutModule
         private bool GetIsLastItemIndexOnPage()
         {
             int index = this.infrastructure.BaseShopManager.ActualCollectionItemIndex - 1;
-            if (index == 0)
-                return false;
-
             int size = this.infrastructure.BaseShopManager.ActualCollectionPageSize;
             if (index == (this.infrastructure.BaseShopManager.ActualCollectionItemsCount - 1))
                 return true;
@@ -522,7 +519,7 @@ namespace Quaretix.InShop.LayoutModule
 
         public Int32 GetDefaultCurrencyID(Int32 languageID)
         {
-            Language hsLanguage = new Quaretix.InShop.BusinessLayer.Language(infrastructure.BusinessCore, infrastructure.BaseShopManager.ActualLanguageID);
+            Language hsLanguage = new Quaretix.InShop.BusinessLayer.Language(infrastructure.BusinessCore, languageID);
             return hsLanguage.IDCurrency;
         }
 
