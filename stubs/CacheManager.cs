@@ -1,5 +1,5 @@
 // Stand-in for the InShop engine: its CacheManager, a plain in-memory cache keyed by type, key and the
-// numeric context (profile, language, ...). Priority, expiry and cache-type arguments are taken and not used.
+// numeric context (profile, language, ...). Priority, expiry, cache-type and memory-type arguments are taken and not used.
 using System;
 using System.Collections.Concurrent;
 
@@ -32,10 +32,10 @@ namespace Quaretix.InShop
             return _Items.TryGetValue(Key(type, key, a, b, c, d, e), out value) ? value : null;
         }
 
-        public object Get(string type, string key, int a, int b, int c, int d, int e, Type valueType)
+        /// <summary>An item from the memory of the given type (PermanentMemoryType, ...): one memory here.</summary>
+        public object Get(string type, string key, int a, int b, int c, int d, int e, Type memoryType)
         {
-            object value = Get(type, key, a, b, c, d, e);
-            return value != null && valueType.IsInstanceOfType(value) ? value : null;
+            return Get(type, key, a, b, c, d, e);
         }
 
         public void Remove(string type, string key, int a, int b, int c, int d, int e)

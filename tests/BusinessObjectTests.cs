@@ -241,6 +241,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Assert.Equal(new[] { "font" }, main.CssDefinitions.Cast<SchemaAttribute>().Select(a => a.Name));
             Assert.Equal(1, main.GetCssDefinitions("h1").Count);
             Assert.Equal(0, main.GetCssDefinitions("h2").Count);
+            SchemaCssDefinitionCollection h1 = new Schema(s.Core, 1).MainVariant.CssDefinitions;
+            h1.Selector = "h1";
+            Assert.Equal(1, h1.Count);
             Assert.Equal(1, main.GetCssVariables().Count);
             Assert.Equal(5, main.GetIntSchemaAttribute(SchemaAttributeUsage.CSSVARIABLE, "color", 5));
             Assert.Throws<ArgumentException>(() => main.SetSchemaAttributeValue(SchemaAttributeUsage.CSSVARIABLE, "margin", "1px", false));

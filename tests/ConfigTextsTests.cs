@@ -53,7 +53,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 .Row("TextGroup", "IDTextGroup", 1, "Priority", 1, "ExternalID", "COMMON", "TextID", "Common")
                 .Row("TextGroup", "IDTextGroup", 2, "Priority", 0, "IDParentTextGroup", 1, "ExternalID", "COUNTRIES", "TextID", "Countries");
             string[][] texts = { new[] { "Welcome", "1", "Vítejte", "Welcome", "Welcome!" }, new[] { "Greeting", "1", "Dobrý den, {0} {1}!", "Hello, {0} {1}!", "Hi {0}" },
-                new[] { "Footer", "1", "{ShopUrl} {shop:GetText TextID=Welcome}", null, "{ShopUrl} {shop:GetText TextID=Welcome}" },
+                new[] { "Footer", "1", "{ShopUrl} {shop:GetText TextID=Welcome} {Hours}", null, "{ShopUrl} {shop:GetText TextID=Welcome}" },
                 new[] { "Hours", "1", "Po–Pá", null, null }, new[] { "EAttributesMissing", "1", "Chybí vlastnost", null, "Property missing" },
                 new[] { "Country_CZ", "2", "Česko", "Czechia", "Czech Republic" }, new[] { "Country_SK", "2", "Slovensko", "Slovakia", "Slovakia" } };
             int row = 0;
@@ -93,7 +93,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Store s = Shop();
             string[] args = { "GetText", "TextID=Welcome", "GetDynText", "TextID=Country_{0}", "idparam0=SK", "GetText", "TextID=Greeting", "param1=Jan", "param2=Novák",
                 "GetText", "TextID=Footer", "GetText", "TextID=NoSuchText", "text=Ahoj", "DefaultEN=Hello" };
-            Assert.Equal(new[] { "GetText: Vítejte", "GetDynText: Slovensko", "GetText: Dobrý den, Jan Novák!", "GetText: http://shop-cz.example/ Vítejte", "GetText: Ahoj" },
+            Assert.Equal(new[] { "GetText: Vítejte", "GetDynText: Slovensko", "GetText: Dobrý den, Jan Novák!", "GetText: http://shop-cz.example/ Vítejte Po–Pá", "GetText: Ahoj" },
                 s.Request(Cz).RunAll(args));
             Assert.Equal(new[] { "GetText: Welcome!", "GetDynText: Slovakia", "GetText: Hi Jan", "GetText: http://shop-en.example/ Welcome!", "GetText: Hello" },
                 s.Request(En).RunAll(args));
@@ -138,6 +138,24 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Assert.Equal("shopcolumns=3,shoppayments=card;transfer,shopshowprices=True,shoptitle=InShop,shopwidth=960,webconfig.skinlite_fallback=2020", r[3]);
             Assert.Equal("shoptitle=The shop", r[4]);
             Assert.Equal("shop.title,shop.columns,shop.showprices,shop.payments,shop.width,webconfig.skin.lite_fallback", r[5]);
+        }
+
+        [Fact]
+        public void ReloadedConfigTablesServeAChangedLanguageValueInThisRequestAndTheNext()
+        {
+            Hosted h = Shop().Request(Cz);
+            string[] r = h.Run(x =>
+            {
+                string before = (string)x.Module.GetConfigValue("Shop", "Title");
+                Tag shop = x.Module.GetTag("Shop");
+                shop.SetTagLangValue("Title", 1, "Lípa");
+                shop.Save();
+                x.Module.ReloadConfigTables();
+                string reloaded = (string)x.Module.GetConfigValue("Shop", "Title");
+                x.Next(Cz);
+                return new[] { before, reloaded, (string)x.Module.GetConfigValue("Shop", "Title") };
+            });
+            Assert.Equal(new[] { "Obchod", "Lípa", "Lípa" }, r);
         }
 
         [Fact]
@@ -256,6 +274,19 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Store s = Shop().Row("TagPropertiesDefValueForTemplate", "IDTagPropertiesDefValueForTemplate", 2, "IDTagProperties", 3, "IDTemplateSet", 1, "DefaultValue", "true", "IsSupported", false);
             string[] r = s.Request(Cz).RunAll("GetConfigValue", "Config=Shop", "Property=ShowPrices", "GetConfigValue", "Config=Shop", "Property=Width");
             Assert.Equal(new[] { "GetConfigValue: True", "GetConfigValue: ", "error: Read Config Param shopwidth" }, r); // unsupported: the template set's default
+        }
+
+        [Fact]
+        public void TagsOfAGroupAndPropertiesOfATagAreOrderedByPriority()
+        {
+            Store s = Shop().Row("Tag", "IDTag", 3, "Name", "Basket", "IDTagGroups", 1, "Priority", 9).Row("Tag", "IDTag", 4, "Name", "Menu", "IDTagGroups", 1, "Priority", 1)
+                .Row("TagProperties", "IDTagProperties", 7, "IDTag", 1, "Name", "Logo", "Type", "System.String", "Priority", -1);
+            TagCollection tags = new TagGroups(s.Core, 1).Tags;
+            tags.OrderByPriority = true;
+            TagPropertiesCollection properties = new TagGroups(s.Core, 1).Tags.FindTag("Shop").TagProperties;
+            properties.OrderByPriority = true;
+            Assert.Equal("Shop,Menu,Basket Logo,Title,Columns,ShowPrices,Payments,Width",
+                string.Join(",", tags.Cast<Tag>().Select(t => t.Name)) + " " + string.Join(",", properties.Cast<TagProperties>().Select(p => p.Name)));
         }
 
         [Fact]

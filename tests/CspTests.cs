@@ -50,7 +50,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
         /// <summary>Two texts and a string config property with scripts, styles and external URLs; an allowed star domain.</summary>
         static Store Texts()
         {
-            Store s = Text(Text(Shop(), 1, "Banner", "<div style=\"color:red\">A</div><script>go()</script>"), 2, "Video",
+            Store s = Text(Text(Shop(), 1, "Banner", "<link href=\"https://cdn.example.org/a.css\"><div style=\"color:red\">A</div><script>go()</script>"), 2, "Video",
                 "<iframe src=\"https://video.example.com/e/1\"></iframe><script src=\"https://cdn.example.net/w.js?v=2\"></script>")
                 .Row("TagGroups", "IDTagGroups", 1, "Name", "Footer", "ExternalID", "G1", "ObjectChanged", Changed)
                 .Row("Tag", "IDTag", 1, "Name", "Footer", "IDTagGroups", 1)
@@ -73,11 +73,11 @@ namespace Quaretix.InShop.LayoutModule.Tests
         public void CheckCSPInUserTextsAddsNoncesReplacesStylesRecordsResourcesAndClearsTheTextCache()
         {
             Hosted h = Texts().Request(Url, null, CheckOn);
-            Assert.Equal(new[] { "GetText: <div style=\"color:red\">A</div><script>go()</script>" }, h.RunAll("GetText", "TextID=Banner"));
+            Assert.Equal(new[] { "GetText: <link href=\"https://cdn.example.org/a.css\"><div style=\"color:red\">A</div><script>go()</script>" }, h.RunAll("GetText", "TextID=Banner"));
 
             string[] lines = h.RunAll("CheckCSPInUserTexts", "GetText", "TextID=Banner");
             Assert.Equal("CheckCSPInUserTexts: result=True page= redirect= message=Async action starting", lines[0]);
-            Assert.Equal("GetText: <shop:InlineStyle class=\"style_b64e6d9e\" style=\"color:red\" runat=server /><div class=\"style_b64e6d9e\">A</div>"
+            Assert.Equal("GetText: <link href=\"https://cdn.example.org/a.css\" /><shop:InlineStyle class=\"style_b64e6d9e\" style=\"color:red\" runat=server /><div class=\"style_b64e6d9e\">A</div>"
                 + "<script nonce=\"" + Nonce + "\">go()</script><!-- CSPNONCE -->", lines[1]);
             Assert.Contains("async: result=True page= redirect= message=Doplněn nonce atribut do 2 textů z 2 změněných; Bylo doplněno 7 nových externích zdrojů", lines);
             Assert.Contains("async: result=True page=dynamic_security_part redirect= message=", lines); // the header is asked for after the check

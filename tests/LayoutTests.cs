@@ -243,6 +243,19 @@ namespace Quaretix.InShop.LayoutModule.Tests
         }
 
         [Fact]
+        public void TemplateSetVersionsAreReadOnceForTheApplication()
+        {
+            string[] versions = Shop().Request("http://shop-en.example/", Site).Run(r =>
+            {
+                string first = string.Join(",", r.Module.GetAllTemplateSetVersions(r.Module.GetTemplateSet("MODERN")));
+                Directory.CreateDirectory(r.Manager.GetMapPathString("~/layout/templates/modern_v11.0"));
+                r.Next("http://shop-en.example/");
+                return new[] { first, string.Join(",", r.Module.GetAllTemplateSetVersions(r.Module.GetTemplateSet("MODERN"))) };
+            });
+            Assert.Equal(new[] { "10.0,2.1", "10.0,2.1" }, versions);
+        }
+
+        [Fact]
         public void SchemataAndTheSessionsSchemaVariantInServerMode()
         {
             string[] schemata = Shop().Request("http://shop-en.example/", Site).Run(r =>

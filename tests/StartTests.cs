@@ -43,12 +43,13 @@ namespace Quaretix.InShop.LayoutModule.Tests
         }
 
         [Fact]
-        public void SampleDataGivesTheDarkDomainItsSchemaAndTemplates()
+        public void SampleDataGivesTheDarkDomainItsSchemaAndTemplatesAndSavesItsProfile()
         {
             Store s = new Store();
             s.DB.Database.ReadXml(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../example/data.xml"));
-            string layout = s.Request("http://shop-dark.example/", new[] { "layout/schemata/dark/View/css/styles.css", "s" }).RunAll("Layout").Single();
-            Assert.Contains("skin=DARK_SKIN schema=~/layout/schemata/dark/View/css/styles.css original= templates: LAYOUT=", layout);
+            string[] lines = s.Request("http://shop-dark.example/", new[] { "layout/schemata/dark/View/css/styles.css", "s" }).RunAll("Layout", "Profile.Save", "this=70");
+            Assert.Contains("skin=DARK_SKIN schema=~/layout/schemata/dark/View/css/styles.css original= templates: LAYOUT=", lines[0]);
+            Assert.Equal(new[] { "Profile.Save: done" }, lines.Skip(1));
         }
 
         [Fact]

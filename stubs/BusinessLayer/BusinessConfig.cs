@@ -1,6 +1,7 @@
 // Stand-in for the InShop engine: its business configuration (constraints and procedures by name).
-// A constraint is resolved to a column of the object store: the column of that name, or "ID"+X for "XID".
+// A constraint is resolved to a column of the object store: the column of that name (or of the name it stands for), or "ID"+X for "XID".
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
@@ -11,11 +12,15 @@ namespace Quaretix.InShop.BusinessLayer.BusinessConfig
         public ConstraintDef(string name) { Name = name; }
         public string Name { get; private set; }
 
+        /// <summary>The constraints whose column has another name.</summary>
+        static readonly Dictionary<string, string> _Columns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "cssselector", "Selector" }, { "Ordering", "Priority" } };
+
         public string ColumnIn(DataTable table)
         {
-            string[] candidates = Name.EndsWith("ID") && Name.Length > 2
-                ? new[] { Name, "ID" + Name.Substring(0, Name.Length - 2) }
-                : new[] { Name, "ID" + Name };
+            string name = _Columns.ContainsKey(Name) ? _Columns[Name] : Name;
+            string[] candidates = name.EndsWith("ID") && name.Length > 2
+                ? new[] { name, "ID" + name.Substring(0, name.Length - 2) }
+                : new[] { name, "ID" + name };
             foreach (string c in candidates)
                 if (table.Columns.Contains(c)) return table.Columns[c].ColumnName;
             string prefix = candidates[1];

@@ -18,12 +18,15 @@ namespace Quaretix.InShop.BusinessLayer
         {
             DBEngineMod = dbEngine;
             Config = new BusinessConfiguration();
-            Cache = new CacheManager();
+            Cache = _Caches.GetValue(dbEngine, d => new CacheManager());
             LogModule = new LogObject();
             Configuration = new ConfigurationValues();
             UserSession = new Session();
             PriceModule = new Prices(this);
         }
+
+        /// <summary>The application's one cache: every request on the same object store shares it.</summary>
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<DBEngine, CacheManager> _Caches = new System.Runtime.CompilerServices.ConditionalWeakTable<DBEngine, CacheManager>();
 
         /// <summary>The shop's configuration values by name.</summary>
         public class ConfigurationValues

@@ -67,7 +67,7 @@ namespace Quaretix.InShop.Misc.General
 
     public static class StringUtils
     {
-        /// <summary>Replaces {name} by its value; an unknown "shop:..." name is given to the tag callback.</summary>
+        /// <summary>Replaces {name} by its value; an unknown name is given to the tag callback, and stays where it gives none.</summary>
         public static string Format(string text, Dictionary<string, string> values, Func<string, string> tagValue)
         {
             if (text == null) return null;
@@ -75,7 +75,7 @@ namespace Quaretix.InShop.Misc.General
             {
                 string key = m.Groups[1].Value, value;
                 if (values != null && values.TryGetValue(key, out value)) return value;
-                return tagValue != null && key.StartsWith("shop:", StringComparison.OrdinalIgnoreCase) ? tagValue(key) : m.Value;
+                return tagValue != null ? tagValue(key) ?? m.Value : m.Value;
             });
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for the InShop engine: the plain shop manager of one request (see IBaseShopManager).
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -18,7 +17,6 @@ namespace Quaretix.InShop.Modules
 {
     public class BaseShopManager : IBaseShopManager
     {
-        static readonly ConcurrentDictionary<string, object> _Cache = new ConcurrentDictionary<string, object>();
         readonly Dictionary<string, IInShopCollection> _Collections = new Dictionary<string, IInShopCollection>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Stopwatch> _Timers = new Dictionary<string, Stopwatch>();
 
@@ -149,19 +147,16 @@ namespace Quaretix.InShop.Modules
         public bool IsDataInPageCache(string key) { return PageCache.ContainsKey(key); }
         public void RemovePageCache(string key) { PageCache.Remove(key); }
 
-        static string CacheKey(Type type, int key, int context1, int context2) { return string.Join("|", type == null ? "" : type.Name, key, context1, context2); }
+        /// <summary>The application's data cache is the CacheManager's: an item of type "$$__TYPE_&amp;_" under its key, which the
+        /// module's own removals name; the contexts (session, language) are taken and not used.</summary>
+        static string CacheType(Type type) { return string.Format("$$__{0}_&_", type.ToString().ToUpper()); }
 
         public object LoadDataFromCache(Type type, int key) { return LoadDataFromCache(type, key, 0, 0); }
-        public object LoadDataFromCache(Type type, int key, int context1, int context2)
-        {
-            object v;
-            return _Cache.TryGetValue(CacheKey(type, key, context1, context2), out v) ? v : null;
-        }
+        public object LoadDataFromCache(Type type, int key, int context1, int context2) { return CacheManager.Get(CacheType(type), key.ToString(), 0, 0, 0, 0, 0); }
         public void SaveDataToCache(int key, object data) { SaveDataToCache(key, data, 0, 0); }
-        public void SaveDataToCache(int key, object data, int context1, int context2) { _Cache[CacheKey(data.GetType(), key, context1, context2)] = data; }
+        public void SaveDataToCache(int key, object data, int context1, int context2) { CacheManager.Add(CacheType(data.GetType()), key.ToString(), data, 0, 0, 0, 0, 0); }
         public void SaveDataToCache(int key, object data, int context1, int context2, TimeSpan validity) { SaveDataToCache(key, data, context1, context2); }
-        public void RemoveFromCache(Type type, int key) { object v; _Cache.TryRemove(CacheKey(type, key, 0, 0), out v); }
-        public static void ClearCache() { _Cache.Clear(); }
+        public void RemoveFromCache(Type type, int key) { CacheManager.Remove(CacheType(type), key.ToString(), 0, 0, 0, 0, 0); }
 
         public object LoadDataFromSession(string key) { object v; return Session.TryGetValue(key, out v) ? v : null; }
 

@@ -58,7 +58,7 @@ namespace Quaretix.InShop.Modules.HtmlParser.HtmlDoc
             }
         }
 
-        public string getAttribute(string attribute) { return Node.GetAttributeValue(attribute, null); }
+        public string getAttribute(string attribute) { return Node.GetAttributeValue(attribute, string.Empty); }
         public bool hasAttribute(string attribute) { return Node.Attributes.Contains(attribute); }
         public void setAttribute(string attribute, string value) { Node.SetAttributeValue(attribute, value); }
         public void AddChildTag(HtmlTag tag) { Node.AppendChild(tag.Node); }
