@@ -12,7 +12,11 @@
 // Block=html parameter as the tag's inner template, records a tag's exception as an error, takes "CallTemplate
 // name=value ..." as the parameters of a called template for the tags after it, and at the end prints the page's
 // head and blocks (Head, DefineBlock, InsertBlock) as rendered.
-// A Name with a dot is a public call (see Calls.cs); param:bool=true hands a bool. A later URL starts the next request.
+// A Name with a dot is a public call, "Import into=Class.Collection this=KEY file=FILE" the engine's import of layout data (see
+// Calls.cs); param:bool=true hands a bool. "Session name=value ..." puts values into the request's session first, as the engine's
+// designer does in server mode. The URL's query routes the request as the engine does: page, levelid (or level), productid and
+// manufacturerid. A later URL starts the next request; on the same host it is the same visitor's: the session, language and
+// currency stay, and the previous URL is the Referer.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -76,28 +80,39 @@ namespace Quaretix.InShop.Example
         class WorkerRequest : SimpleWorkerRequest
         {
             readonly Uri _Uri;
-            public WorkerRequest(Uri uri) : base(uri.AbsolutePath.TrimStart('/'), uri.Query.TrimStart('?'), new StringWriter()) { _Uri = uri; }
+            readonly string _Referer;
+            public WorkerRequest(Uri uri, string referer) : base(uri.AbsolutePath.TrimStart('/'), uri.Query.TrimStart('?'), new StringWriter()) { _Uri = uri; _Referer = referer; }
             public override string GetServerName() { return _Uri.Host; }
             public override int GetLocalPort() { return _Uri.Port; }
-            public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? _Uri.Authority : base.GetKnownRequestHeader(index); }
+            public override string GetKnownRequestHeader(int index)
+            {
+                return index == HeaderHost ? _Uri.Authority : index == HeaderReferer ? _Referer : base.GetKnownRequestHeader(index);
+            }
         }
+
+        /// <summary>The shop manager of the visitor's previous request, and the visitor's session.</summary>
+        BaseShopManager _Visitor;
+        SessionStateItemCollection _SessionItems;
 
         public void Start(string dataFile, string url)
         {
             Start(DBEngine.FromXml(dataFile), url);
         }
 
-        /// <summary>The engine's part of a request: the context, the module, then profile, language, level and skin.</summary>
+        /// <summary>The engine's part of a request: the context, the module, then profile, language, routing, level and skin.</summary>
         public void Start(DBEngine db, string url)
         {
             Uri uri = new Uri(url);
+            BaseShopManager visitor = _Visitor;
             HttpContext context = HostingEnvironment.IsHosted
-                ? new HttpContext(new WorkerRequest(uri))
+                ? new HttpContext(new WorkerRequest(uri, visitor == null ? null : visitor.Context.Request.Url.ToString()))
                 : new HttpContext(new HttpRequest(string.Empty, uri.GetLeftPart(UriPartial.Path), uri.Query.TrimStart('?')), new HttpResponse(new StringWriter()));
             HttpContext.Current = context;
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("1", new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            if (visitor == null) _SessionItems = new SessionStateItemCollection();
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("1", _SessionItems, new HttpStaticObjectsCollection(), 20, visitor == null, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             BusinessCore core = new BusinessCore(db);
             BaseShopManager manager = new BaseShopManager(core, context, HostingEnvironment.IsHosted ? HttpRuntime.AppDomainAppPath : Directory.GetCurrentDirectory());
+            if (visitor != null) foreach (var value in visitor.Session) manager.Session[value.Key] = value.Value;
 
             Layout.LayoutModule module = new Layout.LayoutModule();
             module.Initialize(new InShopModuleInfrastructure(db, core.LogModule, core.Cache, core, null, manager));
@@ -105,8 +120,25 @@ namespace Quaretix.InShop.Example
 
             Layout.Profile profile = module.GetProfile(context.Request);
             core.ActiveProfile = profile;
-            core.ActiveLanguage = module.GetDefaultLanguageForProfile(profile) ?? core.GetDefaultLanguage();
+            core.ActiveLanguage = visitor != null ? core.GetLanguage(visitor.ActualLanguageID) : module.GetDefaultLanguageForProfile(profile) ?? core.GetDefaultLanguage();
+            if (visitor != null && visitor.ActualCurrencyID > 0)
+            {
+                manager.ActualCurrencyID = visitor.ActualCurrencyID;
+                core.PriceModule.ActiveCurrency = new Currency(core, visitor.ActualCurrencyID);
+            }
             manager.SelectedLevel = module.GetDefaultLevel(profile);
+            // the engine's routing of the URL
+            System.Collections.Specialized.NameValueCollection query = context.Request.QueryString;
+            int id;
+            manager.ActualPageIdentifier = query["page"];
+            if (int.TryParse(query["levelid"] ?? query["level"], out id))
+            {
+                manager.ActualLevelID = id;
+                try { manager.SelectedLevel = core.GetLevel(id, false); }
+                catch (Exception e) { manager.SetLastError(e); } // an unknown level: the profile's default stays
+            }
+            if (int.TryParse(query["productid"], out id)) manager.ActualProductID = id;
+            if (int.TryParse(query["manufacturerid"], out id)) manager.ActualManufacturerID = id;
             Layout.Skin skin = module.GetSkin(profile);
             core.ActiveSkin = skin;
             if (skin != null)
@@ -121,8 +153,14 @@ namespace Quaretix.InShop.Example
             Module = module;
         }
 
-        /// <summary>The next request of the application, on the same data.</summary>
-        public void Next(string url) { _Objects.Clear(); Start(Manager.BusinessCore.DBEngineMod, url); }
+        /// <summary>The next request of the application, on the same data; on the same host, of the same visitor.</summary>
+        public void Next(string url)
+        {
+            _Objects.Clear();
+            LastActionResult = null;
+            _Visitor = new Uri(url).Host == Manager.Context.Request.Url.Host ? Manager : null;
+            Start(Manager.BusinessCore.DBEngineMod, url);
+        }
 
         /// <summary>Runs names with their name=value parameters, the action first; the lines printed.</summary>
         public string[] RunAll(string[] args)
@@ -136,7 +174,7 @@ namespace Quaretix.InShop.Example
                 else commands[commands.Count - 1].Value[a.Substring(0, eq)] = a.Substring(eq + 1);
             }
             List<string> lines = new List<string>();
-            foreach (var command in commands.OrderBy(c => IsAction(c.Key) ? 0 : 1))
+            foreach (var command in commands.OrderBy(c => c.Key.Equals("Session", StringComparison.OrdinalIgnoreCase) ? 0 : IsAction(c.Key) ? 1 : 2))
             {
                 string result = string.Empty;
                 try { result = Run(command.Key, command.Value); }
@@ -167,15 +205,20 @@ namespace Quaretix.InShop.Example
         /// <summary>The result of the request's action, which the engine hands to the layout.</summary>
         public InShopModuleActionProcessorResult LastActionResult { get; private set; }
 
-        /// <summary>The engine renders the page of the action's result, or the page PageIdentifier= (welcome): its layout.</summary>
+        /// <summary>The engine renders the page of the action's result, or the page PageIdentifier= (the routed page, else welcome): its layout.</summary>
         string RequestLayout(InShopModuleParametersTable parameters)
         {
-            InShopModuleActionProcessorResult r = LastActionResult ?? new InShopModuleActionProcessorResult(true, parameters.ContainsKey("PageIdentifier") ? (string)parameters["PageIdentifier"] : "welcome");
+            InShopModuleActionProcessorResult r = LastActionResult ?? new InShopModuleActionProcessorResult(true, parameters.ContainsKey("PageIdentifier") ? (string)parameters["PageIdentifier"] : HttpContext.Current.Request.QueryString["page"] ?? "welcome");
             Manager.ActualPageIdentifier = r.PageIdentifier;
             Layout.LayoutInfo info = Module.GetLayoutInfo(r, HttpContext.Current.Request);
             Layout.Skin skin = (Layout.Skin)Manager.BusinessCore.ActiveSkin;
-            return string.Format("profile={0} language={1} level={2} skin={3} schema={4} original={5} templates: {6}", Manager.ActualProfileID, Manager.BusinessCore.ActiveLanguage.Code,
-                Manager.SelectedLevel.IDLevel, skin == null ? "-" : skin.UniqueID, info.SchemaPath, info.OriginalSchemaPath,
+            return string.Format("profile={0} language={1} level={2} skin={3} ", Manager.ActualProfileID, Manager.BusinessCore.ActiveLanguage.Code,
+                Manager.SelectedLevel.IDLevel, skin == null ? "-" : skin.UniqueID) + Show(info);
+        }
+
+        static string Show(Layout.LayoutInfo info)
+        {
+            return string.Format("schema={0} original={1} templates: {2}", info.SchemaPath, info.OriginalSchemaPath,
                 string.Join(" ", info.TemplatesPath.Keys.Cast<string>().OrderBy(k => k).Select(k => k + "=" + info.TemplatesPath[k])));
         }
 
@@ -199,6 +242,13 @@ namespace Quaretix.InShop.Example
             if (name.Equals("ProcessActionAsync", StringComparison.OrdinalIgnoreCase))
                 return Format(Module.ProcessActionAsync(parameters, Manager.BusinessCore.LogModule).GetAwaiter().GetResult());
             if (IsCall(name)) return Call(name, parameters);
+            if (name.Equals("Import", StringComparison.OrdinalIgnoreCase)) return Import(parameters);
+            if (name.Equals("Session", StringComparison.OrdinalIgnoreCase))
+            {
+                Manager.BusinessCore.ServerMode = true; // the designer's session values count in server mode
+                foreach (string key in parameters.Keys) Manager.Session[key] = parameters[key];
+                return string.Empty;
+            }
             if (name.Equals("CallTemplate", StringComparison.OrdinalIgnoreCase)) { PageTags.CallTemplate(Manager, parameters); return string.Empty; }
             if (parameters["Block"] is string) parameters["Block"] = new LiteralTemplate((string)parameters["Block"]);
             Manager.CurrentControl = new PlaceHolder();
