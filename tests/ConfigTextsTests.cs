@@ -283,7 +283,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 .Row("TagProperties", "IDTagProperties", 7, "IDTag", 1, "Name", "Logo", "Type", "System.String", "Priority", -1);
             TagCollection tags = new TagGroups(s.Core, 1).Tags;
             tags.OrderByPriority = true;
-            TagPropertiesCollection properties = new TagGroups(s.Core, 1).Tags.FindTag("Shop").TagProperties;
+            TagPropertiesCollection properties = tags.FindTag("Shop").TagProperties;
             properties.OrderByPriority = true;
             Assert.Equal("Shop,Menu,Basket Logo,Title,Columns,ShowPrices,Payments,Width",
                 string.Join(",", tags.Cast<Tag>().Select(t => t.Name)) + " " + string.Join(",", properties.Cast<TagProperties>().Select(p => p.Name)));
