@@ -137,7 +137,12 @@ namespace Quaretix.InShop.Example
                 try { manager.SelectedLevel = core.GetLevel(id, false); }
                 catch (Exception e) { manager.SetLastError(e); } // an unknown level: the profile's default stays
             }
-            if (int.TryParse(query["productid"], out id)) manager.ActualProductID = id;
+            if (int.TryParse(query["productid"], out id))
+            {
+                manager.ActualProductID = id;
+                try { manager.ActualDetailedProduct = new SelectedProductPart { Product = new Product(core, id) }; }
+                catch (Exception e) { manager.SetLastError(e); } // an unknown product: no detailed product
+            }
             if (int.TryParse(query["manufacturerid"], out id)) manager.ActualManufacturerID = id;
             Layout.Skin skin = module.GetSkin(profile);
             core.ActiveSkin = skin;

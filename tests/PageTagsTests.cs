@@ -1,5 +1,4 @@
 using System.Linq;
-using Quaretix.InShop.BusinessLayer;
 using Quaretix.InShop.Modules;
 using Xunit;
 
@@ -89,15 +88,6 @@ namespace Quaretix.InShop.LayoutModule.Tests
 
         #region A1, A2: changing the language and the currency
 
-        class FriendlyUrls : IFriendlyURLManager
-        {
-            public bool CreateFriendlyURLForObject(object obj, bool forLanguage, object level, int languageID, InShopModuleInfrastructure infrastructure, bool absolute, bool create, ref string url)
-            {
-                url = "/" + languageID + "/level" + ((Level)obj).IDLevel;
-                return true;
-            }
-        }
-
         [Fact]
         public void DoChangeLanguageMakesTheLanguageActiveForTheTagsAfterIt()
         {
@@ -108,14 +98,22 @@ namespace Quaretix.InShop.LayoutModule.Tests
         [Fact]
         public void DoChangeCurrencyMakesTheCurrencyActiveKeepsItInTheCartAndReturnsToTheList()
         {
-            string[] r = Shop().Request(Url).Run(x =>
+            string[] r = Shop().Row("Level", "IDLevel", 2, "IDParentLevel", 1, "Name", "Shoes").Request(Url + "?page=productlist_catalogue&levelid=2").Run(x =>
+                x.RunAll(new[] { "DoChangeCurrency", "CurrID=2", "GetCurrency", "Property=Code" }).Concat(new[] { (string)x.Manager.Session["Cart:IDCurrency"] }).ToArray());
+            Assert.Equal(new[] { "DoChangeCurrency: result=True page=productlist_catalogue redirect=/cs/shoes/ message=", "GetCurrency: EUR", "2" }, r);
+        }
+
+        [Fact]
+        public void AChangeOnAProductDetailReturnsToThatProductInTheActiveLanguageOrNowhereWhenItIsUnknown()
+        {
+            string[] r = Shop().Row("Product", "ID", 5, "Name", "Red boot").Row("ProductLangAttrs", "IDProduct", 5, "IDLanguage", 2, "Name", "Boot").Request(Url).Run(x =>
             {
-                FriendlyURLManagerAccessor.Current = new FriendlyUrls();
-                x.Manager.ActualPageIdentifier = "productlist_catalogue";
-                x.Manager.ActualLevelID = 1;
-                return x.RunAll(new[] { "DoChangeCurrency", "CurrID=2", "GetCurrency", "Property=Code" }).Concat(new[] { (string)x.Manager.Session["Cart:IDCurrency"] }).ToArray();
+                x.Next(Url + "?page=productdetailsimple&productid=5");
+                string[] known = x.RunAll(new[] { "DoChangeLanguage", "LangID=2" });
+                x.Next(Url + "?page=productdetailpageable&productid=9");
+                return known.Concat(x.RunAll(new[] { "DoChangeCurrency", "CurrID=2" })).ToArray();
             });
-            Assert.Equal(new[] { "DoChangeCurrency: result=True page=productlist_catalogue redirect=/1/level1 message=", "GetCurrency: EUR", "2" }, r);
+            Assert.Equal(new[] { "DoChangeLanguage: result=True page=productdetailsimple redirect=/en/boot-5 message=", "DoChangeCurrency: result=True page=productdetailpageable redirect= message=" }, r.Take(2));
         }
 
         [Fact]

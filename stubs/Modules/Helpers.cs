@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.UI.HtmlControls;
 using Quaretix.InShop.BusinessLayer;
+using Quaretix.InShop.DatabaseLayer;
 using Agility = HtmlAgilityPack;
 
 namespace Quaretix.InShop.Modules
@@ -96,9 +97,36 @@ namespace Quaretix.InShop.Modules
         bool CreateFriendlyURLForObject(object obj, bool forLanguage, object level, int languageID, InShopModuleInfrastructure infrastructure, bool absolute, bool create, ref string url);
     }
 
+    /// <summary>The engine's friendly URLs of levels and products, made from the store in the given language: its code, then
+    /// the names (from the object's LangAttrs row in that language, if it has one) of a level's parent levels and the level,
+    /// or a product's name and key.</summary>
+    public class FriendlyURLManager : IFriendlyURLManager
+    {
+        public bool CreateFriendlyURLForObject(object obj, bool forLanguage, object level, int languageID, InShopModuleInfrastructure infrastructure, bool absolute, bool create, ref string url)
+        {
+            BusinessCore core = infrastructure.BusinessCore;
+            string path = string.Empty;
+            if (obj is Level)
+                for (Level l = (Level)obj; l.ParentLevel != null; l = l.ParentLevel) path = Slug(NameIn(core, "Level", l.IDLevel, languageID, l.Name)) + "/" + path;
+            else if (obj is Product)
+                path = Slug(NameIn(core, "Product", ((Product)obj).IDProduct, languageID, ((Product)obj).Name)) + "-" + ((Product)obj).IDProduct;
+            else return false;
+            url = "/" + core.GetLanguage(languageID).Code + "/" + path;
+            return true;
+        }
+
+        static string NameIn(BusinessCore core, string table, int id, int languageID, string name)
+        {
+            System.Data.DataRow row = core.DBEngineMod.Rows(table + "LangAttrs").FirstOrDefault(r => DBEngine.ValueEquals(r["ID" + table], id) && DBEngine.ValueEquals(r["IDLanguage"], languageID));
+            return row != null && row.Table.Columns.Contains("Name") && row["Name"] != DBNull.Value ? (string)row["Name"] : name;
+        }
+
+        static string Slug(string name) { return System.Text.RegularExpressions.Regex.Replace(name.ToLowerInvariant(), @"[^\p{L}\p{N}]+", "-").Trim('-'); }
+    }
+
     public static class FriendlyURLManagerAccessor
     {
-        public static IFriendlyURLManager Current { get; set; }
+        public static IFriendlyURLManager Current { get; set; } = new FriendlyURLManager();
     }
 
     /// <summary>Parses a shop tag ("shop:Name Param=Value ...", run through the shop manager) or the inner HTML
