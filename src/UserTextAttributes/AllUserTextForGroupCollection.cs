@@ -42,7 +42,7 @@ namespace Quaretix.InShop.LayoutModule
                             fOrderig = i;
                             break;
                         }
-                    if (fOrderig > -1) this.DynamicSql.Ordering.Clear();
+                    if (fOrderig > -1) this.DynamicSql.Ordering.RemoveAt(fOrderig);
                 }
                 _OrderByPriority = value;
             }

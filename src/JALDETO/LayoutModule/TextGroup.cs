@@ -282,7 +282,7 @@ namespace Quaretix.InShop.LayoutModule
                             break;
                         }
                     }
-                    if (index > -1) DynamicSql.Ordering.Clear();
+                    if (index > -1) DynamicSql.Ordering.RemoveAt(index);
                  }
              }
         }

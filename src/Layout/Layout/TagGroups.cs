@@ -244,6 +244,7 @@ order by intIDRow desc";
             }
             catch (Exception)
             {
+                throw;
             }
 
             return ttt;
@@ -393,7 +394,7 @@ order by intIDRow desc";
 						}
 					}
 
-					if (idx > -1) DynamicSql.Ordering.Clear();
+					if (idx > -1) DynamicSql.Ordering.RemoveAt(idx);
 				}
 
 			}

@@ -105,7 +105,7 @@ namespace Quaretix.InShop.LayoutModule
 			get { CheckAttributes("DefaultValue");  return TagProperties.GetOverTypedValue(_Attributes.DefaultValue); }
 			set
 			{
-				string sValue = value.ToString();
+				string sValue = value != null ? value.ToString() : string.Empty;
 				_Attributes.DefaultValue = SetAttrribute(ref _Attributes.DefaultValue, sValue);
 			}
 		}
@@ -203,14 +203,14 @@ namespace Quaretix.InShop.LayoutModule
 		public string StrPossibleValues
 		{
 			get { CheckAttributes("PossibleValues"); return _Attributes.PossibleValues; }
-			set { _Attributes.PossibleValues = SetAttrribute(ref _Attributes.PossibleValues, value); }	
+			set { _Attributes.PossibleValues = SetAttrribute(ref _Attributes.PossibleValues, value); _PossibleValues = null; }	
 		}
 
 		/// <summary>Lsit of possible value.</summary>		
 		public string StrPossibleTexts
 		{
 			get { CheckAttributes("PossibleTexts"); return _Attributes.PossibleTexts; }
-			set { _Attributes.PossibleTexts = SetAttrribute(ref _Attributes.PossibleTexts, value); }	
+			set { _Attributes.PossibleTexts = SetAttrribute(ref _Attributes.PossibleTexts, value); _PossibleTexts = null; }	
 		}
 		
 		
@@ -337,7 +337,7 @@ namespace Quaretix.InShop.LayoutModule
 						}
 					}
 					if (ix > -1)
-						this.DynamicSql.Ordering.Clear();
+						this.DynamicSql.Ordering.RemoveAt(ix);
 				}
 				_OrderByPriority = value;
 			}

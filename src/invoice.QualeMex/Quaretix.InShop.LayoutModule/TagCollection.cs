@@ -54,7 +54,7 @@ namespace Quaretix.InShop.LayoutModule
                     }
 
                     if (idx > -1)
-                        DynamicSql.Ordering.Clear(); 
+                        DynamicSql.Ordering.RemoveAt(idx); 
                 }
                 _OrderByPriority = value;
             }

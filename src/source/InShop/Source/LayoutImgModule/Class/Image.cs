@@ -331,7 +331,7 @@ namespace Quaretix.InShop.LayoutModule
                         }
                     }
                     if (Index > -1)
-                        DynamicSql.Ordering.Clear();
+                        DynamicSql.Ordering.RemoveAt(Index);
                 }
                 _OrderByPriority = value;
             }
