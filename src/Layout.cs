@@ -259,7 +259,7 @@ namespace Quaretix.InShop.LayoutModule
                 if (!p.StartsWith("/") && !p.StartsWith("../") && !p.StartsWith("~/"))
                 {
                     bool devMode = infrastructure.BaseShopManager.IsDevelopMode;
-                    returnTemplate.Path = this.GetTemplatePath(path, GlobalConstants.TemplatePosition.LAYOUT, infrastructure.BaseShopManager.ActualTemplateSetDirectory, infrastructure.BaseShopManager.ActualTemplateSetVariant, infrastructure.BaseShopManager.ActualTemplateSetVersion, customEnabled : customEnabled && !infrastructure.BaseShopManager.IsDesignerMode && !infrastructure.BaseShopManager.IsTemplateSetTest, precompiledEnabled : customEnabled && !devMode, isDevelopMode : devMode);
+                    returnTemplate.Path = this.GetTemplatePath(p, GlobalConstants.TemplatePosition.LAYOUT, infrastructure.BaseShopManager.ActualTemplateSetDirectory, infrastructure.BaseShopManager.ActualTemplateSetVariant, infrastructure.BaseShopManager.ActualTemplateSetVersion, customEnabled : customEnabled && !infrastructure.BaseShopManager.IsDesignerMode && !infrastructure.BaseShopManager.IsTemplateSetTest, precompiledEnabled : customEnabled && !devMode, isDevelopMode : devMode);
                 }
                 else returnTemplate.Path = p;
             }
@@ -552,7 +552,8 @@ namespace Quaretix.InShop.LayoutModule
                     fsw.Deleted += OnTemplatePathChanged;
                     fsw.Renamed += OnTemplatePathRenamed;
                     fsw.EnableRaisingEvents = true;
-                    _pathWatchers.GetOrAdd(pathkey, fsw);
+                    if (_pathWatchers.GetOrAdd(pathkey, fsw) != fsw)
+                        fsw.Dispose();
                 }
                 catch
                 {

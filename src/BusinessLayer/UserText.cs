@@ -502,11 +502,11 @@ namespace Quaretix.InShop.LayoutModule
                         }
                         catch (EObjectNotInserted)
                         {
-                            _DefaultLanguageTexts = null;
+                            _SelectedLanguageTexts = null;
                         }
                         catch (EdbItmNotExists)
                         {
-                            _DefaultLanguageTexts = null;
+                            _SelectedLanguageTexts = null;
                         }
                     }
                 }

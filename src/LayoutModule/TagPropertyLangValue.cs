@@ -153,7 +153,7 @@ namespace Quaretix.InShop.LayoutModule
 			get { CheckAttributes("Value"); return TagProperties.GetOverTypedValue(_Attributes.Value); }
 			set
 			{
-				string sValue = value.ToString();
+				string sValue = value != null ? value.ToString() : string.Empty;
 				_Attributes.Value = SetAttrribute(ref _Attributes.Value, sValue);
 			}
 		}

@@ -123,7 +123,7 @@ namespace Quaretix.InShop.LayoutModule
                     infrastructure.BaseShopManager.SaveDataToPageCache(blockKey, sb.ToString());
                 }
             }
-            catch (System.Exception) { }
+            catch (System.Exception ex) { infrastructure.SetLastError(ex); }
 
             return string.Empty;
         }
@@ -156,7 +156,7 @@ namespace Quaretix.InShop.LayoutModule
                     infrastructure.BaseShopManager.SaveDataToPageCache(blockKey, newText);
                 }
             }
-            catch (System.Exception) { }
+            catch (System.Exception ex) { infrastructure.SetLastError(ex); }
 
             return string.Empty;
         }

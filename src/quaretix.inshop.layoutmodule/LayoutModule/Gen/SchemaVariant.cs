@@ -263,7 +263,7 @@ namespace Quaretix.InShop.LayoutModule
 				SchemaAttribute sa = this.SchemaAttributes[i];
 				if (sa.Usage == SchemaAttributeUsage.CSSDEFINITION)
 				{
-					if (string.IsNullOrEmpty(selector) || sa.Selector.ToLower() == selector)
+					if (string.IsNullOrEmpty(selector) || sa.Selector.ToLower() == selector.ToLower())
 						retSchemaDefinitions.Add(sa);
 				}
 			}

@@ -479,6 +479,7 @@ namespace Quaretix.InShop.LayoutModule {
             {
                 System.Collections.Generic.List<BaseBusinessObject> bos = tp.TagPropertyLangValues.GetItems().FindAll((item)=> ((TagPropertyLangValue)item).IDProfile == idProfile );
                 
+                if (value != null)
                 foreach (int idlanguage in value.Keys) {
                     TagPropertyLangValue tplv = tp.TagPropertyLangValues.GetByProfileAndLanguage(idProfile, idlanguage);
                     if (tplv != null)
