@@ -17,7 +17,8 @@ namespace Quaretix.InShop.LayoutModule.Tests
     {
         /// <summary>Two domains: shop-cz.example (profile 1, default, cs) and shop-en.example (profile 2, en, default level 4; with
         /// ?b2b=1 profile 3). Skin 1 (template set basic, schema blue) by default, skin 2 (modern with version 2.1 and variant dark,
-        /// schema red) for profile 2 in English and for profile 3 under level 3; skins 3 and 4 are the responsive skin and its 2023 year.</summary>
+        /// schema red) for profile 2 in English, for profile 3 under level 3 and for profile 1 with manufacturer 1; skins 3 and 4 are the responsive skin
+        /// and its 2023 year.</summary>
         static Store Shop()
         {
             return new Store()
@@ -48,6 +49,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 .Row("SkinUsageCondition", "RowID", 3, "IDSkin", 2, "IDProfile", 2, "IDLanguage", 2, "IsDefault", false)
                 .Row("SkinUsageCondition", "RowID", 4, "IDSkin", 2, "IDProfile", 3, "IDLevel", 3, "IsDefault", false)
                 .Row("SkinUsageCondition", "RowID", 5, "IDSkin", 3, "IDProfile", 4, "IsDefault", true)
+                .Row("SkinUsageCondition", "RowID", 6, "IDSkin", 2, "IDProfile", 1, "IDManufacturer", 1, "IsDefault", false)
                 .Row("PageIdentifier", "IDPageIdentifier", 1, "Name", "Layout", "Default", true).Row("PageIdentifier", "IDPageIdentifier", 2, "Name", "welcome", "Default", false)
                 .Row("PageIdentifier", "IDPageIdentifier", 3, "Name", "cart", "Default", false).Row("PageIdentifier", "IDPageIdentifier", 4, "Name", "staticpage", "Default", false)
                 .Row("TemplateUsageType", "IDTemplateUsageType", 1, "Name", "LAYOUT").Row("TemplateUsageType", "IDTemplateUsageType", 2, "Name", "MAINBAR")
@@ -139,6 +141,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
                     r.Module.GetSkin("MODERN").IDSkin.ToString(), (r.Module.GetSkin("NONE") == null && r.Module.GetSkin(99) == null).ToString() };
             });
             Assert.Equal(new[] { "MAIN", "MODERN", "MAIN", "MODERN", "MAIN", "IS5_RESPONSIVE_SKIN_2023", "MAIN", "2", "2", "True" }, skins);
+            // a condition matches the whole key: manufacturer 10 is not manufacturer 1
+            Store s = Shop();
+            Assert.Equal(new[] { "MODERN", "MAIN" }, new[] { "1", "10" }.Select(m => s.Request("http://shop-cz.example/?manufacturerid=" + m).Run(r => ((Skin)r.Manager.BusinessCore.ActiveSkin).UniqueID)));
         }
 
         #endregion

@@ -829,7 +829,7 @@ namespace Quaretix.InShop.LayoutModule
       System.Text.RegularExpressions.Regex regex = null;
       foreach (string key in SkinsTable.Keys)
       {
-        regex = new System.Text.RegularExpressions.Regex(key, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        regex = new System.Text.RegularExpressions.Regex("^" + key + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         System.Text.RegularExpressions.Match m = regex.Match(skinKey);
         if (m.Success)
         {
