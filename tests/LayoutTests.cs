@@ -18,7 +18,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
         /// <summary>Two domains: shop-cz.example (profile 1, default, cs) and shop-en.example (profile 2, en, default level 4; with
         /// ?b2b=1 profile 3). Skin 1 (template set basic, schema blue) by default, skin 2 (modern with version 2.1 and variant dark,
         /// schema red) for profile 2 in English, for profile 3 under level 3 and for profile 1 with manufacturer 1; skins 3 and 4 are the responsive skin
-        /// and its 2023 year.</summary>
+        /// and its 2023 year. Levels: root 1, category 5 with only the hidden department 6, hidden department 2, department 3 with level 4.</summary>
         static Store Shop()
         {
             return new Store()
@@ -32,7 +32,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 .Row("ProfileLanguage", "RowID", 2, "IDProfile", 2, "IDLanguage", 1, "IsDefault", false)
                 .Row("ProfileLanguage", "RowID", 3, "IDProfile", 2, "IDLanguage", 2, "IsDefault", true)
                 .Row("ProfileLanguage", "RowID", 4, "IDProfile", 3, "IDLanguage", 2, "IsDefault", true)
-                .Row("Level", "IDLevel", 1, "Type", (byte)3).Row("Level", "IDLevel", 2, "IDParentLevel", 1, "Type", (byte)1, "Hidden", true)
+                .Row("Level", "IDLevel", 1, "Type", (byte)3)
+                .Row("Level", "IDLevel", 5, "IDParentLevel", 1, "Type", (byte)2).Row("Level", "IDLevel", 6, "IDParentLevel", 5, "Type", (byte)1, "Hidden", true)
+                .Row("Level", "IDLevel", 2, "IDParentLevel", 1, "Type", (byte)1, "Hidden", true)
                 .Row("Level", "IDLevel", 3, "IDParentLevel", 1, "Type", (byte)1).Row("Level", "IDLevel", 4, "IDParentLevel", 3, "Type", (byte)0)
                 .Row("LevelLangAttrs", "IDLevel", 3, "IDLanguage", 1).Row("LevelLangAttrs", "IDLevel", 3, "IDLanguage", 2)
                 .Row("TemplateSet", "IDTemplateSet", 1, "Name", "basic", "Directory", "basic")
@@ -120,6 +122,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 r.Module.GetDefaultLevel(r.Module.GetProfile(1)).IDLevel.ToString(), r.Manager.ErrorList.Count.ToString(),
                 r.Module.GetDefaultLevel(r.Module.GetProfile(4)).IDLevel.ToString(), r.Manager.ErrorList.Single().UserMessage
             });
+            // the first department is found under the root's later children when the first child (category 5) holds only hidden ones
             Assert.Equal(new[] { "en", "4", "1", "2", "1", "none", "3", "0", "3", "Default Level is not valid for profile " }, defaults);
         }
 

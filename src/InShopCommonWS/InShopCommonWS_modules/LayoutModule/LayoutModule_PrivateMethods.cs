@@ -794,7 +794,10 @@ namespace Quaretix.InShop.LayoutModule
               + ", \n--CurrentLevel.ChildLevels.UsedQuery: " + CurrentLevel.ChildLevels.UsedQuery
               );
           }
-          return GetFirstLevelByTypeRek(CurrentLevel, CurrentLevel.ChildLevels[0], 0, LevelType);
+          Level found = GetFirstLevelByTypeRek(CurrentLevel, CurrentLevel.ChildLevels[0], 0, LevelType);
+          if (found != null || ParentLevel == null || ParentLevel.ChildLevels.Count <= i)
+            return found;
+          return GetFirstLevelByTypeRek(ParentLevel, ParentLevel.ChildLevels[i], i, LevelType);
         }
         else if (ParentLevel != null && ParentLevel.ChildLevels.Count > i)
         {
