@@ -220,12 +220,15 @@ namespace Quaretix.InShop.LayoutModule.Tests
         public void SchemaLayoutAndColumnsFollowTheActiveSkinAndThePageType()
         {
             Store s = Shop();
-            string[] config = { "ForDomain[example]:CustomizeLayout.TitlePageLayout", "onlyleft", "ForDomain[example]:CustomizeLayout.OtherPagesLayout", "none" };
+            string[] config = { "ForDomain[example]:CustomizeLayout.TitlePageLayout", "onlyleft", "ForDomain[example]:CustomizeLayout.OtherPagesLayout", "none",
+                "ForDomain[example]:CustomizeLayout.CatalogueLayout", "onlyleft", "ForDomain[example]:CustomizeLayout.ProductDetailLayout", "onlyright" };
             string[] tags = { "GetSchema", "Property=Directory", "PageLayout", "ColumnEnabled", "Property=left", "ColumnEnabled", "Property=right", "ColumnEnabled", "Property=vcount", "ColumnEnabled", "Property=top" };
             Hosted cz = s.Request("http://shop-cz.example/", Site, config);
             Assert.Equal(new[] { "GetSchema: blue", "PageLayout: hlmrf", "ColumnEnabled: True", "ColumnEnabled: False", "ColumnEnabled: 2", "ColumnEnabled: True" },
                 cz.RunAll(new[] { "Layout", "PageIdentifier=welcome" }.Concat(tags).ToArray()).Skip(1));
             Assert.Equal(new[] { "ColumnEnabled: False", "ColumnEnabled: 1" }, cz.RunAll("Layout", "PageIdentifier=cart", "ColumnEnabled", "Property=left", "ColumnEnabled", "Property=vcount").Skip(1));
+            Assert.Equal(new[] { "ColumnEnabled: False", "ColumnEnabled: True" },
+                s.Request("http://shop-cz.example/?page=productdetailsimple", Site, config).RunAll("ColumnEnabled", "Property=left", "ColumnEnabled", "Property=right"));
             Assert.Equal(new[] { "GetSchema: red", "PageLayout: hmr", "ColumnEnabled: False", "ColumnEnabled: True", "ColumnEnabled: 2", "ColumnEnabled: True" },
                 s.Request("http://shop-en.example/", Site, "ForDomain[shop-en.example]:CustomizeLayout.OtherPagesLayout", "twocolumns").RunAll(tags));
         }

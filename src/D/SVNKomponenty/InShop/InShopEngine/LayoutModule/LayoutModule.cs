@@ -618,7 +618,7 @@ namespace Quaretix.InShop.LayoutModule
             if (infrastructure.BaseShopManager.ActualPageIdentifier == "welcome")
                 result = (string)infrastructure.BaseShopManager.GetConfigValue("CustomizeLayout", "TitlePageLayout", typeof(string), String.Empty);
             else
-            if (Array.IndexOf(catalogueIdents, infrastructure.BaseShopManager.ActualPageIdentifier) > -1)
+            if (Array.IndexOf(catalogueIdents, infrastructure.BaseShopManager.ActualPageIdentifier) > -1 && Array.IndexOf(productsDetailIdents, infrastructure.BaseShopManager.ActualPageIdentifier) < 0)
                 result = (string)infrastructure.BaseShopManager.GetConfigValue("CustomizeLayout", "CatalogueLayout", typeof(string), String.Empty);
             else
             if (Array.IndexOf(productsDetailIdents, infrastructure.BaseShopManager.ActualPageIdentifier) > -1)
