@@ -246,7 +246,7 @@ namespace Quaretix.InShop.LayoutModule
                   //vstupni emaily budou html nebo txt podle parametru v <Tag Identifier="MailBasic">
 
                   List<object> sources = new List<object>();
-                  Tag tagPI = this.GetTag(((Hashtable)parameters)["PageIdentifier"].ToString());
+                  Tag tagPI = this.GetTag(taghirarchy.Trim());
                   if (tagPI != null) sources.Add(tagPI);
                   Tag tagMail = this.GetTag("MailBasic");
                   if (tagMail != null) sources.Add(tagMail);
