@@ -254,7 +254,7 @@ namespace Quaretix.InShop.LayoutModule
                   string mtype = (string)infrastructure.BaseShopManager.GetConfigValue(sources, "MailFormat");
                   if (mtype.ToLower().CompareTo("text") == 0 && templatefile.IndexOf("_text.") < 0)
                     //vychozi aktivni skin nemusi mit nastavenou sablonu zprav pro formaty text
-                    templatefile = templatefile.Replace(".", "_text.");                      
+                    templatefile = System.Text.RegularExpressions.Regex.Replace(templatefile, @"\.(?=[^./\\]*$)", "_text.");                      
                 }
 
                 newCache[entry.Key] = templatefile;
