@@ -447,6 +447,10 @@ namespace Quaretix.InShop.LayoutModule
       {
         infrastructure.SetLastError(err);
       }
+      finally
+      {
+        infrastructure.BaseShopManager.TimeLogStop("LayoutModule.GetProfile");
+      }
       return profile;
     }
     #endregion
