@@ -17,7 +17,8 @@ namespace Quaretix.InShop.LayoutModule.Tests
     {
         /// <summary>Two domains: shop-cz.example (profile 1, default, cs) and shop-en.example (profile 2, en, default level 4; with
         /// ?b2b=1 profile 3). Skin 1 (template set basic, schema blue) by default, skin 2 (modern with version 2.1 and variant dark,
-        /// schema red) for profile 2 in English and for profile 3 under level 3; skins 3 and 4 are the responsive skin and its 2023 year.</summary>
+        /// schema red) for profile 2 in English, for profile 3 under level 3 and for profile 1 with manufacturer 1; skins 3 and 4 are the responsive skin
+        /// and its 2023 year. Levels: root 1, category 5 with only the hidden department 6, hidden department 2, department 3 with level 4.</summary>
         static Store Shop()
         {
             return new Store()
@@ -31,7 +32,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 .Row("ProfileLanguage", "RowID", 2, "IDProfile", 2, "IDLanguage", 1, "IsDefault", false)
                 .Row("ProfileLanguage", "RowID", 3, "IDProfile", 2, "IDLanguage", 2, "IsDefault", true)
                 .Row("ProfileLanguage", "RowID", 4, "IDProfile", 3, "IDLanguage", 2, "IsDefault", true)
-                .Row("Level", "IDLevel", 1, "Type", (byte)3).Row("Level", "IDLevel", 2, "IDParentLevel", 1, "Type", (byte)1, "Hidden", true)
+                .Row("Level", "IDLevel", 1, "Type", (byte)3)
+                .Row("Level", "IDLevel", 5, "IDParentLevel", 1, "Type", (byte)2).Row("Level", "IDLevel", 6, "IDParentLevel", 5, "Type", (byte)1, "Hidden", true)
+                .Row("Level", "IDLevel", 2, "IDParentLevel", 1, "Type", (byte)1, "Hidden", true)
                 .Row("Level", "IDLevel", 3, "IDParentLevel", 1, "Type", (byte)1).Row("Level", "IDLevel", 4, "IDParentLevel", 3, "Type", (byte)0)
                 .Row("LevelLangAttrs", "IDLevel", 3, "IDLanguage", 1).Row("LevelLangAttrs", "IDLevel", 3, "IDLanguage", 2)
                 .Row("TemplateSet", "IDTemplateSet", 1, "Name", "basic", "Directory", "basic")
@@ -48,6 +51,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 .Row("SkinUsageCondition", "RowID", 3, "IDSkin", 2, "IDProfile", 2, "IDLanguage", 2, "IsDefault", false)
                 .Row("SkinUsageCondition", "RowID", 4, "IDSkin", 2, "IDProfile", 3, "IDLevel", 3, "IsDefault", false)
                 .Row("SkinUsageCondition", "RowID", 5, "IDSkin", 3, "IDProfile", 4, "IsDefault", true)
+                .Row("SkinUsageCondition", "RowID", 6, "IDSkin", 2, "IDProfile", 1, "IDManufacturer", 1, "IsDefault", false)
                 .Row("PageIdentifier", "IDPageIdentifier", 1, "Name", "Layout", "Default", true).Row("PageIdentifier", "IDPageIdentifier", 2, "Name", "welcome", "Default", false)
                 .Row("PageIdentifier", "IDPageIdentifier", 3, "Name", "cart", "Default", false).Row("PageIdentifier", "IDPageIdentifier", 4, "Name", "staticpage", "Default", false)
                 .Row("TemplateUsageType", "IDTemplateUsageType", 1, "Name", "LAYOUT").Row("TemplateUsageType", "IDTemplateUsageType", 2, "Name", "MAINBAR")
@@ -118,6 +122,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 r.Module.GetDefaultLevel(r.Module.GetProfile(1)).IDLevel.ToString(), r.Manager.ErrorList.Count.ToString(),
                 r.Module.GetDefaultLevel(r.Module.GetProfile(4)).IDLevel.ToString(), r.Manager.ErrorList.Single().UserMessage
             });
+            // the first department is found under the root's later children when the first child (category 5) holds only hidden ones
             Assert.Equal(new[] { "en", "4", "1", "2", "1", "none", "3", "0", "3", "Default Level is not valid for profile " }, defaults);
         }
 
@@ -139,6 +144,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
                     r.Module.GetSkin("MODERN").IDSkin.ToString(), (r.Module.GetSkin("NONE") == null && r.Module.GetSkin(99) == null).ToString() };
             });
             Assert.Equal(new[] { "MAIN", "MODERN", "MAIN", "MODERN", "MAIN", "IS5_RESPONSIVE_SKIN_2023", "MAIN", "2", "2", "True" }, skins);
+            // a condition matches the whole key: manufacturer 10 is not manufacturer 1
+            Store s = Shop();
+            Assert.Equal(new[] { "MODERN", "MAIN" }, new[] { "1", "10" }.Select(m => s.Request("http://shop-cz.example/?manufacturerid=" + m).Run(r => ((Skin)r.Manager.BusinessCore.ActiveSkin).UniqueID)));
         }
 
         #endregion
@@ -212,12 +220,15 @@ namespace Quaretix.InShop.LayoutModule.Tests
         public void SchemaLayoutAndColumnsFollowTheActiveSkinAndThePageType()
         {
             Store s = Shop();
-            string[] config = { "ForDomain[example]:CustomizeLayout.TitlePageLayout", "onlyleft", "ForDomain[example]:CustomizeLayout.OtherPagesLayout", "none" };
+            string[] config = { "ForDomain[example]:CustomizeLayout.TitlePageLayout", "onlyleft", "ForDomain[example]:CustomizeLayout.OtherPagesLayout", "none",
+                "ForDomain[example]:CustomizeLayout.CatalogueLayout", "onlyleft", "ForDomain[example]:CustomizeLayout.ProductDetailLayout", "onlyright" };
             string[] tags = { "GetSchema", "Property=Directory", "PageLayout", "ColumnEnabled", "Property=left", "ColumnEnabled", "Property=right", "ColumnEnabled", "Property=vcount", "ColumnEnabled", "Property=top" };
             Hosted cz = s.Request("http://shop-cz.example/", Site, config);
             Assert.Equal(new[] { "GetSchema: blue", "PageLayout: hlmrf", "ColumnEnabled: True", "ColumnEnabled: False", "ColumnEnabled: 2", "ColumnEnabled: True" },
                 cz.RunAll(new[] { "Layout", "PageIdentifier=welcome" }.Concat(tags).ToArray()).Skip(1));
             Assert.Equal(new[] { "ColumnEnabled: False", "ColumnEnabled: 1" }, cz.RunAll("Layout", "PageIdentifier=cart", "ColumnEnabled", "Property=left", "ColumnEnabled", "Property=vcount").Skip(1));
+            Assert.Equal(new[] { "ColumnEnabled: False", "ColumnEnabled: True" },
+                s.Request("http://shop-cz.example/?page=productdetailsimple", Site, config).RunAll("ColumnEnabled", "Property=left", "ColumnEnabled", "Property=right"));
             Assert.Equal(new[] { "GetSchema: red", "PageLayout: hmr", "ColumnEnabled: False", "ColumnEnabled: True", "ColumnEnabled: 2", "ColumnEnabled: True" },
                 s.Request("http://shop-en.example/", Site, "ForDomain[shop-en.example]:CustomizeLayout.OtherPagesLayout", "twocolumns").RunAll(tags));
         }

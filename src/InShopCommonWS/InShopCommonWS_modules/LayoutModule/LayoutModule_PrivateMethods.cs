@@ -246,7 +246,7 @@ namespace Quaretix.InShop.LayoutModule
                   //vstupni emaily budou html nebo txt podle parametru v <Tag Identifier="MailBasic">
 
                   List<object> sources = new List<object>();
-                  Tag tagPI = this.GetTag(((Hashtable)parameters)["PageIdentifier"].ToString());
+                  Tag tagPI = this.GetTag(taghirarchy.Trim());
                   if (tagPI != null) sources.Add(tagPI);
                   Tag tagMail = this.GetTag("MailBasic");
                   if (tagMail != null) sources.Add(tagMail);
@@ -254,7 +254,7 @@ namespace Quaretix.InShop.LayoutModule
                   string mtype = (string)infrastructure.BaseShopManager.GetConfigValue(sources, "MailFormat");
                   if (mtype.ToLower().CompareTo("text") == 0 && templatefile.IndexOf("_text.") < 0)
                     //vychozi aktivni skin nemusi mit nastavenou sablonu zprav pro formaty text
-                    templatefile = templatefile.Replace(".", "_text.");                      
+                    templatefile = System.Text.RegularExpressions.Regex.Replace(templatefile, @"\.(?=[^./\\]*$)", "_text.");                      
                 }
 
                 newCache[entry.Key] = templatefile;
@@ -446,6 +446,10 @@ namespace Quaretix.InShop.LayoutModule
       catch (Exception err)
       {
         infrastructure.SetLastError(err);
+      }
+      finally
+      {
+        infrastructure.BaseShopManager.TimeLogStop("LayoutModule.GetProfile");
       }
       return profile;
     }
@@ -794,7 +798,10 @@ namespace Quaretix.InShop.LayoutModule
               + ", \n--CurrentLevel.ChildLevels.UsedQuery: " + CurrentLevel.ChildLevels.UsedQuery
               );
           }
-          return GetFirstLevelByTypeRek(CurrentLevel, CurrentLevel.ChildLevels[0], 0, LevelType);
+          Level found = GetFirstLevelByTypeRek(CurrentLevel, CurrentLevel.ChildLevels[0], 0, LevelType);
+          if (found != null || ParentLevel == null || ParentLevel.ChildLevels.Count <= i)
+            return found;
+          return GetFirstLevelByTypeRek(ParentLevel, ParentLevel.ChildLevels[i], i, LevelType);
         }
         else if (ParentLevel != null && ParentLevel.ChildLevels.Count > i)
         {
@@ -829,7 +836,7 @@ namespace Quaretix.InShop.LayoutModule
       System.Text.RegularExpressions.Regex regex = null;
       foreach (string key in SkinsTable.Keys)
       {
-        regex = new System.Text.RegularExpressions.Regex(key, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        regex = new System.Text.RegularExpressions.Regex("^" + key + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         System.Text.RegularExpressions.Match m = regex.Match(skinKey);
         if (m.Success)
         {
