@@ -141,6 +141,20 @@ namespace Quaretix.InShop.LayoutModule.Tests
         }
 
         [Fact]
+        public void ConfigTableFollowsTheActiveSkinAfterItWasRead()
+        {
+            string[] r = Shop().Request(Cz).Run(x =>
+            {
+                Tag shop = x.Module.GetTag("Shop");
+                string cz = x.Module.GetConfigValue(shop, "Columns").ToString();
+                x.Manager.BusinessCore.ActiveProfile = x.Module.GetProfile(2); // the module serves the next shop on another skin
+                x.Manager.ActualSkinID = 2;
+                return new[] { cz, x.Module.GetConfigValue(shop, "Columns").ToString() };
+            });
+            Assert.Equal(new[] { "4", "2" }, r);
+        }
+
+        [Fact]
         public void ReloadedConfigTablesServeAChangedLanguageValueInThisRequestAndTheNext()
         {
             Hosted h = Shop().Request(Cz);

@@ -256,7 +256,7 @@ namespace Quaretix.InShop.LayoutModule
         /// <returns>Configuration table</returns>
         private Hashtable getConfigTable()
         {
-            if (_configTable == null)
+            if (_configTable == null || _configTable != _cfgTable || _cfgTableForSkin != infrastructure.BaseShopManager.ActualSkinID)
             {
                 var cacheKey = getConfigTableCacheKey();
                 Hashtable configTable = getCfgTable();
