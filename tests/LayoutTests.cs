@@ -237,9 +237,11 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 r.Manager.Session["ActiveTemplateSetVariant"] = "light";
                 return new[] { string.Join(",", r.Module.GetAllTemplateSetVersions(modern)), string.Join(",", r.Module.ReadAllTemplateSetVersions(modern, true)),
                     r.Module.GetLastTemplateSetVersion(r.Module.GetTemplateSets()[0] as TemplateSet) + "-", r.Module.GetCurrentTemplateSetVersionByCustomLayout(),
-                    string.Join(",", r.Module.GetModifiedTemplatesList("basic").OrderBy(x => x, StringComparer.Ordinal)), (r.Module.GetTemplateSet("none") == null).ToString(), notServer, r.Module.getSessionTemplateSetVariant() };
+                    string.Join(",", r.Module.GetModifiedTemplatesList("basic").OrderBy(x => x, StringComparer.Ordinal)), (r.Module.GetTemplateSet("none") == null).ToString(), notServer, r.Module.getSessionTemplateSetVariant(),
+                    r.Module.GetTemplatePath("about", TemplatePosition.MAINBAR, "basic", "", "", true, true, false) };
             });
-            Assert.Equal(new[] { "10.0,2.1", "10.0,2.1,0", "-", "2.1", "~/layout/pages/Layout.ascx,~/layout/pages/about.ascx", "True", "none", "light" }, sets);
+            // after the list, the custom page of the customizable set is still taken
+            Assert.Equal(new[] { "10.0,2.1", "10.0,2.1,0", "-", "2.1", "~/layout/pages/Layout.ascx,~/layout/pages/about.ascx", "True", "none", "light", "~/layout/pages/about.ascx" }, sets);
         }
 
         [Fact]

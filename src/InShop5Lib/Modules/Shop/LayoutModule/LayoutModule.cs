@@ -55,8 +55,6 @@ namespace Quaretix.InShop.LayoutModule
 
 		private void loadStandardTemplatesList(string TemplateSetDirectory)
 		{
-			_standardTemplates.GetOrAdd(TemplateSetDirectory.ToLower(),true);
-
 			string sourceVirtPath = UrlPath.Combine("~/layout/templates", TemplateSetDirectory);
 			string sourceRootDir = GetMapPathString(sourceVirtPath);
 			string[] ignoredDirs = ("emails").Split(';');
@@ -65,6 +63,7 @@ namespace Quaretix.InShop.LayoutModule
 				ignoredDirs[i] = TemplateSetDirectory.ToLower() + "/" + ignoredDirs[i];
 			}
 			appendFilesInDir(_standardTemplates,sourceRootDir,TemplateSetDirectory.ToLower(),ignoredDirs);
+			_standardTemplates.GetOrAdd(TemplateSetDirectory.ToLower(),!isTemplateSetCustomizable(TemplateSetDirectory));
 		}
 
 		private static void appendFilesInDir(ConcurrentDictionary<string,bool> table,string rootDir,string parentPath,string[] ignoredDirs)
