@@ -686,7 +686,6 @@ namespace Quaretix.InShop.LayoutModule
                                 if (bChanged)
                                 {
                                     result = htmlC.getSource(true);
-                                    return result;
                                 }
                             }
                         }
