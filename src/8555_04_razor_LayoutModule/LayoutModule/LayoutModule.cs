@@ -491,7 +491,7 @@ namespace Quaretix.InShop.LayoutModule
                 baseShopManager.RemoveFromCache(typeof(InShopTextsTable), key.GetHashCode());
 
                 //hacni: osetri i stavajici cache z page cache
-                infrastructure.BaseShopManager.RemovePageCache(key.ToLower());
+                baseShopManager.RemovePageCache(key.ToLower());
             }
         }
 
