@@ -838,6 +838,7 @@ namespace Quaretix.InShop.LayoutModule
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			return retval;
 		}
@@ -857,6 +858,7 @@ namespace Quaretix.InShop.LayoutModule
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			return retval;
 		}
