@@ -109,7 +109,7 @@ namespace Quaretix.InShop.LayoutModule
             var IDTemplateSet = getActiveTemplateSetID();
 
             var cacheTypeX = "ConfigValues$P" + ProfileID;
-            SaveTableToPermanentCache(cacheTypeX, IDTemplateSet, null);
+            SaveTableToPermanentCache(cacheTypeX, IDTemplateSet, null, cacheManager);
 
             var HashCodeLang = ("ConfigValues" + Core.ActiveLanguage.IDLanguage + " LANG").GetHashCode();
             RemoveFromCache(DataObjType, HashCodeLang, cacheManager);
