@@ -571,7 +571,7 @@ namespace Quaretix.InShop.LayoutModule
             if (parameters.IsDefined("TextID", string.Empty))
             {
                 textID = parameters["TextID"].ToString();
-                if (!string.IsNullOrEmpty(textID) && textID.IndexOf('{') > 0)
+                if (!string.IsNullOrEmpty(textID) && textID.IndexOf('{') >= 0)
                 {
                     string param0 = parameters.GetValue("idparam0", string.Empty);
                     string param1 = parameters.GetValue("idparam1", string.Empty);
