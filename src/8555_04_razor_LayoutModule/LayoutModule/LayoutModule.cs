@@ -109,7 +109,7 @@ namespace Quaretix.InShop.LayoutModule
             var IDTemplateSet = getActiveTemplateSetID();
 
             var cacheTypeX = "ConfigValues$P" + ProfileID;
-            SaveTableToPermanentCache(cacheTypeX, IDTemplateSet, null);
+            SaveTableToPermanentCache(cacheTypeX, IDTemplateSet, null, cacheManager);
 
             var HashCodeLang = ("ConfigValues" + Core.ActiveLanguage.IDLanguage + " LANG").GetHashCode();
             RemoveFromCache(DataObjType, HashCodeLang, cacheManager);
@@ -256,7 +256,7 @@ namespace Quaretix.InShop.LayoutModule
         /// <returns>Configuration table</returns>
         private Hashtable getConfigTable()
         {
-            if (_configTable == null)
+            if (_configTable == null || _configTable != _cfgTable || _cfgTableForSkin != infrastructure.BaseShopManager.ActualSkinID)
             {
                 var cacheKey = getConfigTableCacheKey();
                 Hashtable configTable = getCfgTable();
@@ -491,7 +491,7 @@ namespace Quaretix.InShop.LayoutModule
                 baseShopManager.RemoveFromCache(typeof(InShopTextsTable), key.GetHashCode());
 
                 //hacni: osetri i stavajici cache z page cache
-                infrastructure.BaseShopManager.RemovePageCache(key.ToLower());
+                baseShopManager.RemovePageCache(key.ToLower());
             }
         }
 
@@ -571,7 +571,7 @@ namespace Quaretix.InShop.LayoutModule
             if (parameters.IsDefined("TextID", string.Empty))
             {
                 textID = parameters["TextID"].ToString();
-                if (!string.IsNullOrEmpty(textID) && textID.IndexOf('{') > 0)
+                if (!string.IsNullOrEmpty(textID) && textID.IndexOf('{') >= 0)
                 {
                     string param0 = parameters.GetValue("idparam0", string.Empty);
                     string param1 = parameters.GetValue("idparam1", string.Empty);
@@ -686,7 +686,6 @@ namespace Quaretix.InShop.LayoutModule
                                 if (bChanged)
                                 {
                                     result = htmlC.getSource(true);
-                                    return result;
                                 }
                             }
                         }
