@@ -208,6 +208,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Assert.True(loaded.IsInsertedLayoutCss(Layout.H_LEVY_HLAVNI));
             Assert.False(loaded.IsInsertedLayoutCss(Layout.H_3COL));
             Assert.False(loaded.IsInsertedLayoutCss(Layout.H_HLAVNI_PRAVY));
+
+            s.Row("ImageUsageCondition", "IDImageUsageCondition", 1, "IDSchema", 1, "IDImage", 9); // an image that is gone
+            Assert.Throws<EdbItmNotExists>(() => new Schema(s.Core, 1).Clone("blue3"));
         }
 
         [Fact]
@@ -272,6 +275,11 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Assert.Equal("77ab", blue.GetPictureGuid("h_levy_hlavni"));
             Assert.Equal("", blue.GetPictureGuid("H_HLAVNI_PRAVY"));
             Assert.Equal(int.MinValue, blue.GetPictureSubLevel("H_HLAVNI_PRAVY"));
+
+            s.Row("Schema", "IDSchema", 2, "Directory", "dark").Row("Schema", "IDSchema", 3, "Directory", "red", "LayoutIdentifiers", "H_3COL_F");
+            Assert.Equal("", new Schema(s.Core, 2).GetPictureGuid("H_3COL")); // no layouts
+            Assert.False(new Schema(s.Core, 2).IsInsertedLayoutCss(Layout.H_3COL));
+            Assert.Equal("", new Schema(s.Core, 3).GetPictureGuid("H_3COL_F")); // a layout without its css file
         }
 
         #endregion

@@ -120,6 +120,7 @@ namespace Quaretix.InShop.LayoutModule
             }
             catch
             {
+                throw;
             }
             return newSchema;
         }
@@ -337,9 +338,13 @@ namespace Quaretix.InShop.LayoutModule
                             foreach (String identifiers in arLayoutIdentifiers)
                                 _LayoutIdentifiers.Add((Layout)Enum.Parse(typeof(Layout), identifiers));
                         }
+                        else
+                            _LayoutIdentifiers = new List<Layout>();
                     }
                     catch
                     {
+                        _LayoutIdentifiers = null;
+                        throw;
                     }
                 }
 
@@ -575,7 +580,7 @@ namespace Quaretix.InShop.LayoutModule
                 }
             }
 
-            if (possibleIndex > -1)
+            if (possibleIndex > -1 && possibleIndex < PossibleSchemata.Count)
             {
                 return ReadGuidFromDB(possibleIndex);
             }
@@ -595,7 +600,7 @@ namespace Quaretix.InShop.LayoutModule
                 }
             }
 
-            if (possibleIndex > -1)
+            if (possibleIndex > -1 && possibleIndex < PossibleSchemata.Count)
             {
                 return await ReadGuidFromDBAsync(possibleIndex);
             }
