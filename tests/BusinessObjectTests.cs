@@ -390,6 +390,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
             DataExchange.Import(template.TemplateUsages, xml.DocumentElement); // basket is no page identifier: none
 
             Assert.Equal(new[] { "list", "" }, new Template(s.Core, template.IDTemplate).TemplateUsages.Cast<TemplateUsage>().Select(u => u.StrPageIdentifier));
+            TemplateUsage listed = new Template(s.Core, template.IDTemplate).TemplateUsages.Cast<TemplateUsage>().First();
+            listed.StrPageIdentifier = null; // the link is cleared
+            Assert.Null(listed.PageIdentifier);
             xml.LoadXml("<x><u IDTemplateUsageType='1'/></x>");
             Assert.Throws<EExchangeItemMissing>(() => DataExchange.Import(template.TemplateUsages, xml.DocumentElement));
 

@@ -89,7 +89,7 @@ namespace Quaretix.InShop.LayoutModule
                 
                 if (pi == null || pi.Name.ToLower() != value.ToLower())
                 {
-                    if (value == null || value != String.Empty)
+                    if (value != null && value != String.Empty)
                         pi = new PageIdentifier(_BusinessCore, value);
 
                     PageIdentifier = pi;
