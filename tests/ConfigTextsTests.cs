@@ -252,6 +252,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
                 columns.GetDefaultForTemplate(basic).GetValueText(4), columns.IsInvalidValue(basic) });
             columns.TagValue.Value = 9;
             Assert.True(columns.IsInvalidValue(basic));
+            TagProperties width = shop.TagProperties.FindByName("width");
+            width.TagValue.Value = 1024;
+            Assert.False(width.IsInvalidValue(basic)); // no allowed values and no rule of the template set
 
             shop.SetTagValue2("Title", new Dictionary<int, string> { { 1, "Lípa" }, { 2, "Linden" } }, false);
             shop.Save();
@@ -259,6 +262,10 @@ namespace Quaretix.InShop.LayoutModule.Tests
             shop.ResetLangValue("Title", 2);
             shop.Save();
             Assert.Equal(1, new Tag(s.Core, "Shop").GetTagProperty("Title").TagPropertyLangValues.Count);
+            columns = new Tag(s.Core, "Shop").GetTagProperty("Columns");
+            columns.RemoveValueForProfile(2); // another profile's value than the active one's
+            columns.Save();
+            Assert.Equal(new[] { 1 }, new Tag(s.Core, "Shop").GetTagProperty("Columns").TagPropertiesValues.Cast<TagPropertiesValues>().Select(v => v.IDProfile));
 
             var log = new TagGroups(s.Core, 1).ReadChangesLogAsync().Result.Cast<GlobalSectionChangeLogItem>();
             Assert.Equal(new[] { "ShowPrices false", "Columns 4" }, log.Select(i => i.Values["KeyName"] + " " + i.Values["strNewValue"]));

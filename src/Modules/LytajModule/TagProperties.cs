@@ -194,7 +194,7 @@ namespace Quaretix.InShop.LayoutModule
                      if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = Convert.ChangeType(strValue, typeProperty, new System.Globalization.CultureInfo("en-US"));
                      else
-                        ObjValue = string.Empty;
+                        ObjValue = typeProperty.IsValueType ? Activator.CreateInstance(typeProperty) : string.Empty;
                   }
                   catch
                   {
@@ -729,8 +729,9 @@ namespace Quaretix.InShop.LayoutModule
 
       public void RemoveValueForProfile(Int32 IDProfile)
       {
-         if (this.TagValue != null)
-            TagPropertiesValues.Remove(this.TagValue.CollectionIndex);
+         for (int i = TagPropertiesValues.Count - 1; i >= 0; i--)
+            if (TagPropertiesValues[i].IDProfile == IDProfile)
+               TagPropertiesValues.Remove(i);
       }
 
       public void RemoveValueForLanguage(Int32 IDLanguage, Int32 IDProfile)
@@ -995,7 +996,7 @@ namespace Quaretix.InShop.LayoutModule
             if (AllowedValues != null && tagValue!=null)
                 retVal = !IsAllowedValue(tagValue.ToString());
             else
-                retVal = true;
+                retVal = false;
 
 
             return retVal;
