@@ -18,9 +18,9 @@ namespace Quaretix.InShop.BusinessLayer
     /// <summary>Two states only: nothing to save (first spellings) or something to save.</summary>
     public enum EnumSaveState
     {
-        NONE = 0, VALID = 0, SetValue = 0, SavedWithoutChanges = 0, Changed = 0, sssError = 0, NoChanges = 0,
+        NONE = 0, VALID = 0, SetValue = 0, SavedWithoutChanges = 0, sssError = 0, NoChanges = 0,
         Saved = 0, ssLoaded = 0, DCData = 0,
-        SaveAndUpdateAttrs = 1, INVALID = 1, ForceSave = 1, NotSaved = 1, UnChanged = 1, sssNothingToDo = 1,
+        SaveAndUpdateAttrs = 1, INVALID = 1, ForceSave = 1, NotSaved = 1, sssNothingToDo = 1,
         Updated = 1, Yes = 1, ssActive = 1, Modified = 1, New = 1, sssNew = 1
     }
 

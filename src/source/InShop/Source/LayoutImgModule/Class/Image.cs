@@ -97,7 +97,7 @@ namespace Quaretix.InShop.LayoutModule
         protected override EnumSaveState GetPropertiesState()
         {
             EnumSaveState Res = base.GetPropertiesState();
-            Res = (WriteCollectionToSaveInfos(_ImageUsages, "ImageUsages") == EnumSaveState.Changed ? Res : EnumSaveState.UnChanged);
+            Res = (WriteCollectionToSaveInfos(_ImageUsages, "ImageUsages") == EnumSaveState.NoChanges ? Res : EnumSaveState.Updated);
             return Res;
         }
 
