@@ -127,7 +127,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
         [Fact]
         public void CheckCSPInCustomPageWritesTheProcessedCopyAndRecordsThePageResources()
         {
-            Hosted h = Shop().Request(Url, new[] { "pages/p.htm", Page }, CheckOn);
+            Hosted h = Shop().Request(Url, new[] { "pages/p.htm", Page, "pages/q.htm", "<p style='font-family:\"Open Sans\"'>Q</p>" }, CheckOn);
             Assert.Equal("CheckCSPInCustomPage: result=True page= redirect= message=Async action starting",
                 h.RunAll("CheckCSPInCustomPage", "VirtualPath=~/pages/p.htm")[0]);
             string[] files = h.Run(r => new[] { "pages/p.htm", "pages/p.processed.htm" }.Select(f => File.ReadAllText(r.Manager.GetMapPathString(f))).ToArray());
@@ -135,6 +135,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Assert.Equal("<html><head><link rel=\"stylesheet\" href=\"https://cdn.example.net/p.css\" /></head><body><shop:InlineStyle class=\"style_1386d503\" style=\"margin:0\" runat=server />"
                 + "<p class=\"style_1386d503\">P</p><script nonce=\"" + Nonce + "\">p()</script></body></html><!-- CSPNONCE -->", files[1]);
             Assert.Equal("~/pages/p.htm ~/pages/p.htm https://cdn.example.net/p.css", h.Run(Usages));
+
+            h.RunAll("CheckCSPInCustomPage", "VirtualPath=~/pages/q.htm"); // a quoted font name stays inside the tag's style
+            Assert.Contains(" style=\"font-family:&quot;Open Sans&quot;\" runat=server />", h.Run(r => File.ReadAllText(r.Manager.GetMapPathString("pages/q.processed.htm"))));
         }
 
         [Fact]

@@ -95,7 +95,7 @@ namespace Quaretix.InShop.LayoutModule
                     if (!string.IsNullOrEmpty(styleAttr))
                     {
                         string className = getInlineStyleClassName(styleAttr);
-                        string replacementTag = String.Format("<shop:InlineStyle class=\"{0}\" style=\"{1}\" runat=server />", className, styleAttr);
+                        string replacementTag = String.Format("<shop:InlineStyle class=\"{0}\" style=\"{1}\" runat=server />", className, styleAttr.Replace("\"", "&quot;"));
                         tag.ParentTag.InsertRawTextBeforeTag(replacementTag, tag);
                         string oldClass = tag.getAttribute("class");
                         if (!string.IsNullOrEmpty(oldClass)) oldClass += " ";
