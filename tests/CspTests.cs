@@ -178,9 +178,11 @@ namespace Quaretix.InShop.LayoutModule.Tests
         public void CreateAutoCSPHeaderFillsTheLevelTemplateWithTheAllowedSources()
         {
             string[] files = { "App_Data/csp_lvl3.beyond", "script-src {script-src}; img-src {img-src}; frame-src {frame-src}; style-src {style-src} {nonce}" };
-            Hosted h = Resources().Request(Url, files, "Security:CSPLevel", "3");
+            Hosted h = Resources().Row("ExternalResource", "IDExternalResource", 4, "Url", "https://old.example.net/o.png", "ResourceType", 3, "UrlType", 0, "Allowance", 0,
+                "Protected", false, "LastUsedOn", DateTime.Today.AddDays(-10)).Request(Url, files, "Security:CSPLevel", "3", "Security:CSPRemoveOlderDays", "5");
             Assert.Equal("script-src 'self' https://cdn.example.net 'nonce-" + Nonce + "' 'strict-dynamic'; img-src 'self' https://img.example.net; "
                 + "frame-src 'self' https://*.example.com; style-src 'self' 'nonce-" + Nonce + "'", h.Run(CreateAutoCSPHeader));
+            Assert.Equal(3, h.Run(r => r.Manager.BusinessCore.DBEngineMod.Rows("ExternalResource").Count())); // the unused one older than the configured days is removed
         }
 
         [Fact]

@@ -182,13 +182,13 @@ namespace Quaretix.InShop.LayoutModule
                             options.ScriptSrcOptions.StrictDynamicEnabled = !enabled;
                         }
                     }
+                    options.RemoveOlderDays = infrastructure.BusinessCore.Configuration.GetIntValue("Security:CSPRemoveOlderDays", 30);
                     logger.Write("..Removing old external resources");
                     int deletedCount = await RemoveOldExternalResourcesAsync(options, logger);
                     logger.Write(string.Format("..Removed {0} old external resources", deletedCount));
                     options.IncludeUnusedDays = infrastructure.BaseShopManager.Shop.GetIntProperty("ContentSecurityPolicy:IncludeUnusedDays", (int)infrastructure.BusinessCore.Configuration.Get("Security:CSPIncludeUnusedDays", 0));
                     options.MaxCountForDomain = infrastructure.BaseShopManager.Shop.GetIntProperty("ContentSecurityPolicy:MaxCountForDomain", (int)infrastructure.BusinessCore.Configuration.Get("Security:CSPIncludeUnusedDays", 8));
                     if (options.MaxCountForDomain < 1) options.MaxCountForDomain = 8;
-                    options.RemoveOlderDays = infrastructure.BusinessCore.Configuration.GetIntValue("Security:CSPRemoveOlderDays", 30);
                     options.UrlLevel = (ExternalResource.EnumUrlType)infrastructure.BusinessCore.Configuration.GetIntValue("Security:CSPAutoComputedUrlType", (int)ExternalResource.EnumUrlType.HOST);
                     {
                         string beyondfile = infrastructure.BaseShopManager.Shop.GetStringProperty("ContentSecurityPolicy:LevelFilePath", string.Empty);
