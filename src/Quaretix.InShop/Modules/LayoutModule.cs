@@ -187,7 +187,7 @@ namespace Quaretix.InShop.LayoutModule
                     int deletedCount = await RemoveOldExternalResourcesAsync(options, logger);
                     logger.Write(string.Format("..Removed {0} old external resources", deletedCount));
                     options.IncludeUnusedDays = infrastructure.BaseShopManager.Shop.GetIntProperty("ContentSecurityPolicy:IncludeUnusedDays", (int)infrastructure.BusinessCore.Configuration.Get("Security:CSPIncludeUnusedDays", 0));
-                    options.MaxCountForDomain = infrastructure.BaseShopManager.Shop.GetIntProperty("ContentSecurityPolicy:MaxCountForDomain", (int)infrastructure.BusinessCore.Configuration.Get("Security:CSPIncludeUnusedDays", 8));
+                    options.MaxCountForDomain = infrastructure.BaseShopManager.Shop.GetIntProperty("ContentSecurityPolicy:MaxCountForDomain", (int)infrastructure.BusinessCore.Configuration.Get("Security:CSPMaxCountForDomain", 8));
                     if (options.MaxCountForDomain < 1) options.MaxCountForDomain = 8;
                     options.UrlLevel = (ExternalResource.EnumUrlType)infrastructure.BusinessCore.Configuration.GetIntValue("Security:CSPAutoComputedUrlType", (int)ExternalResource.EnumUrlType.HOST);
                     {
