@@ -59,6 +59,7 @@ namespace Quaretix.InShop.LayoutModule
                 var testOptions = CreateAutoCSPHeaderOptions(activeLevelDestination);
 
                 activeOptions.ReportTo = parameters.GetBool("ReportToEnabled", activeOptions.ReportTo);
+                testOptions.ReportTo = parameters.GetBool("ReportToEnabled", testOptions.ReportTo);
 
                 string activeCspHeader = string.Empty;
                 List<string> activeScriptHashes = new List<string>();
