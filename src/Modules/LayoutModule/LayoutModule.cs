@@ -499,8 +499,6 @@ namespace Quaretix.InShop.LayoutModule
                     linkedResources = null;
                 }
 
-                // uložit stav kontroly do systémových proměnných
-                await Core.writeSVRGarbageAsync("CheckCSPUserTexts.LastSuccess", startTime);
                 if (updatedCount > 0)
                 {
                     ClearTextCache();
@@ -511,6 +509,9 @@ namespace Quaretix.InShop.LayoutModule
                 logger?.Write("..doCheckCSPNonceInUserTextsAsync: " + msg);
 
                 await this.doCheckCSPNonceInConfigTagsAsync(lastChecked, parser, allResources, analyzeOptions, contentOptions, logger, abortableAction);
+
+                // uložit stav kontroly do systémových proměnných
+                await Core.writeSVRGarbageAsync("CheckCSPUserTexts.LastSuccess", startTime);
 
                 // invoke CreateAutoCSPHeader
                 infrastructure.BaseShopManager.InvokeAsyncAction("CreateAutoCSPHeader", 0, new InShopModuleParametersTable(), 0, "CheckCSPNonceInUserTexts", logger);
