@@ -292,12 +292,12 @@ namespace Quaretix.InShop.LayoutModule
             switch(urlType)
             {
                 case EnumUrlType.ercURLTypeResource:
-                    parentUrl = uri.Scheme + "://" + uri.Host + Modules.UrlPath.GetParentPath(uri.AbsolutePath);
+                    parentUrl = uri.Scheme + "://" + uri.Authority + Modules.UrlPath.GetParentPath(uri.AbsolutePath);
                     if (!parentUrl.EndsWith("/")) parentUrl += "/";
                     parentUrlType = EnumUrlType.ercURLTypePath;
                     break;
                 case EnumUrlType.ercURLTypePath:
-                    parentUrl = uri.Scheme + "://" + uri.Host;
+                    parentUrl = uri.Scheme + "://" + uri.Authority;
                     parentUrlType = EnumUrlType.ercURLTypeHost;
                     break;
                 case EnumUrlType.ercURLTypeHost:

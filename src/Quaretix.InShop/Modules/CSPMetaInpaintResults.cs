@@ -103,7 +103,7 @@ namespace Quaretix.InShop.LayoutModule
         private static string GetHost(string url)
         {
             Uri uri;
-            return Uri.TryCreate(url.StartsWith("//") ? "https:" + url : url, UriKind.Absolute, out uri) ? uri.Scheme + "://" + uri.Host : url;
+            return Uri.TryCreate(url.StartsWith("//") ? "https:" + url : url, UriKind.Absolute, out uri) ? uri.Scheme + "://" + uri.Authority : url;
         }
     }
 }
