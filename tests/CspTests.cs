@@ -127,7 +127,7 @@ namespace Quaretix.InShop.LayoutModule.Tests
         [Fact]
         public void CheckCSPInCustomPageWritesTheProcessedCopyAndRecordsThePageResources()
         {
-            Hosted h = Shop().Request(Url, new[] { "pages/p.htm", Page }, CheckOn);
+            Hosted h = Shop().Request(Url, new[] { "pages/p.htm", Page, "pages/q.htm", "<p style='font-family:\"Open Sans\"'>Q</p>" }, CheckOn);
             Assert.Equal("CheckCSPInCustomPage: result=True page= redirect= message=Async action starting",
                 h.RunAll("CheckCSPInCustomPage", "VirtualPath=~/pages/p.htm")[0]);
             string[] files = h.Run(r => new[] { "pages/p.htm", "pages/p.processed.htm" }.Select(f => File.ReadAllText(r.Manager.GetMapPathString(f))).ToArray());
@@ -135,6 +135,9 @@ namespace Quaretix.InShop.LayoutModule.Tests
             Assert.Equal("<html><head><link rel=\"stylesheet\" href=\"https://cdn.example.net/p.css\" /></head><body><shop:InlineStyle class=\"style_1386d503\" style=\"margin:0\" runat=server />"
                 + "<p class=\"style_1386d503\">P</p><script nonce=\"" + Nonce + "\">p()</script></body></html><!-- CSPNONCE -->", files[1]);
             Assert.Equal("~/pages/p.htm ~/pages/p.htm https://cdn.example.net/p.css", h.Run(Usages));
+
+            h.RunAll("CheckCSPInCustomPage", "VirtualPath=~/pages/q.htm"); // a quoted font name stays inside the tag's style
+            Assert.Contains(" style=\"font-family:&quot;Open Sans&quot;\" runat=server />", h.Run(r => File.ReadAllText(r.Manager.GetMapPathString("pages/q.processed.htm"))));
         }
 
         [Fact]
@@ -175,9 +178,11 @@ namespace Quaretix.InShop.LayoutModule.Tests
         public void CreateAutoCSPHeaderFillsTheLevelTemplateWithTheAllowedSources()
         {
             string[] files = { "App_Data/csp_lvl3.beyond", "script-src {script-src}; img-src {img-src}; frame-src {frame-src}; style-src {style-src} {nonce}" };
-            Hosted h = Resources().Request(Url, files, "Security:CSPLevel", "3");
+            Hosted h = Resources().Row("ExternalResource", "IDExternalResource", 4, "Url", "https://old.example.net/o.png", "ResourceType", 3, "UrlType", 0, "Allowance", 0,
+                "Protected", false, "LastUsedOn", DateTime.Today.AddDays(-10)).Request(Url, files, "Security:CSPLevel", "3", "Security:CSPRemoveOlderDays", "5");
             Assert.Equal("script-src 'self' https://cdn.example.net 'nonce-" + Nonce + "' 'strict-dynamic'; img-src 'self' https://img.example.net; "
                 + "frame-src 'self' https://*.example.com; style-src 'self' 'nonce-" + Nonce + "'", h.Run(CreateAutoCSPHeader));
+            Assert.Equal(3, h.Run(r => r.Manager.BusinessCore.DBEngineMod.Rows("ExternalResource").Count())); // the unused one older than the configured days is removed
         }
 
         [Fact]

@@ -95,7 +95,7 @@ namespace Quaretix.InShop.LayoutModule
                     if (!string.IsNullOrEmpty(styleAttr))
                     {
                         string className = getInlineStyleClassName(styleAttr);
-                        string replacementTag = String.Format("<shop:InlineStyle class=\"{0}\" style=\"{1}\" runat=server />", className, styleAttr);
+                        string replacementTag = String.Format("<shop:InlineStyle class=\"{0}\" style=\"{1}\" runat=server />", className, styleAttr.Replace("\"", "&quot;"));
                         tag.ParentTag.InsertRawTextBeforeTag(replacementTag, tag);
                         string oldClass = tag.getAttribute("class");
                         if (!string.IsNullOrEmpty(oldClass)) oldClass += " ";
@@ -292,12 +292,12 @@ namespace Quaretix.InShop.LayoutModule
             switch(urlType)
             {
                 case EnumUrlType.ercURLTypeResource:
-                    parentUrl = uri.Scheme + "://" + uri.Host + Modules.UrlPath.GetParentPath(uri.AbsolutePath);
+                    parentUrl = uri.Scheme + "://" + uri.Authority + Modules.UrlPath.GetParentPath(uri.AbsolutePath);
                     if (!parentUrl.EndsWith("/")) parentUrl += "/";
                     parentUrlType = EnumUrlType.ercURLTypePath;
                     break;
                 case EnumUrlType.ercURLTypePath:
-                    parentUrl = uri.Scheme + "://" + uri.Host;
+                    parentUrl = uri.Scheme + "://" + uri.Authority;
                     parentUrlType = EnumUrlType.ercURLTypeHost;
                     break;
                 case EnumUrlType.ercURLTypeHost:
