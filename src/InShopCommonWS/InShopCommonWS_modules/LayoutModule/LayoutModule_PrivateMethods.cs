@@ -729,7 +729,7 @@ namespace Quaretix.InShop.LayoutModule
       {
         if (CurrentLevel.Hidden)
         {
-          if (CurrentLevel.ParentLevel != null && CurrentLevel.ParentLevel.ChildLevels.Count > 1)
+          if (CurrentLevel.ParentLevel != null && CurrentLevel.ParentLevel.ChildLevels.Count > index + 1)
           {
             int nextIndex = index + 1;
             return GetFirstLevelByTypeRek(CurrentLevel.ParentLevel.ChildLevels[nextIndex], nextIndex, LevelType);
@@ -743,7 +743,7 @@ namespace Quaretix.InShop.LayoutModule
       {
         if (CurrentLevel.ChildLevels.Count > 0)
           return GetFirstLevelByTypeRek(CurrentLevel.ChildLevels[0], 0, LevelType);
-        else if (CurrentLevel.ParentLevel != null && CurrentLevel.ParentLevel.ChildLevels.Count > 1)
+        else if (CurrentLevel.ParentLevel != null && CurrentLevel.ParentLevel.ChildLevels.Count > index + 1)
         {
           int nextIndex = index + 1;
           return GetFirstLevelByTypeRek(CurrentLevel.ParentLevel.ChildLevels[nextIndex], nextIndex, LevelType);
