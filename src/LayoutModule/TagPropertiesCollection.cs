@@ -1,4 +1,0 @@
-using Quaretix.InShop.BusinessLayer;
-
-namespace Quaretix.InShop.LayoutModule
-{}
