@@ -65,23 +65,23 @@ namespace Quaretix.InShop.LayoutModule
                     if (value != int.MinValue)
                     {
                         FilterBindOperator DSAnd = (FilterBindOperator)(DynamicSql.FilterRoot);
-                        WhereFilterValue Where = DSAnd.IsAppliedConstr("TextCategory", EnumCompareOperator.EqualTo);
+                        WhereFilterValue Where = DSAnd.IsAppliedConstr("TextCategory", EnumCompareOperator.Equal);
                         if (Where == null) Where = DSAnd.AddFilterValue(_BusinessCore.Config.GetConstraint("TextCategory"));
-                        Where.CompareOperator = EnumCompareOperator.EqualTo;
+                        Where.CompareOperator = EnumCompareOperator.Equal;
                         Where.Value = value;
                         DSAnd = (FilterBindOperator)(ViewFilter.FilterRoot);
-                        Where = DSAnd.IsAppliedConstr("TextCategory", EnumCompareOperator.EqualTo);
+                        Where = DSAnd.IsAppliedConstr("TextCategory", EnumCompareOperator.Equal);
                         if (Where == null) Where = DSAnd.AddFilterValue(_BusinessCore.Config.GetConstraint("TextCategory"));
-                        Where.CompareOperator = EnumCompareOperator.EqualTo;
+                        Where.CompareOperator = EnumCompareOperator.Equal;
                         Where.Value = value;
                     }
                     else
                     {
                         FilterBindOperator DSAnd = (FilterBindOperator)(DynamicSql.FilterRoot);
-                        WhereFilterValue Where = DSAnd.IsAppliedConstr("TextCategory", EnumCompareOperator.EqualTo);
+                        WhereFilterValue Where = DSAnd.IsAppliedConstr("TextCategory", EnumCompareOperator.Equal);
                         if (Where != null) DSAnd.RemoveFilterValue(Where);
                         DSAnd = (FilterBindOperator)(ViewFilter.FilterRoot);
-                        Where = DSAnd.IsAppliedConstr("TextCategory", EnumCompareOperator.EqualTo);
+                        Where = DSAnd.IsAppliedConstr("TextCategory", EnumCompareOperator.Equal);
                         if (Where != null) DSAnd.RemoveFilterValue(Where);
                     }
                     _Priority = value;

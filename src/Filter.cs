@@ -91,7 +91,7 @@ namespace Quaretix.InShop.LayoutModule
 		protected override EnumSaveState GetPropertiesState()
 		{
 			EnumSaveState state = base.GetPropertiesState();
-			state = WriteSinglePropertyToSaveInfos(_SelectConditionNode, "SelectConditionNode") == EnumSaveState.Saved ? state : EnumSaveState.Yes;
+			state = WriteSinglePropertyToSaveInfos(_SelectConditionNode, "SelectConditionNode") == EnumSaveState.NoChanges ? state : EnumSaveState.Updated;
 			return state;
 		}
 		

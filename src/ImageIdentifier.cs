@@ -133,7 +133,7 @@ namespace Quaretix.InShop.LayoutModule
 				Quaretix.InShop.BusinessLayer.BusinessConfig.SimpleProcedure proc = base.GetProcedure("ImageIdentName");
 				
 				m_ResultState = lm.ReadImageIdentByName(ImageIdentName, ref data, proc.SqlName);
-				if (m_ResultState == Quaretix.InShop.MicroCore.RESULT_STATE.SUCCESS)
+				if (m_ResultState == Quaretix.InShop.MicroCore.RESULT_STATE.OK)
 				{
 					data.Data.Tables = proc.MappedTables;
 				

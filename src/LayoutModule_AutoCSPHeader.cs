@@ -45,7 +45,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             public EnumCSPVersion VersionNumber = EnumCSPVersion.BY_BROWSER;
             public bool IncludeBaseUri = false;
-            public ExternalResource.EnumUrlType UrlLevel = ExternalResource.EnumUrlType.HOST;
+            public ExternalResource.EnumUrlType UrlLevel = ExternalResource.EnumUrlType.ercURLTypeHost;
             public int IncludeUnusedDays = 0;
             public int MaxCountForDomain = 8;
             public bool NoncesEnabled = true;
@@ -189,7 +189,7 @@ namespace Quaretix.InShop.LayoutModule
                     options.IncludeUnusedDays = infrastructure.BaseShopManager.Shop.GetIntProperty("ContentSecurityPolicy:IncludeUnusedDays", (int)infrastructure.BusinessCore.Configuration.Get("Security:CSPIncludeUnusedDays", 0));
                     options.MaxCountForDomain = infrastructure.BaseShopManager.Shop.GetIntProperty("ContentSecurityPolicy:MaxCountForDomain", (int)infrastructure.BusinessCore.Configuration.Get("Security:CSPMaxCountForDomain", 8));
                     if (options.MaxCountForDomain < 1) options.MaxCountForDomain = 8;
-                    options.UrlLevel = (ExternalResource.EnumUrlType)infrastructure.BusinessCore.Configuration.GetIntValue("Security:CSPAutoComputedUrlType", (int)ExternalResource.EnumUrlType.HOST);
+                    options.UrlLevel = (ExternalResource.EnumUrlType)infrastructure.BusinessCore.Configuration.GetIntValue("Security:CSPAutoComputedUrlType", (int)ExternalResource.EnumUrlType.ercURLTypeHost);
                     {
                         string beyondfile = infrastructure.BaseShopManager.Shop.GetStringProperty("ContentSecurityPolicy:LevelFilePath", string.Empty);
                         beyondfile = infrastructure.BaseShopManager.Shop.GetStringProperty(string.Format("ContentSecurityPolicy:Level{0}_FilePath", cspLevel), beyondfile);
@@ -248,7 +248,7 @@ namespace Quaretix.InShop.LayoutModule
             int days = options.RemoveOlderDays + 1;
             if (days < 1) days = 30;
             DateTime lastUsedBefore = DateTime.Today.AddDays(-days);
-            oldResources.setFilterCondition("LastUsedOn", lastUsedBefore, EnumCompareOperator.LESS_THAN_OR_EQUAL);
+            oldResources.setFilterCondition("LastUsedOn", lastUsedBefore, EnumCompareOperator.LessOrEqual);
             int cnt = 0;
             int iteration = 0;
             int removedCount = 0;
@@ -361,16 +361,16 @@ namespace Quaretix.InShop.LayoutModule
             externalResources.setFilterCondition("ResourceType", resourceType);
             if (!listOptions.AllowDisabled)
             {
-                externalResources.setFilterCondition("ResourceAllowance", ExternalResource.EnumAllowance.DISABLED, EnumCompareOperator.DIFFERENT);
-                if(suspiciousAsDisabled)externalResources.setFilterCondition("ResourceAllowance", ExternalResource.EnumAllowance.SUSPICIOUS, EnumCompareOperator.DIFFERENT);
+                externalResources.setFilterCondition("ResourceAllowance", ExternalResource.EnumAllowance.DISABLED, EnumCompareOperator.NotEqual);
+                if(suspiciousAsDisabled)externalResources.setFilterCondition("ResourceAllowance", ExternalResource.EnumAllowance.SUSPICIOUS, EnumCompareOperator.NotEqual);
             }
             if (listOptions.ExternalDisallowedUsages.Count > 0)
             {
                 foreach (var disallowedUsage in listOptions.ExternalDisallowedUsages)
-                    externalResources.setFilterCondition("HasUsageType", disallowedUsage, EnumCompareOperator.DIFFERENT);
+                    externalResources.setFilterCondition("HasUsageType", disallowedUsage, EnumCompareOperator.NotEqual);
             }
             if (resourceType != ExternalResource.EnumResourceType.CLASS && options.IncludeUnusedDays > 0 && listOptions.ExternalDisallowedUsages.Count == 0)
-                externalResources.setOrFilterCondition("HasUsages", EnumCompareOperator.EQUAL, true, "LastUsedOn", EnumCompareOperator.GREATER_THAN_OR_EQUAL, DateTime.Today.AddDays(-options.IncludeUnusedDays));
+                externalResources.setOrFilterCondition("HasUsages", EnumCompareOperator.Equal, true, "LastUsedOn", EnumCompareOperator.GreaterEq, DateTime.Today.AddDays(-options.IncludeUnusedDays));
             else
                 externalResources.setBoolFilterCondition("HasUsages", true);
             Dictionary<long, int> domainCounters = new Dictionary<long, int>();

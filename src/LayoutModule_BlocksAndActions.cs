@@ -631,7 +631,7 @@ namespace Quaretix.InShop.LayoutModule
             foreach (Utils.CSSParser.ImportRule rule in importRules)
             {
                 string url = rule.Url;
-                AddExternalResource(linkedResources, url, ExternalResource.EnumResourceType.Style, usage);
+                AddExternalResource(linkedResources, url, ExternalResource.EnumResourceType.ercStylesheetFile, usage);
             }
 
             List<Utils.CSSParser.FontFaceRule> fontFaceRules = css.GetFontFaceRules();
@@ -642,7 +642,7 @@ namespace Quaretix.InShop.LayoutModule
                     if (src.SrcType == Utils.CSSParser.EnumSrcType.Url)
                     {
                         string url = src.Url;
-                        AddExternalResource(linkedResources, url, ExternalResource.EnumResourceType.Font, usage);
+                        AddExternalResource(linkedResources, url, ExternalResource.EnumResourceType.ercFontFile, usage);
                     }
                 }
             }

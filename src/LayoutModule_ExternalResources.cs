@@ -381,7 +381,7 @@ namespace Quaretix.InShop.LayoutModule
                 EnumUrlType urlType = EnumUrlType.ercURLTypeFullUrl;
                 string fullUrl = Modules.UrlPath.RemoveParameters(linkedResource.Url);
                 if (fullUrl.StartsWith("//")) fullUrl = "http:" + fullUrl;
-                ExternalResourceUsage existingUsage = await usagesForTagProperty.FindItemAsync(ISObjectTypeEnum.ISOTICMSTagPropertyByTagEffective, tagProperties.Tag.Name, tagProperties.Name, tagProperties.Tag.TagGroups.UniqueID, fullUrl, linkedResource.ResourceType, linkedResource.Usage, urlType);
+                ExternalResourceUsage existingUsage = await usagesForTagProperty.FindItemAsync(ISObjectTypeEnum.OTTagPropertiesView, tagProperties.Tag.Name, tagProperties.Name, tagProperties.Tag.TagGroups.UniqueID, fullUrl, linkedResource.ResourceType, linkedResource.Usage, urlType);
                 if (existingUsage == null)
                 {
                     ExternalResource resource = await allResources.FindItemAsync(fullUrl, linkedResource.ResourceType, urlType);

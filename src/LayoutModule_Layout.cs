@@ -310,7 +310,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             if (actionResult.HasPageIdentifier("welcome") && !string.IsNullOrEmpty(startPage))
             {
-                if (startPagePosition == Quaretix.InShop.BusinessLayer.URLReference.EnumUrlWindowPosition.WINDOW_REPLACE)
+                if (startPagePosition == Quaretix.InShop.BusinessLayer.URLReference.EnumUrlWindowPosition.Primary)
                 {
                     GetLayoutInfoFromPageIdentifier(ref layInfoResult, tempSet, actionResult);
                     GetLayoutInfoFromStartPageReference(ref layInfoResult, GlobalConstants.TemplatePosition.MAINBAR, startPage);

@@ -65,7 +65,7 @@ namespace Quaretix.InShop.LayoutModule{
                         = new Quaretix.InShop.MicroCore.LayoutModule(this._BusinessCore.MicroCore);
                 Quaretix.InShop.BusinessLayer.BusinessConfig.SimpleProcedure proc = this.GetProcedure("PageIdentName");
                 Quaretix.InShop.MicroCore.RESULT_STATE result = obj.ReadPageIdentByName(PageIdentName, ref Data, proc.SqlName);
-                if (result == MicroCore.RESULT_STATE.OK_DATA_RECEIVED) {
+                if (result == MicroCore.RESULT_STATE.OK) {
                     Data.Data.Tables = proc.MappedTables;
                     this._Prefix = Quaretix.InShop.BusinessLayer.BaseBusinessObject.GetDataPrefix(Data);
                     this.SetPrimaryKey(Data.Data);
@@ -88,7 +88,7 @@ namespace Quaretix.InShop.LayoutModule{
                         = new Quaretix.InShop.MicroCore.LayoutModule(this._BusinessCore.MicroCore);
                 Quaretix.InShop.BusinessLayer.BusinessConfig.SimpleProcedure proc = this.GetProcedure("DefaultBit");
                 Quaretix.InShop.MicroCore.RESULT_STATE result = obj.ReadPageIdentByDefaultBit(DefaultBit, ref Data, proc.SqlName);
-                if (result == MicroCore.RESULT_STATE.OK_DATA_RECEIVED) {
+                if (result == MicroCore.RESULT_STATE.OK) {
                     Data.Data.Tables = proc.MappedTables;
                     this._Prefix = Quaretix.InShop.BusinessLayer.BaseBusinessObject.GetDataPrefix(Data);
                     this.SetPrimaryKey(Data.Data);

@@ -168,7 +168,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             EnumSaveState _returnValue = base.GetPropertiesState();
 
-            _returnValue = ((base.WriteCollectionToSaveInfos(_SchemaVariants, "SchemaVariants") == EnumSaveState.SavedWithoutChanges) ? _returnValue : EnumSaveState.NotSaved);
+            _returnValue = ((base.WriteCollectionToSaveInfos(_SchemaVariants, "SchemaVariants") == EnumSaveState.NoChanges) ? _returnValue : EnumSaveState.Updated);
 
             return _returnValue;
         }
@@ -1065,11 +1065,11 @@ namespace Quaretix.InShop.LayoutModule
 
             //only variables
             WhereFilterValue wholes = ((FilterBindOperator)this.DynamicSql.FilterRoot).AddFilterValue(BusinessCore.Config.GetConstraint("Usage"));
-            wholes.CompareOperator = EnumCompareOperator.Equals;
+            wholes.CompareOperator = EnumCompareOperator.Equal;
             wholes.Value = (Int16)SchemaAttributeUsage.CSSVARIABLE;
 
             wholes = ((FilterBindOperator)this.ViewFilter.FilterRoot).AddFilterValue(BusinessCore.Config.GetConstraint("Usage"));
-            wholes.CompareOperator = EnumCompareOperator.Equals;
+            wholes.CompareOperator = EnumCompareOperator.Equal;
             wholes.Value = (Int16)SchemaAttributeUsage.CSSVARIABLE;
         }
         protected override bool IsSpecialUniqueIDForExchange(string name, XmlNode node, ref object Value)

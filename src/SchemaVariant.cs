@@ -129,9 +129,9 @@ namespace Quaretix.InShop.LayoutModule
 		protected override EnumSaveState GetPropertiesState()
 		{
 			EnumSaveState state = base.GetPropertiesState();
-			state = WriteCollectionToSaveInfos(_SchemaAttributes, "SchemaAttributes") == EnumSaveState.Saved ? state : EnumSaveState.Yes;
-			state = WriteCollectionToSaveInfos(_CssVariables, "CssVariables") == EnumSaveState.Saved ? state : EnumSaveState.Yes;
-			state = WriteCollectionToSaveInfos(_CssDefinitions, "CssDefinitions") == EnumSaveState.Saved ? state : EnumSaveState.Yes;
+			state = WriteCollectionToSaveInfos(_SchemaAttributes, "SchemaAttributes") == EnumSaveState.NoChanges ? state : EnumSaveState.Updated;
+			state = WriteCollectionToSaveInfos(_CssVariables, "CssVariables") == EnumSaveState.NoChanges ? state : EnumSaveState.Updated;
+			state = WriteCollectionToSaveInfos(_CssDefinitions, "CssDefinitions") == EnumSaveState.NoChanges ? state : EnumSaveState.Updated;
 			return state;
 		}
 

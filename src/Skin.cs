@@ -76,7 +76,7 @@ namespace Quaretix.InShop.LayoutModule
         protected override EnumSaveState GetPropertiesState()
         {
             EnumSaveState RetValue = base.GetPropertiesState();
-            RetValue = WriteCollectionToSaveInfos(_SkinUsageConditions, "SkinUsageConditions") == EnumSaveState.VALID ? RetValue : EnumSaveState.INVALID;
+            RetValue = WriteCollectionToSaveInfos(_SkinUsageConditions, "SkinUsageConditions") == EnumSaveState.NoChanges ? RetValue : EnumSaveState.Updated;
             return RetValue;
         }
 
@@ -271,7 +271,7 @@ namespace Quaretix.InShop.LayoutModule
         public void LockSchema()
         {
             CheckAttributes();
-            bool DoSave = ( GetTotalSaveState() == EnumSaveState.VALID );
+            bool DoSave = ( GetTotalSaveState() == EnumSaveState.NoChanges );
             SchemaLocked = true;
             if ( DoSave ) Save();
         }
@@ -279,7 +279,7 @@ namespace Quaretix.InShop.LayoutModule
         public void UnlockSchema()
         {
             CheckAttributes();
-            bool DoSave = (GetTotalSaveState() == EnumSaveState.VALID);
+            bool DoSave = (GetTotalSaveState() == EnumSaveState.NoChanges);
             SchemaLocked = false;
             if (DoSave) Save();
         }

@@ -98,7 +98,7 @@ namespace Quaretix.InShop.LayoutModule {
 				MicroCore.LayoutModule layout = new MicroCore.LayoutModule(this._BusinessCore.MicroCore);
 				SimpleProcedure simpleProcedure = GetProcedure("TagName");
 				RESULT_STATE result = layout.ReadTagByName(TagName, ref bd, simpleProcedure.SqlName);
-				if (result == RESULT_STATE.SUCCESS) {
+				if (result == RESULT_STATE.OK) {
 					bd.Data.Tables = simpleProcedure.MappedTables;
 					this._Prefix = GetDataPrefix(bd);
 					SetPrimaryKey(bd.Data);
@@ -182,8 +182,8 @@ namespace Quaretix.InShop.LayoutModule {
         {
             EnumSaveState result = base.GetPropertiesState();
 
-            result = (WriteCollectionToSaveInfos(_TagProperties, "TagProperties") == EnumSaveState.DCData) ? 
-                result : EnumSaveState.Modified;
+            result = (WriteCollectionToSaveInfos(_TagProperties, "TagProperties") == EnumSaveState.NoChanges) ? 
+                result : EnumSaveState.Updated;
 
             return result;
         }

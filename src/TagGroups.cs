@@ -302,7 +302,7 @@ order by intIDRow desc";
 		{
 			EnumSaveState Result = base.GetPropertiesState();
 
-			Result = WriteCollectionToSaveInfos(_Tags, "Tags") == EnumSaveState.ssLoaded ? Result : EnumSaveState.ssActive;
+			Result = WriteCollectionToSaveInfos(_Tags, "Tags") == EnumSaveState.NoChanges ? Result : EnumSaveState.Updated;
 
             return Result;
 		}

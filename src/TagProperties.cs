@@ -473,9 +473,9 @@ namespace Quaretix.InShop.LayoutModule
       protected override EnumSaveState GetPropertiesState()
       {
          EnumSaveState State = base.GetPropertiesState();
-         State = (WriteCollectionToSaveInfos(_TagPropertiesValues, "TagPropertiesValues") == EnumSaveState.SetValue) ? State : EnumSaveState.ForceSave;
-         State = (WriteCollectionToSaveInfos(_TagPropertyLangValues, "TagPropertyLangValues") == EnumSaveState.SetValue) ? State : EnumSaveState.ForceSave;
-         State = (WriteCollectionToSaveInfos(_DefaultValuesForTemplates, "DefaultValuesForTemplates") == EnumSaveState.SetValue) ? State : EnumSaveState.ForceSave;
+         State = (WriteCollectionToSaveInfos(_TagPropertiesValues, "TagPropertiesValues") == EnumSaveState.NoChanges) ? State : EnumSaveState.Updated;
+         State = (WriteCollectionToSaveInfos(_TagPropertyLangValues, "TagPropertyLangValues") == EnumSaveState.NoChanges) ? State : EnumSaveState.Updated;
+         State = (WriteCollectionToSaveInfos(_DefaultValuesForTemplates, "DefaultValuesForTemplates") == EnumSaveState.NoChanges) ? State : EnumSaveState.Updated;
          return State;
       }
 

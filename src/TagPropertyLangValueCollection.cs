@@ -116,7 +116,7 @@ namespace Quaretix.InShop.LayoutModule
                 if (idx > -1)
                 {
                     // changed
-                    if (sourceLangValue.GetTotalSaveState() == EnumSaveState.Modified)
+                    if (sourceLangValue.GetTotalSaveState() == EnumSaveState.Updated)
                     {
                         TagPropertyLangValue currentValue = itemsToRemove[idx] as TagPropertyLangValue;
 

@@ -64,8 +64,8 @@ namespace Quaretix.InShop.LayoutModule
         {
             EnumSaveState SaveState = base.GetPropertiesState();
 
-            SaveState = (WriteCollectionToSaveInfos(_UserTextInTextGroups, "UserTextInTextGroups") == EnumSaveState.NONE) ? SaveState : EnumSaveState.SaveAndUpdateAttrs;
-            SaveState = (WriteCollectionToSaveInfos(_BuiltUserTextInTextGroups, "BuiltUserTextInTextGroups") == EnumSaveState.NONE) ? SaveState : EnumSaveState.SaveAndUpdateAttrs;
+            SaveState = (WriteCollectionToSaveInfos(_UserTextInTextGroups, "UserTextInTextGroups") == EnumSaveState.NoChanges) ? SaveState : EnumSaveState.Updated;
+            SaveState = (WriteCollectionToSaveInfos(_BuiltUserTextInTextGroups, "BuiltUserTextInTextGroups") == EnumSaveState.NoChanges) ? SaveState : EnumSaveState.Updated;
                       
             return SaveState;
         }
@@ -225,10 +225,10 @@ namespace Quaretix.InShop.LayoutModule
                     _SelectedUserTexts = new UserTextForGroupCollection(_BusinessCore,"UserTextForGroupCollection",this);
                     WhereFilterValue wf = _SelectedUserTexts.DynamicSql.FilterRoot.AddFilterValue(_BusinessCore.Config.GetConstraint("IDProfile"));
                     wf.Value = ((Profile)_BusinessCore.ActiveProfile).IDProfile;
-                    wf.CompareOperator = EnumCompareOperator.EqualTo;
+                    wf.CompareOperator = EnumCompareOperator.Equal;
                     wf = _SelectedUserTexts.DynamicSql.FilterRoot.AddFilterValue(_BusinessCore.Config.GetConstraint("IDLanguage"));
                     wf.Value = _BusinessCore.ActiveLanguage.IDLanguage;
-                    wf.CompareOperator = EnumCompareOperator.EqualTo;
+                    wf.CompareOperator = EnumCompareOperator.Equal;
                 }
 
                 return _SelectedUserTexts;

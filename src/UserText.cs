@@ -151,7 +151,7 @@ namespace Quaretix.InShop.LayoutModule
                     try
                     {
                         UserText item = new UserText(this._BusinessCore, "srv_" + UserTextIdentifier);
-                        if (item != null && item._SaveState != EnumSaveState.sssNew)
+                        if (item != null && item._SaveState != EnumSaveState.New)
                             item.Delete(true);
                     }
                     catch (EdbItmNotExists)
@@ -210,7 +210,7 @@ namespace Quaretix.InShop.LayoutModule
         protected override EnumSaveState GetPropertiesState()
         {
             EnumSaveState saveState = base.GetPropertiesState();
-            saveState = WriteCollectionToSaveInfos(_AllUserLanguageTexts, "AllUserLanguageTexts") == EnumSaveState.sssError ? saveState : Quaretix.InShop.BusinessLayer.EnumSaveState.sssNothingToDo;
+            saveState = WriteCollectionToSaveInfos(_AllUserLanguageTexts, "AllUserLanguageTexts") == EnumSaveState.NoChanges ? saveState : Quaretix.InShop.BusinessLayer.EnumSaveState.Updated;
             return saveState;
         }
 
@@ -613,7 +613,7 @@ namespace Quaretix.InShop.LayoutModule
             int idx = LoadPrimaryKeyForUserTextIdentFromCache(UserTextIdent);
             if (idx == -1)
                 // vyvolani standardni vyjimky
-                throw _BusinessCore.GetExceptionByResult(RESULT_STATE.drRSTextItmNotExists);
+                throw _BusinessCore.GetExceptionByResult(RESULT_STATE.OBJECT_NOT_FOUND);
             else if (idx == Int32.MinValue)
             {
                 BaseData data = AssignDataToMicroCore();
@@ -621,7 +621,7 @@ namespace Quaretix.InShop.LayoutModule
                 SimpleProcedure prcAttrs = GetProcedure("UserTextIdent");
                 result = ly.ReadUserTextByIdent(UserTextIdent, ref data, prcAttrs.SqlName);
 
-                if (result == RESULT_STATE.drOK)
+                if (result == RESULT_STATE.OK)
                 {
                     // do ObjectData se zapisuje nazev tabulky podle SQL procedury
                     data.Data.Tables = prcAttrs.MappedTables;
@@ -633,7 +633,7 @@ namespace Quaretix.InShop.LayoutModule
                 }
                 else
                 {
-                    if (result == RESULT_STATE.drRSTextItmNotExists)
+                    if (result == RESULT_STATE.OBJECT_NOT_FOUND)
                     {
                         SavePrimaryKeyForUserTextIdentToCache(UserTextIdent, -1);
                     }

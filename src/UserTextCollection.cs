@@ -57,10 +57,10 @@ namespace Quaretix.InShop.LayoutModule
             if (_BusinessCore.ForExchange)
             {
                 WhereFilterValue filterVal = _DynamicSql.FilterRoot.AddFilterValue(_BusinessCore.Config.GetConstraint("ExchangeDisabled"));
-                filterVal.CompareOperator = EnumCompareOperator.coEqual;
+                filterVal.CompareOperator = EnumCompareOperator.Equal;
                 filterVal.Value = 0;
                 filterVal = ViewFilter.FilterRoot.AddFilterValue(_BusinessCore.Config.GetConstraint("ExchangeDisabled"));
-                filterVal.CompareOperator = EnumCompareOperator.coEqual;
+                filterVal.CompareOperator = EnumCompareOperator.Equal;
                 filterVal.Value = 0;
             }
         }

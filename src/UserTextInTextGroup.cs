@@ -177,7 +177,7 @@ namespace Quaretix.InShop.LayoutModule
             base.AddBasicConditions();
             WhereFilterValue where = ((FilterBindOperator)DynamicSql.FilterRoot).AddFilterValue(_BusinessCore.Config.GetConstraint("BuiltIn"));
             where.Value = 1;
-            where.CompareOperator = EnumCompareOperator.EqualTo;
+            where.CompareOperator = EnumCompareOperator.Equal;
         }
 
         public override void Add(BaseBusinessObject businessObject, bool checkValidity)

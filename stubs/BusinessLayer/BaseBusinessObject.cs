@@ -15,14 +15,8 @@ using Quaretix.InShop.Misc.Exceptions;
 
 namespace Quaretix.InShop.BusinessLayer
 {
-    /// <summary>Two states only: nothing to save (first spellings) or something to save.</summary>
-    public enum EnumSaveState
-    {
-        NONE = 0, VALID = 0, SetValue = 0, SavedWithoutChanges = 0, sssError = 0, NoChanges = 0,
-        Saved = 0, ssLoaded = 0, DCData = 0,
-        SaveAndUpdateAttrs = 1, INVALID = 1, ForceSave = 1, NotSaved = 1, sssNothingToDo = 1,
-        Updated = 1, Yes = 1, ssActive = 1, Modified = 1, New = 1, sssNew = 1
-    }
+    /// <summary>Two states only: nothing to save or something to save (a new object too).</summary>
+    public enum EnumSaveState { NoChanges = 0, Updated = 1, New = 1 }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class ExchangeAttrsAttribute : Attribute
@@ -126,7 +120,7 @@ namespace Quaretix.InShop.BusinessLayer
                 if (row.Table.Columns.Contains(f.Name) && row[f.Name] != DBNull.Value)
                     f.SetValue(Attributes, DBEngine.ToType(row[f.Name], f.FieldType));
             _ObjectData = new ObjectData { Row = row };
-            _SaveState = EnumSaveState.NONE;
+            _SaveState = EnumSaveState.NoChanges;
             _Dirty = false;
         }
 
@@ -288,7 +282,7 @@ namespace Quaretix.InShop.BusinessLayer
 
         protected virtual EnumSaveState GetPropertiesState()
         {
-            return _Dirty || Row == null ? EnumSaveState.Updated : EnumSaveState.NONE;
+            return _Dirty || Row == null ? EnumSaveState.Updated : EnumSaveState.NoChanges;
         }
 
         public EnumSaveState GetTotalSaveState() { return GetPropertiesState(); }
@@ -297,15 +291,15 @@ namespace Quaretix.InShop.BusinessLayer
 
         protected EnumSaveState WriteCollectionToSaveInfos(BasicCollection collection, string propertyName)
         {
-            return collection != null && collection.HasChanges() ? EnumSaveState.Updated : EnumSaveState.NONE;
+            return collection != null && collection.HasChanges() ? EnumSaveState.Updated : EnumSaveState.NoChanges;
         }
 
         protected EnumSaveState WriteSinglePropertyToSaveInfos(BaseBusinessObject obj, string propertyName)
         {
-            return obj == null ? EnumSaveState.NONE : obj.GetTotalSaveState();
+            return obj == null ? EnumSaveState.NoChanges : obj.GetTotalSaveState();
         }
 
-        internal bool IsChanged { get { return GetPropertiesState() != EnumSaveState.NONE; } }
+        internal bool IsChanged { get { return GetPropertiesState() != EnumSaveState.NoChanges; } }
 
         public void Save() { Save(false); }
 
@@ -338,7 +332,7 @@ namespace Quaretix.InShop.BusinessLayer
             }
             else WriteRow(row);
             _ObjectData = new ObjectData { Row = row };
-            _SaveState = EnumSaveState.NONE;
+            _SaveState = EnumSaveState.NoChanges;
             _Dirty = false;
         }
 

@@ -11,11 +11,7 @@ namespace Quaretix.InShop.BusinessLayer.DynSql
 {
     public enum EnumCompareOperator
     {
-        Equal = 0, EqualTo = 0, Equals = 0, coEqual = 0, EQUAL = 0,
-        NotEqual = 1, DIFFERENT = 1,
-        GreaterEq = 2, GREATER_THAN_OR_EQUAL = 2,
-        LessOrEqual = 3, LESS_THAN_OR_EQUAL = 3,
-        Greater = 4, Less = 5, Like = 6
+        Equal = 0, NotEqual = 1, GreaterEq = 2, LessOrEqual = 3, Greater = 4, Less = 5, Like = 6
     }
 
     public enum EnumBindOperator { AND, OR }

@@ -11,7 +11,7 @@ using Quaretix.InShop.MicroCore;
 
 namespace Quaretix.InShop.BusinessLayer
 {
-    public enum ISObjectTypeEnum { ISOTICMSTagPropertyByTagEffective = 7001, OTTagPropertiesView = 7001, OTUserText = 5010 }
+    public enum ISObjectTypeEnum { OTTagPropertiesView = 7001, OTUserText = 5010 }
 
     public class SelectedProductPart
     {
@@ -36,11 +36,11 @@ namespace Quaretix.InShop.BusinessLayer
     {
         public enum EnumResourceType
         {
-            ercJavascriptFile = 1, ercStylesheetFile = 2, Style = 2, ercImageFile = 3, ercFontFile = 4, Font = 4,
+            ercJavascriptFile = 1, ercStylesheetFile = 2, ercImageFile = 3, ercFontFile = 4,
             ercIFrameSource = 5, ercVideoFile = 6, ercConnect = 7, ercWorker = 8, ercFormAction = 9,
             CLASS = 10, RESTYPE_STYLE_ATTR = 11
         }
-        public enum EnumUrlType { ercURLTypeFullUrl = 0, ercURLTypeResource = 1, ercURLTypePath = 2, ercURLTypeHost = 3, HOST = 3, Hostname = 3, DOMAIN = 4, STAR_DOMAIN = 5 }
+        public enum EnumUrlType { ercURLTypeFullUrl = 0, ercURLTypeResource = 1, ercURLTypePath = 2, ercURLTypeHost = 3, DOMAIN = 4, STAR_DOMAIN = 5 }
         public enum EnumUsageType { UserTextHtml = 1, TagPropertyHtml = 2, CustomPageHtml = 3, ADVERTISING = 4 }
         public enum EnumAllowance { AUTO = 0, ALLOWED = 1, DISABLED = 2, SUSPICIOUS = 3 }
 

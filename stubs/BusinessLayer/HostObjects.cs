@@ -211,7 +211,7 @@ namespace Quaretix.InShop.BusinessLayer
 
     public class URLReference : ISObjectBase
     {
-        public enum EnumUrlWindowPosition { Primary = 0, WINDOW_REPLACE = 0, WINDOW_NEW = 1, WINDOW_POPUP = 2 }
+        public enum EnumUrlWindowPosition { Primary = 0, WINDOW_NEW = 1, WINDOW_POPUP = 2 }
 
         readonly URLReferenceAttributes _Attributes = new URLReferenceAttributes();
         URLReferenceLangAttrsCollection _LangAttrs;

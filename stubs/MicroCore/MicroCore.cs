@@ -6,11 +6,7 @@ using System.Linq;
 
 namespace Quaretix.InShop.MicroCore
 {
-    public enum RESULT_STATE
-    {
-        OK = 0, SUCCESS = 0, OK_DATA_RECEIVED = 0, drOK = 0,
-        OBJECT_NOT_FOUND = 1, drRSTextItmNotExists = 1
-    }
+    public enum RESULT_STATE { OK = 0, OBJECT_NOT_FOUND = 1 }
 
     public enum EnumPropertyWriteLimitation { PropertyWriteLimitationNone, WriteWithinConstructor }
 
