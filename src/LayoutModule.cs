@@ -503,10 +503,10 @@ namespace Quaretix.InShop.LayoutModule
 		public object GetTemplateParameter(InShopModuleParametersTable parameters)
 		{
 			string parameter = (string)parameters.GetValue("Parameter", typeof(string), "0");
-			AttributeCollection parameters1 = infrastructure.BaseShopManager.LoadDataFromPageCache("CallTemplateParameters") as AttributeCollection;
-			if (parameters1 != null && parameter != null)
+			AttributeCollection templateParameters = infrastructure.BaseShopManager.LoadDataFromPageCache("CallTemplateParameters") as AttributeCollection;
+			if (templateParameters != null && parameter != null)
 			{
-				string value = parameters1[parameter.ToLower()];
+				string value = templateParameters[parameter.ToLower()];
 				if (infrastructure.BaseShopManager.TagCachingContext != null)
 					// rovnou do contextu, at si to pak udela sam 
 					infrastructure.BaseShopManager.TagCachingContext.ReadVariable(parameter, value, EnumVariableTypeForCachingContext.Text);

@@ -45,45 +45,45 @@ namespace Quaretix.InShop.LayoutModule
 
                 EnumCSPLevel activeLevel = Misc.General.StaticFunctions.ConvertTo<EnumCSPLevel>(
                         this.infrastructure.BaseShopManager.GetWebConfigValue("Headers.CSP.Auto.ActiveLevel", String.Empty), EnumCSPLevel.DISABLED);
-                EnumCSPLevel testLevel = (EnumCSPLevel)activeLevel + 1;
-                if (testLevel > EnumCSPLevel.MAXIMUM)
-                    testLevel = EnumCSPLevel.MAXIMUM;
-                EnumCSPLevel activeLevelDestination = Misc.General.StaticFunctions.ConvertTo<EnumCSPLevel>(
-                        this.infrastructure.BaseShopManager.GetWebConfigValue("Headers.CSP.Auto.TestLevel", String.Empty), testLevel);
-                if (activeLevelDestination <= activeLevel)
-                    activeLevelDestination = testLevel;
+                EnumCSPLevel defaultTestLevel = activeLevel + 1;
+                if (defaultTestLevel > EnumCSPLevel.MAXIMUM)
+                    defaultTestLevel = EnumCSPLevel.MAXIMUM;
+                EnumCSPLevel testLevel = Misc.General.StaticFunctions.ConvertTo<EnumCSPLevel>(
+                        this.infrastructure.BaseShopManager.GetWebConfigValue("Headers.CSP.Auto.TestLevel", String.Empty), defaultTestLevel);
+                if (testLevel <= activeLevel)
+                    testLevel = defaultTestLevel;
                 bool wantActive = activeLevel != EnumCSPLevel.DISABLED;
-                bool wantTest = activeLevelDestination != EnumCSPLevel.DISABLED;
+                bool wantTest = testLevel != EnumCSPLevel.DISABLED;
 
                 var activeOptions = CreateAutoCSPHeaderOptions(activeLevel);
-                var testOptions = CreateAutoCSPHeaderOptions(activeLevelDestination);
+                var testOptions = CreateAutoCSPHeaderOptions(testLevel);
 
                 activeOptions.ReportTo = parameters.GetBool("ReportToEnabled", activeOptions.ReportTo);
                 testOptions.ReportTo = parameters.GetBool("ReportToEnabled", testOptions.ReportTo);
 
                 string activeCspHeader = string.Empty;
-                List<string> activeScriptHashes = new List<string>();
+                List<string> activeStyleAttrHashes = new List<string>();
                 if (wantActive)
                 {
-                    activeScriptHashes = await CreateCSPListAsync(EnumResourceType.RESTYPE_STYLE_ATTR, activeOptions, activeOptions.StyleAttrOptions, false);
-                    activeCspHeader = await CreateAutoCSPHeaderAsync(activeOptions, activeScriptHashes, logger, abortableAction, false);
+                    activeStyleAttrHashes = await CreateCSPListAsync(EnumResourceType.RESTYPE_STYLE_ATTR, activeOptions, activeOptions.StyleAttrOptions, false);
+                    activeCspHeader = await CreateAutoCSPHeaderAsync(activeOptions, activeStyleAttrHashes, logger, abortableAction, false);
                 }
 
                 string testCspHeader = string.Empty;
-                List<string> testScriptHashes = new List<string>();
+                List<string> testStyleAttrHashes = new List<string>();
                 if (wantTest)
                 {
-                    testScriptHashes = await CreateCSPListAsync(EnumResourceType.RESTYPE_STYLE_ATTR, testOptions, testOptions.StyleAttrOptions, true);
-                    testCspHeader = await CreateAutoCSPHeaderAsync(testOptions, testScriptHashes, logger, abortableAction, true);
+                    testStyleAttrHashes = await CreateCSPListAsync(EnumResourceType.RESTYPE_STYLE_ATTR, testOptions, testOptions.StyleAttrOptions, true);
+                    testCspHeader = await CreateAutoCSPHeaderAsync(testOptions, testStyleAttrHashes, logger, abortableAction, true);
                 }
 
                 logger?.Write($"CreateAutoCSPHeaderAsync: new CSPHeader={activeCspHeader}");
 
                 this.infrastructure.BaseShopManager.CSPHeader = activeCspHeader;
-                this.infrastructure.BaseShopManager.RegisteredActiveStyleAttrs = activeScriptHashes;
+                this.infrastructure.BaseShopManager.RegisteredActiveStyleAttrs = activeStyleAttrHashes;
 
                 this.infrastructure.BaseShopManager.TestCSPHeader = testCspHeader;
-                this.infrastructure.BaseShopManager.RegisteredTestStyleAttrs = testScriptHashes;
+                this.infrastructure.BaseShopManager.RegisteredTestStyleAttrs = testStyleAttrHashes;
 
                 string mapname = this.infrastructure.BaseShopManager.GetMapPathString("~/App_Data/CSPHeader.txt");
 
@@ -92,13 +92,13 @@ namespace Quaretix.InShop.LayoutModule
                 if (wantActive)
                 {
                     sb.AppendLine($"ActiveCSPHeader={activeCspHeader}");
-                    sb.AppendLine($"ActiveStyleAttrHashes={string.Join(";", activeScriptHashes)}");
+                    sb.AppendLine($"ActiveStyleAttrHashes={string.Join(";", activeStyleAttrHashes)}");
                 }
 
                 if (wantTest)
                 {
                     sb.AppendLine($"TestCSPHeader={testCspHeader}");
-                    sb.AppendLine($"TestStyleAttrHashes={string.Join(";", testScriptHashes)}");
+                    sb.AppendLine($"TestStyleAttrHashes={string.Join(";", testStyleAttrHashes)}");
                 }
 
                 string txtinfo = sb.ToString();

@@ -108,8 +108,8 @@ namespace Quaretix.InShop.LayoutModule
             var ProfileID = Core.ActiveProfile == null ? 1 : Core.ActiveProfile.PrimaryKey;
             var IDTemplateSet = getActiveTemplateSetID();
 
-            var cacheTypeX = "ConfigValues$P" + ProfileID;
-            SaveTableToPermanentCache(cacheTypeX, IDTemplateSet, null, cacheManager);
+            var cacheType = "ConfigValues$P" + ProfileID;
+            SaveTableToPermanentCache(cacheType, IDTemplateSet, null, cacheManager);
 
             var HashCodeLang = ("ConfigValues" + Core.ActiveLanguage.IDLanguage + " LANG").GetHashCode();
             RemoveFromCache(DataObjType, HashCodeLang, cacheManager);
@@ -130,13 +130,13 @@ namespace Quaretix.InShop.LayoutModule
             int ProfileID = infrastructure.BusinessCore.ActiveProfile == null ? 1 : infrastructure.BusinessCore.ActiveProfile.PrimaryKey;
             int IDTemplateSet = getActiveTemplateSetID();
 
-            var cacheTypeX = "ConfigValues$P" + ProfileID;
-            Hashtable cfgTable = GetTableFromPermanentCache(cacheTypeX, IDTemplateSet);
+            var cacheType = "ConfigValues$P" + ProfileID;
+            Hashtable cfgTable = GetTableFromPermanentCache(cacheType, IDTemplateSet);
 
             if (cfgTable == null)
             {
                 cfgTable = GetConfigValues(ProfileID, IDTemplateSet);
-                SaveTableToPermanentCache(cacheTypeX, IDTemplateSet, cfgTable);
+                SaveTableToPermanentCache(cacheType, IDTemplateSet, cfgTable);
             }
 
             _cfgTable = cfgTable;
@@ -148,13 +148,11 @@ namespace Quaretix.InShop.LayoutModule
         {
             if (infrastructure != null && infrastructure.BaseShopManager != null  && infrastructure.BaseShopManager.CacheManager != null)
             {
-                var cfgTable = (Hashtable)infrastructure.BaseShopManager.CacheManager.Get(cacheType, idtemplateset.ToString(), 0, 0, 0, 0, 0, typeof(CacheManager.PermanentMemoryType));
-                return cfgTable;
+                return (Hashtable)infrastructure.BaseShopManager.CacheManager.Get(cacheType, idtemplateset.ToString(), 0, 0, 0, 0, 0, typeof(CacheManager.PermanentMemoryType));
             }
             else if (infrastructure != null && infrastructure.CacheManager != null)
             {
-                var cfgTable = (Hashtable)infrastructure.CacheManager.Get(cacheType, idtemplateset.ToString(), 0, 0, 0, 0, 0, typeof(CacheManager.PermanentMemoryType));
-                return cfgTable;
+                return (Hashtable)infrastructure.CacheManager.Get(cacheType, idtemplateset.ToString(), 0, 0, 0, 0, 0, typeof(CacheManager.PermanentMemoryType));
             }
 
             return null;
@@ -209,9 +207,7 @@ namespace Quaretix.InShop.LayoutModule
 
         private string getConfigTableCacheKey()
         {
-            string cacheKey = "ConfigValues_TemplateSet=" + getActiveTemplateSetID().ToString();
-
-            return cacheKey;
+            return "ConfigValues_TemplateSet=" + getActiveTemplateSetID().ToString();
         }
 
         public object GetConfigValue(Tag tag, String property)
@@ -259,8 +255,7 @@ namespace Quaretix.InShop.LayoutModule
             if (_configTable == null || _configTable != _cfgTable || _cfgTableForSkin != infrastructure.BaseShopManager.ActualSkinID)
             {
                 var cacheKey = getConfigTableCacheKey();
-                Hashtable configTable = getCfgTable();
-                _configTable = configTable;
+                _configTable = getCfgTable();
             }
 
             return _configTable;
@@ -286,10 +281,10 @@ namespace Quaretix.InShop.LayoutModule
                     result = infrastructure.BaseShopManager.ConvertToSystemType(tpv.Value, tp.Type);
                 else
                 {
-                    Skin asSkin = (Skin)infrastructure.BusinessCore.ActiveSkin;
-                    TemplateSet ts = asSkin.TemplateSet;
+                    Skin activeSkin = (Skin)infrastructure.BusinessCore.ActiveSkin;
+                    TemplateSet ts = activeSkin.TemplateSet;
                     if (ts == null)
-                        ts = asSkin.DefaultTemplateSet;
+                        ts = activeSkin.DefaultTemplateSet;
 
                     if (defValueEnabled)
 
@@ -530,8 +525,8 @@ namespace Quaretix.InShop.LayoutModule
                             try
                             {
                                 UserText userText = (UserText)((UserTextForGroupCollection)texts)[i];
-                                string key = userText.GetTextValue();
-                                newData.Add(userText.UserTextIdentifier, key);
+                                string textValue = userText.GetTextValue();
+                                newData.Add(userText.UserTextIdentifier, textValue);
                             }
                             catch
                             {
@@ -546,8 +541,8 @@ namespace Quaretix.InShop.LayoutModule
                         for (int i = 0; i < ((UserTextForGroupCollection)texts).Count; i++)
                         {
                             UserText userText = (UserText)((UserTextForGroupCollection)texts)[i];
-                            string key = userText.GetTextValue();
-                            ((InShopTextsTable)infrastructure.BaseShopManager.PageCache[textsKey.ToLower()]).Add(userText.UserTextIdentifier, key);
+                            string textValue = userText.GetTextValue();
+                            ((InShopTextsTable)infrastructure.BaseShopManager.PageCache[textsKey.ToLower()]).Add(userText.UserTextIdentifier, textValue);
                         }
 
                     }
@@ -615,15 +610,15 @@ namespace Quaretix.InShop.LayoutModule
 
                     if (!string.IsNullOrEmpty(param1))
                     {
-                        var compositeParams2 = new List<object> { param1 };
+                        var compositeParams = new List<object> { param1 };
                         if (!string.IsNullOrEmpty(param2))
                         {
-                            compositeParams2.Add(param2);
+                            compositeParams.Add(param2);
                             if (!string.IsNullOrEmpty(param3))
-                                compositeParams2.Add(param3);
+                                compositeParams.Add(param3);
                         }
 
-                        result = string.Format(result, compositeParams2.ToArray());
+                        result = string.Format(result, compositeParams.ToArray());
                     }
 
                     var formatDict = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase);
@@ -665,8 +660,8 @@ namespace Quaretix.InShop.LayoutModule
                             if ((result != null) && result.Contains("<img"))
                             {
                                 HtmlParser parser = new HtmlParser();
-                                var htmlC = parser.parse(result);
-                                var imgTags = htmlC.SelectTags("img");
+                                var htmlDoc = parser.parse(result);
+                                var imgTags = htmlDoc.SelectTags("img");
 
                                 bool bChanged = false;
 
@@ -685,7 +680,7 @@ namespace Quaretix.InShop.LayoutModule
                                 }
                                 if (bChanged)
                                 {
-                                    result = htmlC.getSource(true);
+                                    result = htmlDoc.getSource(true);
                                 }
                             }
                         }

@@ -36,15 +36,15 @@ namespace Quaretix.InShop.LayoutModule
                     oImageInfo = GetImageInfo(parameters["ImageIdentifier"].ToString(), inheritance);
                 else if (parameters.IsDefined("Src", string.Empty))
                 {
-                    string src_1 = Convert.ToString(parameters["Src"]);
-                    if (!src_1.StartsWith("http://") && !src_1.StartsWith("https://"))src_1 = UrlPath.MakeVirtualPathAppAbsolute(src_1);
-                    oImageInfo.Path = src_1;
+                    string src = Convert.ToString(parameters["Src"]);
+                    if (!src.StartsWith("http://") && !src.StartsWith("https://"))src = UrlPath.MakeVirtualPathAppAbsolute(src);
+                    oImageInfo.Path = src;
                 }
                 else if (parameters.IsDefined("ImageUrl", string.Empty))
                 {
-                    string src_2 = Convert.ToString(parameters["ImageUrl"]);
-                    if (!src_2.StartsWith("http://") && !src_2.StartsWith("https://")) src_2 = UrlPath.MakeVirtualPathAppAbsolute(src_2);
-                    oImageInfo.Path = src_2;
+                    string src = Convert.ToString(parameters["ImageUrl"]);
+                    if (!src.StartsWith("http://") && !src.StartsWith("https://")) src = UrlPath.MakeVirtualPathAppAbsolute(src);
+                    oImageInfo.Path = src;
                 }
 
                 if (!string.IsNullOrEmpty(oImageInfo.Path) && AppendTimestampToStaticFilesEnabled && !oImageInfo.Path.StartsWith("http://") && !oImageInfo.Path.StartsWith("https://") && !oImageInfo.Path.StartsWith("//"))
@@ -221,10 +221,10 @@ namespace Quaretix.InShop.LayoutModule
                 SchemaVariant sVariant = getSessionSchemaVariant();
                 if (sVariant != null)
                 {
-                    SchemaAttribute sISrv_attrb = sVariant.GetSchemaAttribute(SchemaAttributeUsage.IMAGE, strImageIdent);
-                    if (sISrv_attrb != null)
+                    SchemaAttribute imageAttribute = sVariant.GetSchemaAttribute(SchemaAttributeUsage.IMAGE, strImageIdent);
+                    if (imageAttribute != null)
                     {
-                        result.Path = "/inshop/layout/schemata/" + sVariant.Schema.Directory + "/images/" + sISrv_attrb.Value;
+                        result.Path = "/inshop/layout/schemata/" + sVariant.Schema.Directory + "/images/" + imageAttribute.Value;
                     }
                 }
 
@@ -297,8 +297,8 @@ namespace Quaretix.InShop.LayoutModule
         private void ensureImagesTableInCache()
         {
             string strKey = string.Format("SchemaID_{0}_&_LanguageID_{1}", (infrastructure.BusinessCore.ActiveSkin as Skin).Schema.IDSchema.ToString(), infrastructure.BusinessCore.ActiveLanguage.IDLanguage.ToString());
-            InShopImagesTable InShopImagesTable = (InShopImagesTable) infrastructure.BaseShopManager.LoadDataFromCache(typeof(InShopImagesTable), strKey.GetHashCode());
-            if (InShopImagesTable == null)
+            InShopImagesTable imagesTable = (InShopImagesTable) infrastructure.BaseShopManager.LoadDataFromCache(typeof(InShopImagesTable), strKey.GetHashCode());
+            if (imagesTable == null)
                 this.SaveImagesToCache((infrastructure.BusinessCore.ActiveSkin as Skin).Schema, infrastructure.BusinessCore.ActiveLanguage);
         }
 
@@ -371,14 +371,14 @@ namespace Quaretix.InShop.LayoutModule
             CurrenciesForLanguageCollection currencyCollection = new CurrenciesForLanguageCollection(infrastructure.BusinessCore, "CurrenciesForLanguagesCollection", language);
             ListItem oItem = null;
 
-            CurrenciesForLanguage language1 = null;
+            CurrenciesForLanguage currencyForLanguage = null;
             for (int i = 0; i < currencyCollection.Count; i++)
             {
-                language1 = currencyCollection[i];
-                oItem = new ListItem(language1.Currency.Code, language1.Currency.IDCurrency.ToString());
+                currencyForLanguage = currencyCollection[i];
+                oItem = new ListItem(currencyForLanguage.Currency.Code, currencyForLanguage.Currency.IDCurrency.ToString());
                 oCtrl.Items.Add(oItem);
                 if (this.infrastructure.BaseShopManager.ActualCurrencyID != int.MinValue)
-                    if (language1.Currency.IDCurrency == this.infrastructure.BaseShopManager.ActualCurrencyID)
+                    if (currencyForLanguage.Currency.IDCurrency == this.infrastructure.BaseShopManager.ActualCurrencyID)
                     {
                         oCtrl.SelectedIndex = oCtrl.Items.IndexOf(oItem);
                     }
@@ -592,7 +592,7 @@ namespace Quaretix.InShop.LayoutModule
                 param[1] = new SqlParameter("@intIDLanguage", System.Data.DbType.Int32);
                 param[1].Value = IDLanguage;
                 
-                using (reader = (System.Data.Common.DbDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigLangValues", param))
+                using (reader = this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigLangValues", param))
                 {
                     string sName = null;
                         object objVal = null;
@@ -675,7 +675,7 @@ namespace Quaretix.InShop.LayoutModule
                 param[0].Value = IDProfile;
                 param[1] = new SqlParameter("@intIDTemplateSet", System.Data.DbType.Int32);
                 param[1].Value = IDTemplateSet;
-                using (reader = (System.Data.Common.DbDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigValues", param))
+                using (reader = this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigValues", param))
                 {
                         string sName = null;
                         object objVal = null;
@@ -789,7 +789,7 @@ namespace Quaretix.InShop.LayoutModule
                 param[0].Value = IDProfile;
                 param[1] = new SqlParameter("@intIDTemplateSet", System.Data.DbType.Int32);
                 param[1].Value = IDTemplateSet;
-                using (reader = (System.Data.Common.DbDataReader)this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigValues", param))
+                using (reader = this.infrastructure.DBEngine.ExecuteReader(CommandType.StoredProcedure, "sp_read_ConfigValues", param))
                 {
 
                         while (reader.Read())

@@ -175,8 +175,8 @@ namespace Quaretix.InShop.LayoutModule
             ImageUsageCondition rsImageUsage = null;
             try
             {
-                ImageIdentifier imageID = new ImageIdentifier(infrastructure.BusinessCore, strImageIdent);
-                rsImageUsage = new ImageUsageCondition(infrastructure.BusinessCore, schema.IDSchema, language.IDLanguage, imageID.IDImageIdentifier);
+                ImageIdentifier imageIdentifier = new ImageIdentifier(infrastructure.BusinessCore, strImageIdent);
+                rsImageUsage = new ImageUsageCondition(infrastructure.BusinessCore, schema.IDSchema, language.IDLanguage, imageIdentifier.IDImageIdentifier);
             }
             catch (Exception e)
             {
@@ -216,11 +216,11 @@ namespace Quaretix.InShop.LayoutModule
             selectedLang = Core.ActiveLanguage.IDLanguage;
             defaultLang = Core.GetDefaultLanguageID();
 
-            ImageIdentifier imageID = new ImageIdentifier(infrastructure.BusinessCore, strImageIdentifier);
+            ImageIdentifier imageIdentifier = new ImageIdentifier(infrastructure.BusinessCore, strImageIdentifier);
 
             if (selectedLang > 0 && selectedSchema > 0)
             {
-                image = imageID.ImageUsages.GetImageBySchemaAndLang(selectedSchema, selectedLang);
+                image = imageIdentifier.ImageUsages.GetImageBySchemaAndLang(selectedSchema, selectedLang);
             }
 
             if (image == null)
@@ -228,19 +228,19 @@ namespace Quaretix.InShop.LayoutModule
                 switch (inheritance)
                 {
                     case EnumImageInheritance.LANGUAGE:
-                        image = imageID.ImageUsages.GetImageBySchemaAndLang(selectedSchema, defaultLang);
+                        image = imageIdentifier.ImageUsages.GetImageBySchemaAndLang(selectedSchema, defaultLang);
                         break;
 
                     case EnumImageInheritance.SCHEMA:
-                        image = imageID.ImageUsages.GetImageBySchemaAndLang(defaultSchema, selectedLang);
+                        image = imageIdentifier.ImageUsages.GetImageBySchemaAndLang(defaultSchema, selectedLang);
                         break;
 
                     case EnumImageInheritance.LANGUAGESCHEMA:
-                        image = imageID.ImageUsages.GetImageBySchemaAndLang(selectedSchema, defaultLang);
+                        image = imageIdentifier.ImageUsages.GetImageBySchemaAndLang(selectedSchema, defaultLang);
                         if (image == null)
-                            image = imageID.ImageUsages.GetImageBySchemaAndLang(defaultSchema, selectedLang);
+                            image = imageIdentifier.ImageUsages.GetImageBySchemaAndLang(defaultSchema, selectedLang);
                         if (image == null)
-                            image = imageID.ImageUsages.GetImageBySchemaAndLang(defaultSchema, defaultLang);
+                            image = imageIdentifier.ImageUsages.GetImageBySchemaAndLang(defaultSchema, defaultLang);
                         break;
                 }
             }

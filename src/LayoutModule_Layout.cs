@@ -174,9 +174,9 @@ namespace Quaretix.InShop.LayoutModule
                     if ((layoutInfoResult.TemplatesPath != null))
                     {
                         ex.Data.Add("LayoutInfo.TemplatesPath", "this templates:");
-                        foreach (DictionaryEntry xx in layoutInfoResult.TemplatesPath)
+                        foreach (DictionaryEntry entry in layoutInfoResult.TemplatesPath)
                         {
-                            ex.Data.Add(xx.Key, xx.Value);
+                            ex.Data.Add(entry.Key, entry.Value);
                         }
                     }
                     else ex.Data.Add("LayoutInfo.TemplatesPath", "null");
@@ -211,12 +211,12 @@ namespace Quaretix.InShop.LayoutModule
                 if (!skin.Schema.IsInsertedLayoutCss(skin.Schema.SelectedLayout) && skin.Schema.OriginalSchema != null)
                 {
                     string OriginalSchemaPath = UrlPath.Combine(new[] { "~/layout/schemata", skin.Schema.OriginalSchema.Directory, name });
-                    string s1 = GetMapPathString(OriginalSchemaPath);
-                    if (File.Exists(s1))
+                    string originalSchemaFile = GetMapPathString(OriginalSchemaPath);
+                    if (File.Exists(originalSchemaFile))
                         result.OriginalSchemaPath = OriginalSchemaPath;
                 }
-                string s2 = GetMapPathString(SchemaPath);
-                if (File.Exists(s2))
+                string schemaFile = GetMapPathString(SchemaPath);
+                if (File.Exists(schemaFile))
                     result.SchemaPath = SchemaPath;
             }
         }
@@ -414,10 +414,10 @@ namespace Quaretix.InShop.LayoutModule
                 //zde je cesta relativni se jmenem souboru, protoze hlavni cast informace je nazev adresare kam je instalovana spmecialni skin
                 key = objLocal.TemplateUsageType.Name;
                 path = GetPath(objLocal, tempSet);
-                string templatePathClass = objLocal.Template.Path;
+                string templateOriginalPath = objLocal.Template.Path;
                 layInfoResult.UpdateTemplateByUsageType(key, path);
-                if (key.ToUpper() == "MAINBAR" && !string.IsNullOrEmpty(templatePathClass))
-                    layInfoResult.TemplatesPath["MAINBAR_ORIG"] = templatePathClass;
+                if (key.ToUpper() == "MAINBAR" && !string.IsNullOrEmpty(templateOriginalPath))
+                    layInfoResult.TemplatesPath["MAINBAR_ORIG"] = templateOriginalPath;
             }
         }
 
@@ -571,8 +571,8 @@ namespace Quaretix.InShop.LayoutModule
         }
         private static void OnTemplatePathRenamed(object sender, System.IO.RenamedEventArgs args)
         {
-            bool config = args.OldFullPath.EndsWith(".tmp") && args.FullPath.Contains(".processed.");
-            if (!config)
+            bool isProcessedFile = args.OldFullPath.EndsWith(".tmp") && args.FullPath.Contains(".processed.");
+            if (!isProcessedFile)
                 setRefreshTemplatePathCacheRequired(true);
         }
 
@@ -644,11 +644,11 @@ namespace Quaretix.InShop.LayoutModule
 
                 if (customEnabled)
                 {
-                    bool resTemplParttern = this.isCustomTemplateRestricted(returnPath, TemplateSetDirectory);
-                    if (resTemplParttern) customEnabled = false;
+                    bool isRestricted = this.isCustomTemplateRestricted(returnPath, TemplateSetDirectory);
+                    if (isRestricted) customEnabled = false;
                 }
 
-                string dynamicAppPath, dynamicFilesPath, dynamicFileName, dynamicSubDirFileName, staticFilesPath, dynamicSubDirFilesPath, templatesSetDirPath, userFileItemsPath, templatesPath, staticFilePath, defaultTemplatesPath, defaultTemplatesUserPath, dynamicSubDirFileName1, dynamicFileName1, dynamicStartupDirPath, userStartupFilePath, flatFilePath;
+                string dynamicAppPath, dynamicFilesPath, dynamicFileName, dynamicSubDirFileName, staticFilesPath, dynamicSubDirFilesPath, templatesSetDirPath, userFileItemsPath, templatesPath, staticFilePath, defaultTemplatesPath, defaultTemplatesUserPath, dynamicSubDirFlatFileName, startupFilePath, dynamicStartupDirPath, userStartupFilePath, flatFilePath;
                 bool deferredPath;
                 dynamicAppPath = string.Format("~/precompiled/prof_{0}_lang_{1}", infrastructure.BusinessCore.ActiveProfile.PrimaryKey, infrastructure.BusinessCore.ActiveLanguage.IDLanguage);
                 dynamicFilesPath = UrlPath.Combine(new[] { dynamicAppPath, returnPath });
@@ -656,7 +656,7 @@ namespace Quaretix.InShop.LayoutModule
                 if (returnPath.Contains("/"))
                     dynamicFileName = getFlatDirFileName(returnPath);
                 dynamicSubDirFileName = UrlPath.Combine(new[] { dynamicAppPath, "_STARTUP", returnPath });
-                dynamicSubDirFileName1 = UrlPath.Combine(new[] { dynamicAppPath, "_STARTUP", dynamicFileName });
+                dynamicSubDirFlatFileName = UrlPath.Combine(new[] { dynamicAppPath, "_STARTUP", dynamicFileName });
                 staticFilesPath = UrlPath.Combine(new[] { "~/layout/pages", returnPath });
                 staticFilePath = staticFilesPath;
                 dynamicSubDirFilesPath = UrlPath.Combine(new[] { dynamicAppPath, TemplateSetDirectory });
@@ -674,14 +674,14 @@ namespace Quaretix.InShop.LayoutModule
                 if (returnPath.Contains("/"))
                 {
                     dynamicFileName = getFlatDirFileName(returnPath);
-                    dynamicFileName1 = UrlPath.Combine(new[] { dynamicStartupDirPath, dynamicFileName });
+                    startupFilePath = UrlPath.Combine(new[] { dynamicStartupDirPath, dynamicFileName });
                     userFileItemsPath = UrlPath.Combine(new[] { dynamicSubDirFilesPath, "$$user-" + dynamicFileName });
                     userStartupFilePath = UrlPath.Combine(new[] { dynamicStartupDirPath, "$$user-" + dynamicFileName });
                     flatFilePath = UrlPath.Combine(new[] { dynamicSubDirFilesPath, dynamicFileName });
                 }
                 else
                 {
-                    dynamicFileName1 = UrlPath.Combine(new[] { dynamicStartupDirPath, returnPath });
+                    startupFilePath = UrlPath.Combine(new[] { dynamicStartupDirPath, returnPath });
                     userFileItemsPath = UrlPath.Combine(new[] { dynamicSubDirFilesPath, "$$user-" + returnPath });
                     userStartupFilePath = UrlPath.Combine(new[] { dynamicStartupDirPath, "$$user-" + returnPath });
                     flatFilePath = string.Empty;
@@ -726,11 +726,11 @@ namespace Quaretix.InShop.LayoutModule
                     {
                         returnPath = dynamicSubDirFileName; deferredPath = true;
                     }
-                    else if (dynamicSubDirFileName != dynamicSubDirFileName1)
+                    else if (dynamicSubDirFileName != dynamicSubDirFlatFileName)
                     {
-                        if (existsTemplateFile(dynamicSubDirFileName1, true))
+                        if (existsTemplateFile(dynamicSubDirFlatFileName, true))
                         {
-                            returnPath = dynamicSubDirFileName1; deferredPath = true;
+                            returnPath = dynamicSubDirFlatFileName; deferredPath = true;
                         }
                     }
 
@@ -746,9 +746,9 @@ namespace Quaretix.InShop.LayoutModule
                     if (precompiledEnabled)
                     {
                         #region TemplateSetDir libdirdat
-                        if (existsTemplateFile(dynamicFileName1))
+                        if (existsTemplateFile(startupFilePath))
                         {
-                            returnPath = dynamicFileName1; deferredPath = true;
+                            returnPath = startupFilePath; deferredPath = true;
                         }
                         else if (existsTemplateFile(templatesSetDirPath))
                         {

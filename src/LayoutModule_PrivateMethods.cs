@@ -76,7 +76,7 @@ namespace Quaretix.InShop.LayoutModule
             {
               targetDiv.ChildNodes.Clear();
 
-              HtmlParser.HtmlDoc.HtmlTag iframe = new HtmlParser.HtmlDoc.HtmlTag("div", HtmlParser.HtmlDoc.HtmlTagTypeEnum.HTML);
+              HtmlParser.HtmlDoc.HtmlTag messageDiv = new HtmlParser.HtmlDoc.HtmlTag("div", HtmlParser.HtmlDoc.HtmlTagTypeEnum.HTML);
               string info = infrastructure.BaseShopManager.GetTextValue("Error503");
               string btnReload = infrastructure.BaseShopManager.GetTextValue("Error503Button");
 
@@ -107,12 +107,12 @@ namespace Quaretix.InShop.LayoutModule
                 }
               }
 
-              iframe.outerHtml =
+              messageDiv.outerHtml =
                   "<div class=\"errormessage\"><p>" + 
                   info + 
                   " <button onclick=\"window.location.reload();\">" + btnReload + "</button></div>";
 
-              targetDiv.AddChildTag(iframe);
+              targetDiv.AddChildTag(messageDiv);
 
               //pridat refresh kazdych 15 sekund do headeru
               HtmlParser.HtmlDoc.HtmlTag head = doc.SelectSingleTag("/html/head");
@@ -280,16 +280,16 @@ namespace Quaretix.InShop.LayoutModule
         {
           //jakykoliv template, i mimo adresar organizacni jednotky
           templates = new List<Template>();
-          foreach (string pathe in (((Hashtable)parameters)["Path"]).ToString().Split(';'))
+          foreach (string path in (((Hashtable)parameters)["Path"]).ToString().Split(';'))
           {
-            templates.Add(GetTemplate(pathe, UserTemplateEnabled));
+            templates.Add(GetTemplate(path, UserTemplateEnabled));
           }
         }
 
         if (parameters.IsDefined("Position", string.Empty))
         {
-          foreach (string posi in (((Hashtable)parameters)["Position"]).ToString().Split(';'))          
-            positions.Add(posi.ToLower());
+          foreach (string position in (((Hashtable)parameters)["Position"]).ToString().Split(';'))          
+            positions.Add(position.ToLower());
         }
         else
           positions.Add("mainbar");
@@ -604,7 +604,7 @@ namespace Quaretix.InShop.LayoutModule
       int i = 0;
       while (i < profileLanguages.Count)
       {
-        profileLanguage = (ProfileLanguage)profileLanguages[i];
+        profileLanguage = profileLanguages[i];
         if (profileLanguage.IsDefault)
           return profileLanguage.Language;
         i++;

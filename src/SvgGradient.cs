@@ -9,12 +9,11 @@ namespace Quaretix.InShop.LayoutModule {
 		
 		public string GetSVGValue() {
 			string x1="0%",y1="100%",x2="0%",y2="0%";
-			string deg=string.Empty;
-			string rt = string.Empty;
+			string transform=string.Empty;
 			if(!string.IsNullOrEmpty(Orientation)) {
 				if(Orientation.EndsWith("deg")) {
 					string value = Orientation.Substring(0,Orientation.Length-3);
-					deg = "gradientTransform=\"rotate("+value+" 0.5 0.5)\"";
+					transform = "gradientTransform=\"rotate("+value+" 0.5 0.5)\"";
 				}
 				else {
 					string value = Orientation;
@@ -39,18 +38,18 @@ namespace Quaretix.InShop.LayoutModule {
 			if(string.IsNullOrEmpty(EndingOffset))
 				EndingOffset = "100%";
 			string result="<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"100%\" height=\"100%\" viewBox=\"0 0 1 1\" preserveAspectRatio=\"none\">\r\n";
-			result +=    "  <linearGradient id=\"g526\" gradientUnits=\"userSpaceOnUse\" spreadMethod=\"pad\" x1=\""+x1+"\" y1=\""+y1+"\" x2=\""+x2+"\" y2=\""+y2+"\" "+deg+">\r\n";
+			result +=    "  <linearGradient id=\"g526\" gradientUnits=\"userSpaceOnUse\" spreadMethod=\"pad\" x1=\""+x1+"\" y1=\""+y1+"\" x2=\""+x2+"\" y2=\""+y2+"\" "+transform+">\r\n";
 			result +=    "      <stop stop-color=\""+replaceTransparent(StartingColor)+"\" offset=\""+replaceTransparent(StartingOffset)+"\"/>\r\n";
 			if(ColorStops!=null) {
 				for(int i=0;i<ColorStops.Length;i++) {
 					if(!string.IsNullOrEmpty(ColorStops[i])) {
 						string[] vals = ColorStops[i].Split(new char[] { ' ' },System.StringSplitOptions.RemoveEmptyEntries);
 						if(vals.Length > 0) {
-							string cc = vals[0];
-							string oo = string.Empty;
+							string stopColor = vals[0];
+							string stopOffset = string.Empty;
 							if(vals.Length>1)
-								oo = vals[1];
-							result +=    "      <stop stop-color=\""+replaceTransparent(cc)+"\" offset=\""+replaceTransparent(oo)+"\"/>\r\n";
+								stopOffset = vals[1];
+							result +=    "      <stop stop-color=\""+replaceTransparent(stopColor)+"\" offset=\""+replaceTransparent(stopOffset)+"\"/>\r\n";
 						}
 					}
 				}
