@@ -35,14 +35,14 @@ namespace Quaretix.InShop.LayoutModule
                 }
                 else
                 {
-                    int fOrderig = -1;
+                    int orderingIndex = -1;
                     for (int i = 0; i < this.DynamicSql.Ordering.Count; i++)
                         if (this.DynamicSql.Ordering[i].Constraint.Name.ToLower() == "ordering")
                         {
-                            fOrderig = i;
+                            orderingIndex = i;
                             break;
                         }
-                    if (fOrderig > -1) this.DynamicSql.Ordering.RemoveAt(fOrderig);
+                    if (orderingIndex > -1) this.DynamicSql.Ordering.RemoveAt(orderingIndex);
                 }
                 _OrderByPriority = value;
             }

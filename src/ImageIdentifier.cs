@@ -124,7 +124,7 @@ namespace Quaretix.InShop.LayoutModule
 			int PK = LoadPrimaryKeyForImageIdentNameFromCache(ImageIdentName);
 			if (PK == -1) throw this._BusinessCore.GetExceptionByResult(Quaretix.InShop.MicroCore.RESULT_STATE.OBJECT_NOT_FOUND);
 
-			Quaretix.InShop.MicroCore.RESULT_STATE m_ResultState;
+			Quaretix.InShop.MicroCore.RESULT_STATE resultState;
 			if (PK == int.MinValue)
 			{
 				Quaretix.InShop.MicroCore.BaseData data = this.AssignDataToMicroCore();
@@ -132,8 +132,8 @@ namespace Quaretix.InShop.LayoutModule
 				
 				Quaretix.InShop.BusinessLayer.BusinessConfig.SimpleProcedure proc = base.GetProcedure("ImageIdentName");
 				
-				m_ResultState = lm.ReadImageIdentByName(ImageIdentName, ref data, proc.SqlName);
-				if (m_ResultState == Quaretix.InShop.MicroCore.RESULT_STATE.OK)
+				resultState = lm.ReadImageIdentByName(ImageIdentName, ref data, proc.SqlName);
+				if (resultState == Quaretix.InShop.MicroCore.RESULT_STATE.OK)
 				{
 					data.Data.Tables = proc.MappedTables;
 				
@@ -144,11 +144,11 @@ namespace Quaretix.InShop.LayoutModule
 				}
 				else
 				{
-					if (m_ResultState == Quaretix.InShop.MicroCore.RESULT_STATE.OBJECT_NOT_FOUND)
+					if (resultState == Quaretix.InShop.MicroCore.RESULT_STATE.OBJECT_NOT_FOUND)
 					{
 						SavePrimaryKeyForImageIdentNameToCache(ImageIdentName, -1);
 					}
-					throw this._BusinessCore.GetExceptionByResult(m_ResultState);
+					throw this._BusinessCore.GetExceptionByResult(resultState);
 				}
 			}
 			else
@@ -273,8 +273,8 @@ namespace Quaretix.InShop.LayoutModule
 			get
 			{
 				if (this._AllImages == null)
-					this._AllImages = (ImageForIdentifierCollection) new ImageForIdentifierCollection(this._BusinessCore, "ImageForIdentifierCollection", this);
-				return (ImageForIdentifierCollection) this._AllImages;
+					this._AllImages = new ImageForIdentifierCollection(this._BusinessCore, "ImageForIdentifierCollection", this);
+				return this._AllImages;
 			}
 		}
 

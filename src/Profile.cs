@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 namespace Quaretix.InShop.LayoutModule
 {
     /// <summary>
-    /// Profilem se také föí korespondující kolekce
+    /// Profilem se také řídí korespondující kolekce
     /// </summary>
     public class Profile : ISObjectBase, IProfile
     {

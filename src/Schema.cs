@@ -105,13 +105,13 @@ namespace Quaretix.InShop.LayoutModule
                     for (int i = 0; i < ImageUsages.Count; i++)
                     {
                         image = ImageUsages[i].Image;
-                        ImageUsageCondition _condition = new ImageUsageCondition(_BusinessCore);
-                        _condition.Schema = newSchema;
-                        _condition.Language = ImageUsages[i].Language;
-                        _condition.ImageIdentifier = ImageUsages[i].ImageIdentifier;
-                        _condition.Image = image;
-                        image.ImageUsages.Add(_condition);
-                        newSchema.ImageUsages.Add(_condition);
+                        ImageUsageCondition condition = new ImageUsageCondition(_BusinessCore);
+                        condition.Schema = newSchema;
+                        condition.Language = ImageUsages[i].Language;
+                        condition.ImageIdentifier = ImageUsages[i].ImageIdentifier;
+                        condition.Image = image;
+                        image.ImageUsages.Add(condition);
+                        newSchema.ImageUsages.Add(condition);
                         // do not save the schema becasue this causes to overwrite all page images.
                         image.PrepareForUpdate();
                         image.Save();
@@ -166,11 +166,11 @@ namespace Quaretix.InShop.LayoutModule
         #region Public Properties
         protected override EnumSaveState GetPropertiesState()
         {
-            EnumSaveState _returnValue = base.GetPropertiesState();
+            EnumSaveState returnValue = base.GetPropertiesState();
 
-            _returnValue = ((base.WriteCollectionToSaveInfos(_SchemaVariants, "SchemaVariants") == EnumSaveState.NoChanges) ? _returnValue : EnumSaveState.Updated);
+            returnValue = ((base.WriteCollectionToSaveInfos(_SchemaVariants, "SchemaVariants") == EnumSaveState.NoChanges) ? returnValue : EnumSaveState.Updated);
 
-            return _returnValue;
+            return returnValue;
         }
 
         public int IDSchema
@@ -620,7 +620,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             int hash = StringUtils.GetHashCodeInvariant(Directory + "/" + PossibleSchemata[index]);
 
-            Object oValue = await ((Task<object>)_BusinessCore.DBEngineMod.ExecuteScalarAsync(CommandType.Text, string.Format("SELECT guidID FROM DSG_SQLFS_File where intSubLevelID ={0} AND intLevelID = 4", hash)));
+            Object oValue = await _BusinessCore.DBEngineMod.ExecuteScalarAsync(CommandType.Text, string.Format("SELECT guidID FROM DSG_SQLFS_File where intSubLevelID ={0} AND intLevelID = 4", hash));
             return oValue == DBNull.Value ? String.Empty : Convert.ToString(oValue);
         }
 
@@ -733,10 +733,10 @@ namespace Quaretix.InShop.LayoutModule
                         {
                             _InsertedCssEnabled = new List<bool>();
                             bool bResult;
-                            string[] arrk = SplitBySemiColon(InsertedCss);
-                            foreach (string ss in arrk)
+                            string[] flags = SplitBySemiColon(InsertedCss);
+                            foreach (string flag in flags)
                             {
-                                bResult = XmlFormatter.BoolParse(ss);
+                                bResult = XmlFormatter.BoolParse(flag);
                                 _InsertedCssEnabled.Add(bResult);
                             }
                         }
@@ -824,14 +824,12 @@ namespace Quaretix.InShop.LayoutModule
 
         public bool IsChangedWorkingSchemaVariant()
         {
-            bool changed = !WorkingVariant.EqualsTo(MainVariant);
-            return changed;
+            return !WorkingVariant.EqualsTo(MainVariant);
         }
 
         public bool IsChangedWorkingSlider()
         {
-            bool changed = !WorkingSliderVariant.EqualsTo(MainSliderVariant);
-            return changed;
+            return !WorkingSliderVariant.EqualsTo(MainSliderVariant);
         }
     }
 
@@ -1064,13 +1062,13 @@ namespace Quaretix.InShop.LayoutModule
             base.AddBasicConditions();
 
             //only variables
-            WhereFilterValue wholes = ((FilterBindOperator)this.DynamicSql.FilterRoot).AddFilterValue(BusinessCore.Config.GetConstraint("Usage"));
-            wholes.CompareOperator = EnumCompareOperator.Equal;
-            wholes.Value = (Int16)SchemaAttributeUsage.CSSVARIABLE;
+            WhereFilterValue filterValue = ((FilterBindOperator)this.DynamicSql.FilterRoot).AddFilterValue(BusinessCore.Config.GetConstraint("Usage"));
+            filterValue.CompareOperator = EnumCompareOperator.Equal;
+            filterValue.Value = (Int16)SchemaAttributeUsage.CSSVARIABLE;
 
-            wholes = ((FilterBindOperator)this.ViewFilter.FilterRoot).AddFilterValue(BusinessCore.Config.GetConstraint("Usage"));
-            wholes.CompareOperator = EnumCompareOperator.Equal;
-            wholes.Value = (Int16)SchemaAttributeUsage.CSSVARIABLE;
+            filterValue = ((FilterBindOperator)this.ViewFilter.FilterRoot).AddFilterValue(BusinessCore.Config.GetConstraint("Usage"));
+            filterValue.CompareOperator = EnumCompareOperator.Equal;
+            filterValue.Value = (Int16)SchemaAttributeUsage.CSSVARIABLE;
         }
         protected override bool IsSpecialUniqueIDForExchange(string name, XmlNode node, ref object Value)
         {

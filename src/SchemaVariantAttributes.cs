@@ -22,7 +22,7 @@ namespace Quaretix.InShop.LayoutModule
         public int IDSchemaVariant = int.MinValue;
         public int IDSchema = int.MinValue;
         // This is a Integer containing values of [SchemaVariantUsage] enum which defines usage of schema variant.
-        public short Usage = (short)0;
+        public short Usage = 0;
         public string Name = string.Empty;
 
         #endregion

@@ -91,8 +91,8 @@ namespace Quaretix.InShop.LayoutModule {
 		}
 
 		protected void LoadByTagName(string TagName) {
-			int copyID = this.LoadPrimaryKeyForTagNameFromCache(TagName);
-			if (copyID == Int32.MinValue) {
+			int primaryKey = this.LoadPrimaryKeyForTagNameFromCache(TagName);
+			if (primaryKey == Int32.MinValue) {
 				BaseData bd = AssignDataToMicroCore();
 
 				MicroCore.LayoutModule layout = new MicroCore.LayoutModule(this._BusinessCore.MicroCore);
@@ -111,7 +111,7 @@ namespace Quaretix.InShop.LayoutModule {
 					throw ex;
 				}
 			}
-			else LoadByPrimaryKey(copyID);
+			else LoadByPrimaryKey(primaryKey);
 		}
 
 		public TagProperties CreateTagProperty() {
@@ -264,7 +264,7 @@ namespace Quaretix.InShop.LayoutModule {
         #region Methods
 
         public Object GetTagValue(String property) {
-			Object returnValue = (Object)null;
+			Object returnValue = null;
 
 			TagProperties tp = GetTagProperty(property);
 			
@@ -277,7 +277,7 @@ namespace Quaretix.InShop.LayoutModule {
 
         public Object GetTagValue2(String property)
         {
-            Object returnValue = (Object)null;
+            Object returnValue = null;
 
             TagProperties tp = GetTagProperty(property);
 
@@ -291,8 +291,6 @@ namespace Quaretix.InShop.LayoutModule {
 
 		public Int32 GetIntTagValue(String property, Int32 defValue)
 		{
-			Object returnValue = (Object)null;
-
 			TagProperties tp = GetTagProperty(property);
 			
 			if (tp != null)
@@ -338,8 +336,6 @@ namespace Quaretix.InShop.LayoutModule {
 
 		public String GetStrTagValue(String property)
 		{
-			Object returnValue = (Object)null;
-
 			TagProperties tp = GetTagProperty(property);
 			
 			if (tp != null)
@@ -361,7 +357,7 @@ namespace Quaretix.InShop.LayoutModule {
 		}
 
         public Object GetTagLangValue(String property, Int32 IDLanguage) {
-            Object returnValue = (Object)null;
+            Object returnValue = null;
 
             TagProperties tp = GetTagProperty(property);
 
@@ -375,7 +371,7 @@ namespace Quaretix.InShop.LayoutModule {
 
         public Object SetTagLangValue(String property, Int32 IDLanguage, Object value)
         {
-            Object returnValue = (Object)null;
+            Object returnValue = null;
 
             TagProperties tp = GetTagProperty(property);
 
@@ -399,7 +395,7 @@ namespace Quaretix.InShop.LayoutModule {
         }
 
         public String GetTagPropLabel(String property) {
-			String returnValue = (String)null;
+			String returnValue = null;
 
 			TagProperties tp = GetTagProperty(property);
 			
@@ -412,7 +408,7 @@ namespace Quaretix.InShop.LayoutModule {
 
         public String GetTagPropDescription(String property)
         {
-			String returnValue = (String)null;
+			String returnValue = null;
 
 			TagProperties tp = GetTagProperty(property);
 			
@@ -429,7 +425,7 @@ namespace Quaretix.InShop.LayoutModule {
 		}
 
 		public Object SetTagValue(String property, Object value, bool createMissingProperty) {
-			Object returnValue = (Object)null;
+			Object returnValue = null;
 
 			TagProperties tp = GetTagProperty(property);
 			
@@ -457,7 +453,7 @@ namespace Quaretix.InShop.LayoutModule {
         #region CommonLoadMethods
         public object SetTagValue2( string property, System.Collections.Generic.Dictionary<int,string> value, bool createMissingProperty)
         {
-            Object returnValue = (Object)null;
+            Object returnValue = null;
             int idProfile = this._BusinessCore.ActiveProfile.PrimaryKey;
 
             TagProperties tp = GetTagProperty(property);

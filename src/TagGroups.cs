@@ -53,15 +53,15 @@ namespace Quaretix.InShop.LayoutModule
 
         public override PictureInfo[] GetPictureInfos(EnumPictureInfoSource? source)
         {
-            PictureInfo[] liss = base.GetPictureInfos(source);
+            PictureInfo[] basePictures = base.GetPictureInfos(source);
             if (this.SupportPictures)
             {
                 List<PictureInfo> ret = new List<PictureInfo>();
-                ret.AddRange(liss);
+                ret.AddRange(basePictures);
                 ret.AddRange(this.getPictureInfos());
                 return ret.ToArray();
             }
-            return liss;
+            return basePictures;
         }
 
         private String getPictureID(String tagName, String propName, String langCode)
@@ -221,7 +221,7 @@ namespace Quaretix.InShop.LayoutModule
 
         public async override System.Threading.Tasks.Task<List<IChangeLogItem>> ReadChangesLogAsync()
         {
-            List<IChangeLogItem> ttt = new List<IChangeLogItem>();
+            List<IChangeLogItem> changes = new List<IChangeLogItem>();
 
             String cmd = @"Select top 200 Tag.strName, TagProperties.strName as KeyName, ChangeLog.intIDRow, ChangeLog.datChangedOn, ChangeLog.intChangeType, ChangeLog.intIDAccount, ChangeLog.strPrevValue, ChangeLog.strNewValue, ChangeLog.intSourceType, ChangeLog.strPCName, ChangeLog.strPCUser, ChangeLog.bitInExchange
 from TagGroups 
@@ -238,7 +238,7 @@ order by intIDRow desc";
                     while (await reader.ReadAsync())
                     {
                         GlobalSectionChangeLogItem logItem = new GlobalSectionChangeLogItem(this._BusinessCore, reader);
-                        ttt.Add(logItem);
+                        changes.Add(logItem);
                     }
                 }
             }
@@ -247,7 +247,7 @@ order by intIDRow desc";
                 throw;
             }
 
-            return ttt;
+            return changes;
 
         }
 

@@ -83,7 +83,7 @@ namespace Quaretix.InShop.LayoutModule
          Object ObjValue = null;
          if (typeProperty.IsSubclassOf(typeof(Enum)))
          {
-            if (strValue != null && ((Object)strValue != DBNull.Value) && (strValue.ToString() != string.Empty))
+            if (strValue != null && (strValue != DBNull.Value) && (strValue.ToString() != string.Empty))
                ObjValue = Enum.Parse(typeProperty, strValue.ToString());
          }
          else
@@ -107,7 +107,7 @@ namespace Quaretix.InShop.LayoutModule
                case TypeCode.Boolean:
                   try
                   {
-                     if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
+                     if (strValue != null && strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = (strValue.ToString().ToLower().CompareTo("true") == 0 || strValue.ToString().CompareTo("1") == 0 || strValue.ToString().CompareTo("on") == 0);
                      else
                         ObjValue = false;
@@ -119,7 +119,7 @@ namespace Quaretix.InShop.LayoutModule
                case TypeCode.Byte:
                   try
                   {
-                     if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
+                     if (strValue != null && strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = Convert.ToByte(strValue, new System.Globalization.CultureInfo("en-US"));
                      else
                         ObjValue = (byte)0;
@@ -131,7 +131,7 @@ namespace Quaretix.InShop.LayoutModule
                case TypeCode.DateTime:
                   try
                   {
-                     if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
+                     if (strValue != null && strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = Convert.ToDateTime(strValue, new System.Globalization.CultureInfo("en-US"));
                      else
                         ObjValue = DateTime.MinValue;
@@ -143,7 +143,7 @@ namespace Quaretix.InShop.LayoutModule
                case TypeCode.Double:
                   try
                   {
-                     if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
+                     if (strValue != null && strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = Convert.ToDouble(strValue, new System.Globalization.CultureInfo("en-US"));
                      else
                         ObjValue = 0.0;
@@ -155,7 +155,7 @@ namespace Quaretix.InShop.LayoutModule
                case TypeCode.Int32:
                   try
                   {
-                     if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
+                     if (strValue != null && strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = Int32.Parse(strValue.ToString());
                      else
                         ObjValue = 0;
@@ -167,7 +167,7 @@ namespace Quaretix.InShop.LayoutModule
                case TypeCode.String:
                   try
                   {
-                     if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
+                     if (strValue != null && strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = Convert.ToString(strValue, new System.Globalization.CultureInfo("en-US"));
                      else
                         ObjValue = string.Empty;
@@ -179,7 +179,7 @@ namespace Quaretix.InShop.LayoutModule
                case TypeCode.UInt32:
                   try
                   {
-                     if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
+                     if (strValue != null && strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = Convert.ToUInt32(strValue, new System.Globalization.CultureInfo("en-US"));
                      else
                         ObjValue = 0u;
@@ -191,7 +191,7 @@ namespace Quaretix.InShop.LayoutModule
                default:
                   try
                   {
-                     if (strValue != null && (Object)strValue != DBNull.Value && (strValue.ToString() != string.Empty))
+                     if (strValue != null && strValue != DBNull.Value && (strValue.ToString() != string.Empty))
                         ObjValue = Convert.ChangeType(strValue, typeProperty, new System.Globalization.CultureInfo("en-US"));
                      else
                         ObjValue = typeProperty.IsValueType ? Activator.CreateInstance(typeProperty) : string.Empty;

@@ -236,7 +236,7 @@ namespace Quaretix.InShop.LayoutModule
 					&& PossibleTexts.Count > 0 && PossibleValues.Count == PossibleTexts.Count)
 				{
 					int index = PossibleValues.FindIndex(v => Convert.ToString(v) == value.ToString());
-					if (!(index == -1))
+					if (index != -1)
 						return this.PossibleTexts[index];
 				}
 				return value.ToString();

@@ -30,11 +30,11 @@ namespace Quaretix.InShop.LayoutModule
             if (name.ToLower() == "idpageidentifier")
             {
                 Special = true;
-                XmlNode Name = StaticFunctions.GetNode(element, "strPageIdentifier");
-                if (Name == null) throw new EExchangeItemMissing("strPageIdentifier Not found in Xml: strPageIdentifier!");
+                XmlNode pageIdentifierNode = StaticFunctions.GetNode(element, "strPageIdentifier");
+                if (pageIdentifierNode == null) throw new EExchangeItemMissing("strPageIdentifier Not found in Xml: strPageIdentifier!");
                 try
                 {
-                    PageIdentifier xPi = new PageIdentifier(_BusinessCore, Name.InnerText);
+                    PageIdentifier xPi = new PageIdentifier(_BusinessCore, pageIdentifierNode.InnerText);
                     Value = xPi.PrimaryKey;
                 }
                 catch (EdbItmNotExists)

@@ -610,11 +610,11 @@ namespace Quaretix.InShop.LayoutModule
             LogStartAction(this.GetType().Name, UserTextIdent, String.Empty);
 
             RESULT_STATE result;
-            int idx = LoadPrimaryKeyForUserTextIdentFromCache(UserTextIdent);
-            if (idx == -1)
+            int primaryKey = LoadPrimaryKeyForUserTextIdentFromCache(UserTextIdent);
+            if (primaryKey == -1)
                 // vyvolani standardni vyjimky
                 throw _BusinessCore.GetExceptionByResult(RESULT_STATE.OBJECT_NOT_FOUND);
-            else if (idx == Int32.MinValue)
+            else if (primaryKey == Int32.MinValue)
             {
                 BaseData data = AssignDataToMicroCore();
                 Quaretix.InShop.MicroCore.LayoutModule ly = new Quaretix.InShop.MicroCore.LayoutModule(_BusinessCore.MicroCore);
@@ -641,7 +641,7 @@ namespace Quaretix.InShop.LayoutModule
                 }
             }
             else
-                LoadByPrimaryKey(idx);
+                LoadByPrimaryKey(primaryKey);
 
             LogFinishAction();
         }

@@ -44,8 +44,8 @@ namespace Quaretix.InShop.LayoutModule
         {
             for (int i = 0; i < Count; i++)
             {
-                if (String.Compare((this[i] as UserText).UserTextIdentifier, TextIdentifier, true) == 0)
-                    return this[i] as UserText;
+                if (String.Compare(this[i].UserTextIdentifier, TextIdentifier, true) == 0)
+                    return this[i];
             }
             return null;
         }

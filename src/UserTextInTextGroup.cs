@@ -43,7 +43,7 @@ namespace Quaretix.InShop.LayoutModule
         {
             get
             {
-                return (BaseAttributes)_Attributes;
+                return _Attributes;
             }
         }
 
