@@ -443,7 +443,7 @@ namespace Quaretix.InShop.LayoutModule
 				case "getconfigvalue":
 					return GetConfigValue(parameters);
 				case "config":	// zkracena notace
-					return GetConfigValue2(parameters);
+					return GetConfig(parameters);
 				case "getwebconfig":
 					return GetWebConfig(parameters);
 				case "gettext":

@@ -83,7 +83,7 @@ namespace Quaretix.InShop.LayoutModule
             if (contentOptions.ReplaceStyleAttribute) selectableTags.AddRange(inlineStyleTags);
 
             Quaretix.InShop.Modules.HtmlParser.HtmlDoc.HtmlTagList tags = document.SelectTags(selectableTags.ToArray());
-            bool isStyleReplaced = false;
+            bool isSourceChanged = false;
             bool isChange = false;
 
             string src = string.Empty;
@@ -102,7 +102,7 @@ namespace Quaretix.InShop.LayoutModule
                         oldClass += className;
                         tag.setAttribute("class", oldClass);
                         tag.attributes.Remove("style");
-                        isStyleReplaced = true;
+                        isSourceChanged = true;
                     }
                 }
                 switch (tag.name)
@@ -138,7 +138,7 @@ namespace Quaretix.InShop.LayoutModule
                             if (!tag.hasAttribute("nonce"))
                             {
                                 tag.attributes.Add("nonce", new Quaretix.InShop.Modules.HtmlParser.HtmlDoc.Attribute("nonce", "<shop:GetValue PropertyName=CSPNonce runat=server/>", false));                                
-                                isStyleReplaced = true;
+                                isSourceChanged = true;
                             }
                         }
                         break;
@@ -149,7 +149,7 @@ namespace Quaretix.InShop.LayoutModule
                             if (!tag.hasAttribute("nonce"))
                             {
                                 tag.attributes.Add("nonce", new Quaretix.InShop.Modules.HtmlParser.HtmlDoc.Attribute("nonce", "<shop:GetValue PropertyName=CSPNonce runat=server/>", false));
-                                isStyleReplaced = true;
+                                isSourceChanged = true;
                             }
                         }
                         if (analyzeOptions.Enabled && analyzeOptions.InStyleLinks)
@@ -252,7 +252,7 @@ namespace Quaretix.InShop.LayoutModule
                 }
             }
             string result = htmlSource;
-            if (isStyleReplaced) {
+            if (isSourceChanged) {
                 result = document.getSource(onlyBody);
             }
             if (isChange)

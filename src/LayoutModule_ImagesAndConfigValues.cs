@@ -851,7 +851,7 @@ namespace Quaretix.InShop.LayoutModule
         /// </summary>
         /// <param name="parameters"></param>
         /// <returns></returns>
-        private object GetConfigValue2(InShopModuleParametersTable parameters)
+        private object GetConfig(InShopModuleParametersTable parameters)
         {
             object retVal = null;
 
